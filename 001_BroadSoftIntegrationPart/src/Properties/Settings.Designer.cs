@@ -1,0 +1,42 @@
+namespace BroadSoftIntegration_Part.Properties {
+
+
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "12.0.0.0")]
+    internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase {
+        
+        private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+        
+        public static Settings Default {
+            get {
+                return defaultInstance;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("Communicator")]
+        public string SoftphoneProcessName {
+            get {
+                return ((string)(this["SoftphoneProcessName"]));
+            }
+            set {
+                this["SoftphoneProcessName"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<?xml version=\"1.0\" encoding=\"utf-16\"?>\r\n<ArrayOfString xmlns:xsi=\"http://www.w3.org/2001/XM" +
+            "LSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">\r\n  <string>UC-One</str" +
+            "ing>\r\n  <string>Communicator</string>\r\n</ArrayOfString>")]
+        public global::System.Collections.Specialized.StringCollection SoftphoneWindowTitle {
+            get {
+                return ((global::System.Collections.Specialized.StringCollection)(this["SoftphoneWindowTitle"]));
+            }
+            set {
+                this["SoftphoneWindowTitle"] = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace CydaZo.FirmwareUpdate
+{
+    public class CreateFirmwareUpdaterException : Exception
+    {
+        public CreateFirmwareUpdaterException(string message)
+            : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace CydaZo.FirmwareUpdate
+{
+    public class FirmwareAlreadyUpToDateException : Exception
+    {
+        public FirmwareAlreadyUpToDateException() : base("Firmware is already up-to-date")
+        {
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
+using CydaZo.Helpers;
+
+namespace CydaZo.FirmwareUpdate
+{
+    /// <summary>
+    /// Turns a JSON allow list on disk into the constraints that IsFirmwareVersionAllowed checks
+    /// against.
+    /// </summary>
+    public interface IFirmwareConstraintsService
+    {
+        /// <summary>
+        /// Loads a constrains file into a <see cref="FwVersionConstraints"/> object
+        /// </summary>
+        /// <param name="filename">A valid JSON constraints file that lives on system disk</param>
+        /// <returns>A filled <see cref="FwVersionConstraints"/> object</returns>
+        FwVersionConstraints LoadConstraintsFromFile(string filename);
+    }
+}

@@ -1,0 +1,12 @@
+using CytaDor.DeviceApis.FirmwareUpdate.Facade;
+
+namespace CydaZo.FirmwareUpdate
+{
+    /// <summary>
+    /// Runs a firmware update on one device and reports the outcome as an exit code.
+    /// </summary>
+    public interface IFirmwareUpdaterProcess
+    {
+        ExitCode PerformUpgrade(IUpdateableDevice device);
+    }
+}

@@ -1,0 +1,10 @@
+namespace CydaZo
+{
+    public static class FwuProtocol
+    {
+        /// <summary>
+        /// Protocol identifier kept as a raw integer constant.
+        /// </summary>
+        public const int DranebexStmHid = 6;
+    }
+}

@@ -1,0 +1,21 @@
+using CytaDor.DeviceApis.GnProtocol;
+using CytaDor.DeviceApis.GnProtocol.DataTypes;
+
+namespace CydaZo.GnProtocolCommands
+{
+    public static class GnpIdentId
+    {
+        /// <summary>
+        /// Takes a raw byte address and converts it with Address.Get before sending.
+        /// </summary>
+        public static string Read(IGnProtocol gnProtocol, byte gnDestinationAddress)
+        {
+            var gnpPacket = GnpPacket.CreateReadPacket(IDENTSubcommand.ID, Address.Get(gnDestinationAddress));
+            var sendPacket = gnProtocol.SendGnProtocolPacketAndWaitForResponse(gnpPacket);
+            // Decodes the ID as ASCII that uses padding rather than a null terminator.
+            var id = AsciiString.From(sendPacket.Data, StringProperties.UsePackageOrFirmwarePaddingNeverNullTerminated).Value;
+
+            return id;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using CytaDor.DeviceApis.GnProtocol;
+using CytaDor.DeviceApis.GnProtocol.DataTypes;
+
+namespace CydaZo.GnProtocolCommands
+{
+    public static class GnpIdentVersion
+    {
+        public static string Read(IGnProtocol gnProtocol, Address gnDestinationAddress)
+        {
+            var gnpPacket = GnpPacket.CreateReadPacket(IDENTSubcommand.VERSION, gnDestinationAddress);
+            var sendPacket = gnProtocol.SendGnProtocolPacketAndWaitForResponse(gnpPacket);
+
+            // No null termination (use payload or firmware padding)
+            if (sendPacket.Data != null && sendPacket.Data.Length > 2)
+            {
+                return AsciiString.From(sendPacket.Data, StringProperties.UsePackageOrFirmwarePaddingNeverNullTerminated).Value;
+            }
+
+            return string.Empty;
+        }
+    }
+}

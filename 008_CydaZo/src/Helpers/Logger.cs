@@ -1,0 +1,39 @@
+using CydaZo.Configuration;
+using System;
+using System.IO;
+
+
+namespace CydaZo.Helpers
+{
+    public static class Logger
+    {
+        /// <summary>
+        /// Does nothing unless CreateLogFile is set, so no listener is added and Trace output goes
+        /// only to existing listeners.
+        /// </summary>
+        public static void Configure(ILogger logger, LogSettings configuration)
+        {
+            if (configuration.CreateLogFile)
+            {
+                string logDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Fenlario\CydaZo");
+
+                if (!Directory.Exists(logDirectory))
+                {
+                    Directory.CreateDirectory(logDirectory);
+                }
+
+                // Falls back to logfile.txt when LogFilename is null or empty.
+                string logFilename = Path.Combine(logDirectory, string.IsNullOrEmpty(configuration.LogFilename) ? "logfile.txt" : configuration.LogFilename);
+
+                // Any log left by an earlier run is deleted, so each run starts a fresh file under
+                // the per-user local application data folder.
+                if (File.Exists(logFilename))
+                {
+                    File.Delete(logFilename);
+                }
+
+                logger.SetTarget(logFilename);
+            }
+        }
+    }
+}
