@@ -1,11 +1,14 @@
-namespace FirmwareUpdateApi
+namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
 {
   using System;
+  using System.Collections.Generic;
   using System.Text;
-  using GnProtocolOverUsbHid;
-  using GnProtocol;
+  using CytaDor.DeviceApis.GnProtocol;
+  using CytaDor.DeviceApis.GnProtocol.UsbHid;
   using System.Linq;
-  using UsbDeviceInfo;
+  using CytaDor.DeviceApis.UsbDeviceInformation;
+  using CytaDor.DeviceApis.UsbHidDevices;
+  using Microsoft.Extensions.Logging;
 
   /// <summary>
   /// Wraps one USB HID device; GN protocol calls only work when the device reports GN protocol
@@ -15,23 +18,30 @@ namespace FirmwareUpdateApi
   {
     public GnProtocol.IGnProtocol GnProtocolHandler { get; private set; }
 
-    public UsbHidDeviceInterface.IUsbHidDevice HidDevice { get; private set; }
+    public IUsbHidDevice HidDevice { get; private set; }
 
-    public int NormalModeVendorId { get; private set; }
+    public VendorId NormalModeVendorId { get; private set; }
 
-    public int NormalModeProductId { get; private set; }
+    public ProductId NormalModeProductId { get; private set; }
 
-    public int FirmwareUpdateModeVendorId { get; set; }
+    public VendorId FirmwareUpdateModeVendorId { get; set; }
 
-    public int FirmwareUpdateModeProductId { get; set; }
+    public ProductId FirmwareUpdateModeProductId { get; set; }
 
     public string Name { get; private set; }
 
-    public Version FirmwareVersion { get; private set; }
+    public DeviceInstanceId DeviceInstanceId { get; private set; }
 
-    public int FirmwareUpdateProtocolId { get; set; }
+    public FirmwareVersion FirmwareVersion { get; private set; }
 
-    public int PrimaryGnpAddress { get; set; }
+    public FirmwareUpdateProtocolId FirmwareUpdateProtocolId { get; set; }
+
+    /// <summary>
+    /// Further protocols the device may be updated with; empty unless set.
+    /// </summary>
+    public IReadOnlyCollection<FirmwareUpdateProtocolId> AlternativeFirmwareUpdateProtocolIds { get; set; } = new List<FirmwareUpdateProtocolId>();
+
+    public Address PrimaryGnpAddress { get; set; }
 
     public bool HasGnProtocolSupport { get; private set; }
 
@@ -73,19 +83,22 @@ namespace FirmwareUpdateApi
     /// <summary>
     /// Constructor.
     /// </summary>
+    /// <param name="logger">Logger handed to the HID device and the GN protocol handler.</param>
     /// <param name="hidDeviceInfo">UsbHidDeviceInfo instance with information about device to connect to.</param>
     /// <param name="gnpAddress">The GNP address of the device (default = 1).</param>
-    public FwuDevice(UsbHidDeviceInfo hidDeviceInfo, int gnpAddress = 1)
+    public FwuDevice(ILogger logger, UsbHidDeviceInfo hidDeviceInfo, int gnpAddress = 1)
     {
       // The HID device is opened first because every other property below is read from it.
-      this.HidDevice = new UsbHidDevice.UsbHidDevice(hidDeviceInfo);
+      var hidDevice = new UsbHidDevice(logger, hidDeviceInfo);
+      this.HidDevice = hidDevice;
 
       this.NormalModeVendorId = this.HidDevice.VendorId;
       this.NormalModeProductId = this.HidDevice.ProductId;
 
       this.Name = this.HidDevice.Name;
+      this.DeviceInstanceId = hidDeviceInfo.DeviceInstanceId;
       this.FirmwareVersion = this.HidDevice.FirmwareVersion;
-      this.PrimaryGnpAddress = gnpAddress;
+      this.PrimaryGnpAddress = (Address)gnpAddress;
       this.HasGnProtocolSupport = this.HidDevice.HasGnProtocolSupport;
 
       // Both flags default to true so a catalogue entry without these elements still permits
@@ -97,13 +110,13 @@ namespace FirmwareUpdateApi
       // reported by the HID layer.
       if (this.HasGnProtocolSupport)
       {
-        this.GnProtocolHandler = new GnProtocolOverUsbHid.GnProtocolOverUsbHid(this.HidDevice);
+        this.GnProtocolHandler = new GnProtocolOverUsbHid(logger, hidDevice);
         // The subscription is removed again in Dispose; keep the two in step or the handler keeps
         // this instance alive.
         this.GnProtocolHandler.GnProtocolEventPacketReceived += this.OnGnProtocolEventPacketReceived;
 
         // Read some basic information from the device:
-        this.FirmwareVersion = this.GetFirmwareVersion(this.PrimaryGnpAddress);
+        this.FirmwareVersion = this.GetFirmwareVersion((int)this.PrimaryGnpAddress);
       }
     }
 
@@ -113,8 +126,8 @@ namespace FirmwareUpdateApi
     /// Send "Get Serial Number" message to device.
     /// </summary>
     /// <param name="targetGnpAddress">The GNP address of the targeted device.</param>
-    /// <returns>The device serial number string.</returns>
-    public string GetSerialNumber(int targetGnpAddress)
+    /// <returns>The device serial number.</returns>
+    public SerialNumber GetSerialNumber(int targetGnpAddress)
     {
       if (!this.HasGnProtocolSupport)
       {
@@ -127,13 +140,9 @@ namespace FirmwareUpdateApi
       requestPacket.DestinationAddress = (byte)targetGnpAddress;
       requestPacket.SequenceNumber = 0; // Ensure match between request and response packet
       GnpPacket responsePacket = this.GnProtocolHandler.SendGnProtocolPacketAndWaitForResponse(requestPacket);
-      // Data[1] is the string length; the string starts at offset 2, and Data[pos + 1] is its last
-      // byte. For example, with Data[1] = 5, the bytes are 2..6 and byte 6 is checked for a zero
-      // terminator.
-      int pos = responsePacket.Data[1];
-      int zeroTerminatorLength = (responsePacket.Data[pos + 1] == 0) ? 1 : 0;
-      // A trailing zero is dropped from the count, so "ABCD\0" with length 5 yields "ABCD".
-      return Encoding.ASCII.GetString(responsePacket.Data, 2, responsePacket.Data[1] - zeroTerminatorLength);
+      // The ASCII serial number fills the data after the echoed subcommand at offset 0; trailing
+      // zero padding is dropped, so "ABCD\0" yields "ABCD".
+      return SerialNumber.Parse(GnpDataSerializer.DeserializeAsciiString(responsePacket.Data, 1, true));
     }
 
     /// <summary>
@@ -141,7 +150,7 @@ namespace FirmwareUpdateApi
     /// </summary>
     /// <param name="targetGnpAddress">The GNP address of the targeted device.</param>
     /// <returns>The device firmware version.</returns>
-    public Version GetFirmwareVersion(int targetGnpAddress)
+    public FirmwareVersion GetFirmwareVersion(int targetGnpAddress)
     {
       if (!this.HasGnProtocolSupport)
       {
@@ -154,7 +163,7 @@ namespace FirmwareUpdateApi
       GnpPacket responsePacket = this.GnProtocolHandler.SendGnProtocolPacketAndWaitForResponse(requestPacket);
       // The ASCII string starting at offset 1 must parse as System.Version, such as "1.2.3"; any
       // other text throws FormatException.
-      return new Version(GnpDataSerializer.DeserializeAsciiString(responsePacket.Data, 1, true));
+      return FirmwareVersion.Parse(GnpDataSerializer.DeserializeAsciiString(responsePacket.Data, 1, true));
     }
 
     /// <summary>
@@ -553,6 +562,70 @@ namespace FirmwareUpdateApi
 
       // Send the packet to the device 
       this.GnProtocolHandler.SendGnProtocolPacket(request);
+    }
+
+    /// <summary>
+    /// Reads the USB state at the primary GNP address: busy while bit 0x04 (an active USB
+    /// connection to the host) is set. A device without this status answers with a NACK.
+    /// </summary>
+    public bool IsBusy()
+    {
+      return (this.SendGnpReadPacket(this.PrimaryGnpAddress, STATUSSubcommand.USB_STATE)[0] & 0x04) != 0;
+    }
+
+    /// <summary>
+    /// Reads the camera status at the primary GNP address: busy while it streams video, audio or
+    /// both (status 1 to 3). A device without a camera answers with a NACK.
+    /// </summary>
+    public bool IsCameraBusy()
+    {
+      byte status = this.SendGnpReadPacket(this.PrimaryGnpAddress, STATUSSubcommand.VIDEO_CAMERA)[0];
+      return status >= 1 && status <= 3;
+    }
+
+    /// <summary>
+    /// Reads the product id the device at the address has in firmware update mode, little-endian
+    /// (0x76, 0x09 give 0x0976).
+    /// </summary>
+    public int GetDfuPid(Address targetGnpAddress)
+    {
+      PacketData data = this.SendGnpReadPacket(targetGnpAddress, IDENTSubcommand.DFU_PID);
+      return data[0] + (data[1] * 256);
+    }
+
+    /// <summary>
+    /// Reads the firmware update protocols the device at the address speaks, one id per byte.
+    /// </summary>
+    public IEnumerable<FirmwareUpdateProtocolId> GetFirmwareUpdateProtocols(Address targetGnpAddress)
+    {
+      return this.SendGnpReadPacket(targetGnpAddress, IDENTSubcommand.FWU_PROTOCOL).GetBytes().Select(id => (FirmwareUpdateProtocolId)id).ToList();
+    }
+
+    /// <summary>
+    /// Sends a read request for the subcommand and returns the answer without the echoed
+    /// subcommand.
+    /// </summary>
+    public PacketData SendGnpReadPacket(Address targetGnpAddress, Subcommand subcommand)
+    {
+      if (!this.HasGnProtocolSupport)
+      {
+        throw new InvalidOperationException("GN protocol not supported");
+      }
+
+      return this.GnProtocolHandler.SendGnProtocolPacketAndWaitForResponse(GnpPacket.CreateReadPacket(subcommand, targetGnpAddress)).Data;
+    }
+
+    /// <summary>
+    /// Sends a command for the subcommand and waits for the device to acknowledge it.
+    /// </summary>
+    public void SendGnpWritePacket(Address targetGnpAddress, Subcommand subcommand)
+    {
+      if (!this.HasGnProtocolSupport)
+      {
+        throw new InvalidOperationException("GN protocol not supported");
+      }
+
+      this.GnProtocolHandler.SendGnProtocolPacketAndWaitForResponse(GnpPacket.CreateWritePacket(subcommand, targetGnpAddress));
     }
 
     /// <summary>

@@ -1,47 +1,43 @@
-namespace FirmwareUpdateApi
+namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
 {
   using System;
   using System.Diagnostics;
   using System.Globalization;
   using System.Linq;
   using System.Xml;
-  using UsbDeviceInfo;
+  using CytaDor.DeviceApis.GnProtocol;
+  using CytaDor.DeviceApis.UsbDeviceInformation;
+  using CytaDor.FirmwareUpdate.DeviceFirmwareUpdateInfo;
+  using Microsoft.Extensions.Logging;
 
   /// <summary>
-  /// Each method reloads and rescans the whole XML file. Every &lt;device&gt; must have all four
-  /// VID/PID attributes, or an XmlException is thrown even if an earlier entry would have matched.
+  /// Each method scans the catalogue's &lt;device&gt; elements in order. Every &lt;device&gt; must
+  /// have all four VID/PID attributes, or an XmlException is thrown even if an earlier entry would
+  /// have matched.
   /// </summary>
-  public static class FwuDeviceFactory
+  public class FwuDeviceFactory : IFwuDeviceFactory
   {
     private const int COPENHAGEN_ADVANCE_DFU_MODE_PID = 0x1060;
 
-    public static bool IsKnownDevice(int vid, int pid, out bool normalModeVidPidMatch, out bool fwUpdateModeVidPidMatch, string deviceInfoXmlFile)
+    private readonly ILogger logger;
+
+    public FwuDeviceFactory(ILogger logger)
+    {
+      this.logger = logger;
+    }
+
+    public bool IsKnownDevice(VendorId vid, ProductId pid, out bool normalModeVidPidMatch, out bool fwUpdateModeVidPidMatch, IDeviceFwuInfoRepository deviceFwuInfo)
     {
       normalModeVidPidMatch = false;
       fwUpdateModeVidPidMatch = false;
 
-      XmlDocument doc = new XmlDocument();
-      doc.Load(deviceInfoXmlFile);
-      XmlElement root = doc.DocumentElement;
-
-      if (root == null || !root.Name.Equals("FenlarioDeviceFirmwareUpdateInfo"))
-      {
-        throw new XmlException("Invalid root element in " + deviceInfoXmlFile);
-      }
-
-      XmlNodeList deviceElementList = doc.SelectNodes("/FenlarioDeviceFirmwareUpdateInfo/device");
-      if (deviceElementList == null)
-      {
-        throw new XmlException("Device not found in XML file");
-      }
-
       // Catalogue IDs are compared as exact strings, so they must be written as "0x" plus four
       // uppercase hex digits. For example, 0x0b0e is written as "0x0B0E"; "0x0b0e" or "B0E" never
       // matches.
-      string normalModeVendorId = string.Format("0x{0:X04}", vid);
-      string normalModeProductId = string.Format("0x{0:X04}", pid);
+      string normalModeVendorId = string.Format("0x{0:X04}", vid.Value);
+      string normalModeProductId = string.Format("0x{0:X04}", pid.Value);
 
-      foreach (XmlNode deviceNode in deviceElementList)
+      foreach (XmlNode deviceNode in deviceFwuInfo.Select(d => d.Node))
       {
         if (deviceNode.Attributes["usbVendorId"] == null)
         {
@@ -75,27 +71,12 @@ namespace FirmwareUpdateApi
       return false;
     }
 
-    public static FwuDevice CreateFwuDevice(UsbHidDeviceInfo hidDeviceInfo, string deviceInfoXmlFile)
+    public FwuDevice CreateFwuDevice(UsbHidDeviceInfo hidDeviceInfo, IDeviceFwuInfoRepository deviceFwuInfo)
     {
-      XmlDocument doc = new XmlDocument();
-      doc.Load(deviceInfoXmlFile);
-      XmlElement root = doc.DocumentElement;
+      string normalModeVendorId = string.Format("0x{0:X04}", hidDeviceInfo.VendorId.Value);
+      string normalModeProductId = string.Format("0x{0:X04}", hidDeviceInfo.ProductId.Value);
 
-      if (root == null || !root.Name.Equals("FenlarioDeviceFirmwareUpdateInfo"))
-      {
-        throw new XmlException("Invalid root element in " + deviceInfoXmlFile);
-      }
-
-      XmlNodeList deviceElementList = doc.SelectNodes("/FenlarioDeviceFirmwareUpdateInfo/device");
-      if (deviceElementList == null)
-      {
-        throw new XmlException("Device not found in XML file");
-      }
-
-      string normalModeVendorId = string.Format("0x{0:X04}", hidDeviceInfo.VendorId);
-      string normalModeProductId = string.Format("0x{0:X04}", hidDeviceInfo.ProductId);
-
-      foreach (XmlNode deviceNode in deviceElementList)
+      foreach (XmlNode deviceNode in deviceFwuInfo.Select(d => d.Node))
       {
         if (deviceNode.Attributes["usbVendorId"] == null)
         {
@@ -138,15 +119,15 @@ namespace FirmwareUpdateApi
             }
           }
 
-          FwuDevice device = new FwuDevice(hidDeviceInfo, primaryGnpAddress);
+          FwuDevice device = new FwuDevice(this.logger, hidDeviceInfo, primaryGnpAddress);
 
           string hex = deviceNode.Attributes["usbDfuVendorId"].Value;
           // Substring(2) drops the "0x" prefix before parsing the hex, so the attribute must be at
           // least two characters long.
-          device.FirmwareUpdateModeVendorId = int.Parse(hex.Substring(2), NumberStyles.HexNumber);
+          device.FirmwareUpdateModeVendorId = new VendorId(int.Parse(hex.Substring(2), NumberStyles.HexNumber));
 
           hex = deviceNode.Attributes["usbDfuProductId"].Value;
-          device.FirmwareUpdateModeProductId = int.Parse(hex.Substring(2), NumberStyles.HexNumber);
+          device.FirmwareUpdateModeProductId = new ProductId(int.Parse(hex.Substring(2), NumberStyles.HexNumber));
 
           // Elements that are absent keep the defaults set in the constructor. An unparsable value
           // throws and leaves the device undisposed.
@@ -158,7 +139,7 @@ namespace FirmwareUpdateApi
                 device.FirmwareInfoUrl = child.InnerText;
                 break;
               case "fwUpdateProtocolId":
-                device.FirmwareUpdateProtocolId = int.Parse(child.InnerText);
+                device.FirmwareUpdateProtocolId = (FirmwareUpdateProtocolId)int.Parse(child.InnerText);
                 break;
               case "fwUpdateModeCommandType":
                 device.FirmwareUpdateModeCommandType = child.InnerText;
@@ -213,7 +194,7 @@ namespace FirmwareUpdateApi
             try
             {
               int primaryMajorDeviceType, primaryAppId;
-              device.GetDeviceType(out primaryMajorDeviceType, out primaryAppId, device.PrimaryGnpAddress);
+              device.GetDeviceType(out primaryMajorDeviceType, out primaryAppId, (int)device.PrimaryGnpAddress);
               int productTypeId = primaryMajorDeviceType * 256 + primaryAppId;
               if (!string.Format("0x{0:X04}", productTypeId).Equals(deviceNode.Attributes["productTypeId"].Value))
               {
@@ -231,12 +212,12 @@ namespace FirmwareUpdateApi
           }
 
           //--- BEGIN workaround for private Lead 7 VID/PIDs from OmniSpeak2
-          if (device.FirmwareUpdateModeProductId == COPENHAGEN_ADVANCE_DFU_MODE_PID)
+          if (device.FirmwareUpdateModeProductId.Value == COPENHAGEN_ADVANCE_DFU_MODE_PID)
           {
             try
             {
               int primaryMajorDeviceType, primaryAppId;
-              device.GetDeviceType(out primaryMajorDeviceType, out primaryAppId, device.PrimaryGnpAddress);
+              device.GetDeviceType(out primaryMajorDeviceType, out primaryAppId, (int)device.PrimaryGnpAddress);
               if (primaryMajorDeviceType * 256 + primaryAppId == 68)
               {
                 // Private Lead 7 VID/PID -> dispose it
@@ -254,7 +235,7 @@ namespace FirmwareUpdateApi
           //--- END workaround for private Lead 7 VID/PIDs from OmniSpeak2
 
           //--- BEGIN workaround private vendor collection for Peak2 which yields exception during enumeration
-          if (device.FirmwareUpdateProtocolId == 5 &&
+          if ((int)device.FirmwareUpdateProtocolId == 5 &&
               device.NormalModeVendorId == device.FirmwareUpdateModeVendorId &&
               device.NormalModeProductId == device.FirmwareUpdateModeProductId)
           {
@@ -280,27 +261,12 @@ namespace FirmwareUpdateApi
     /// Matches on the update-mode IDs, because the device is being looked for while it is already
     /// in update mode. A missing "name" attribute throws NullReferenceException.
     /// </summary>
-    public static RecoverableDevice CreateRecoverableDevice(int vid, int pid, string deviceInfoXmlFile)
+    public RecoverableDevice CreateRecoverableDevice(VendorId vid, ProductId pid, IDeviceFwuInfoRepository deviceFwuInfo)
     {
-      XmlDocument doc = new XmlDocument();
-      doc.Load(deviceInfoXmlFile);
-      XmlElement root = doc.DocumentElement;
+      string normalModeVendorId = string.Format("0x{0:X04}", vid.Value);
+      string normalModeProductId = string.Format("0x{0:X04}", pid.Value);
 
-      if (root == null || !root.Name.Equals("FenlarioDeviceFirmwareUpdateInfo"))
-      {
-        throw new XmlException("Invalid root element in " + deviceInfoXmlFile);
-      }
-
-      XmlNodeList deviceElementList = doc.SelectNodes("/FenlarioDeviceFirmwareUpdateInfo/device");
-      if (deviceElementList == null)
-      {
-        throw new XmlException("Device not found in XML file");
-      }
-
-      string normalModeVendorId = string.Format("0x{0:X04}", vid);
-      string normalModeProductId = string.Format("0x{0:X04}", pid);
-
-      foreach (XmlNode deviceNode in deviceElementList)
+      foreach (XmlNode deviceNode in deviceFwuInfo.Select(d => d.Node))
       {
         if (deviceNode.Attributes["usbVendorId"] == null)
         {
@@ -347,7 +313,7 @@ namespace FirmwareUpdateApi
                 device.FirmwareInfoUrl = child.InnerText;
                 break;
               case "fwUpdateProtocolId":
-                device.FirmwareUpdateProtocolId = int.Parse(child.InnerText);
+                device.FirmwareUpdateProtocolId = (FirmwareUpdateProtocolId)int.Parse(child.InnerText);
                 break;
               case "fwUpdateDurationInSecs":
                 device.FirmwareUpdateDurationInSeconds = int.Parse(child.InnerText);
@@ -385,27 +351,12 @@ namespace FirmwareUpdateApi
     /// Only update-mode IDs are matched. The parameters are named dfu*, but the locals keep the
     /// normal-mode names.
     /// </summary>
-    public static FwuOtaDevice CreateOtaDevice(int dfuVid, int dfuPid, string deviceInfoXmlFile, int targetGnpAddress)
+    public FwuOtaDevice CreateOtaDevice(VendorId dfuVid, ProductId dfuPid, IDeviceFwuInfoRepository deviceFwuInfo, Address targetGnpAddress)
     {
-      XmlDocument doc = new XmlDocument();
-      doc.Load(deviceInfoXmlFile);
-      XmlElement root = doc.DocumentElement;
+      string normalModeVendorId = string.Format("0x{0:X04}", dfuVid.Value);
+      string normalModeProductId = string.Format("0x{0:X04}", dfuPid.Value);
 
-      if (root == null || !root.Name.Equals("FenlarioDeviceFirmwareUpdateInfo"))
-      {
-        throw new XmlException("Invalid root element in " + deviceInfoXmlFile);
-      }
-
-      XmlNodeList deviceElementList = doc.SelectNodes("/FenlarioDeviceFirmwareUpdateInfo/device");
-      if (deviceElementList == null)
-      {
-        throw new XmlException("Device not found in XML file");
-      }
-
-      string normalModeVendorId = string.Format("0x{0:X04}", dfuVid);
-      string normalModeProductId = string.Format("0x{0:X04}", dfuPid);
-
-      foreach (XmlNode deviceNode in deviceElementList)
+      foreach (XmlNode deviceNode in deviceFwuInfo.Select(d => d.Node))
       {
         if (deviceNode.Attributes["usbVendorId"] == null)
         {
@@ -434,7 +385,7 @@ namespace FirmwareUpdateApi
             FirmwareUpdateModeVendorId = dfuVid,
             FirmwareUpdateModeProductId = dfuPid,
             Name = deviceNode.Attributes["name"].Value,
-            TargetGnpAddress = targetGnpAddress,
+            TargetGnpAddress = (int)targetGnpAddress,
           };
 
           XmlNodeList deviceChildren = deviceNode.ChildNodes;
@@ -459,7 +410,7 @@ namespace FirmwareUpdateApi
                 device.AllowFirmwareDowngrade = bool.Parse(child.InnerText);
                 break;
               case "fwUpdateProtocolId":
-                device.FirmwareUpdateProtocolId = int.Parse(child.InnerText);
+                device.FirmwareUpdateProtocolId = (FirmwareUpdateProtocolId)int.Parse(child.InnerText);
                 break;
               case "requiresLanguageSelection":
                 device.SupportsLanguageCode = bool.Parse(child.InnerText);

@@ -1,5 +1,7 @@
-namespace FirmwareUpdateApi
+namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
 {
+  using CytaDor.DeviceApis.UsbDeviceInformation;
+
   /// <summary>
   /// Holds catalogue settings for a device matched by its update-mode IDs; it opens no USB
   /// connection.
@@ -8,11 +10,11 @@ namespace FirmwareUpdateApi
   {
     public string Name { get; set; }
 
-    public int FirmwareUpdateModeVendorId { get; set; } // DFU mode
+    public VendorId FirmwareUpdateModeVendorId { get; set; } // DFU mode
 
-    public int FirmwareUpdateModeProductId { get; set; } // DFU mode
+    public ProductId FirmwareUpdateModeProductId { get; set; } // DFU mode
 
-    public int FirmwareUpdateProtocolId { get; set; }
+    public FirmwareUpdateProtocolId FirmwareUpdateProtocolId { get; set; }
 
     public int TargetGnpAddress { get; set; }
 

@@ -17,6 +17,7 @@ using CydaZo.Configuration;
 using CydaZo.Devices;
 using CydaZo.Helpers;
 using CydaZo.FirmwareUpdate;
+using CydaZo.GnProtocolCommands;
 using Microsoft.Extensions.Logging;
 
 namespace CydaZo

@@ -1,16 +1,28 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml;
+using CytaDor.CommandLineParser;
+using CytaDor.FirmwareUpdate.DeviceFirmwareUpdateInfo;
+using CytaDor.DeviceApis.FirmwareUpdate.Factories;
+using CytaDor.DeviceApis.UsbDeviceScanning;
+using CydaZo.DeviceInfo;
+using CydaZo.Matching;
+using NLog.Config;
+using NLog.Targets;
 using CydaZo.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
 using CytaDor.DeviceApis.FwBuildVectorReader;
 using CydaZo.Helpers;
-using CommandLine;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using NLog.Extensions.Logging;
-using CydaZo.Logging;
 using CydaZo.Devices.Matching;
 using CydaZo.Devices;
-using CydaZo.Commands.Spi;
 using CydaZo.Commands;
 using CydaZo.Configuration;
 
@@ -19,12 +31,173 @@ namespace CydaZo
     /// <summary>
     /// Progress states of an update run; Error, Complete and AlreadyUpToDate end it.
     /// </summary>
-    internal enum ProgressState
+    public enum ProgressState
     {
         Starting,
         Updating,
         Error,
         Complete,
-        AlreadyUpToDate
+        AlreadyUpToDate,
+        Started = Starting,
+        InProgress = Updating,
+        Ok = Complete
     };
+
+    /// <summary>
+    /// The start: runs the command whose required switch or parameter is given, or else the
+    /// firmware update, and returns its exit code.
+    /// </summary>
+    public static class Program
+    {
+        private static readonly Type[] Commands =
+        {
+            typeof(ListDevicesCommand),
+            typeof(ListAttachedDevicesCommand),
+            typeof(MatchDevicesCommand),
+            typeof(SaveFirmwareUpdateInfoCommand),
+            typeof(ClearDeviceFirmwareUpdateInfoCommand)
+        };
+
+        public static int Main(string[] args)
+        {
+            return (int)Run(args);
+        }
+
+        private static ExitCode Run(string[] args)
+        {
+            var parser = new Parser();
+
+            if (args.Any(a => IsOption(a, "h", "help")))
+            {
+                PrintHelper.PrintSyntax();
+                foreach (Type command in Commands)
+                {
+                    var info = command.GetCustomAttribute<CommandInfoAttribute>();
+                    Console.WriteLine(Environment.NewLine + "########## " + info.Title + Environment.NewLine);
+                    if (info.Description != null) Console.WriteLine(info.Description);
+                    Console.WriteLine(parser.GetHelp(SettingsTypeOf(command)));
+                }
+                return ExitCode.Success;
+            }
+
+            if (args.Any(a => IsOption(a, "v", "version")))
+            {
+                Console.WriteLine(ApplicationInfo.Version);
+                return ExitCode.Success;
+            }
+
+            Type commandType = Commands.FirstOrDefault(c => parser.IsRequested(SettingsTypeOf(c), args));
+            Type settingsType = commandType == null ? typeof(FwuConfiguration) : SettingsTypeOf(commandType);
+
+            object settings;
+            try
+            {
+                settings = parser.Parse(settingsType, args);
+            }
+            catch (MissingArgumentException exception)
+            {
+                Console.WriteLine(exception.Message);
+                return ExitCode.MissingArguments;
+            }
+            catch (InvalidArgumentException exception)
+            {
+                Console.WriteLine(exception.Message);
+                return ExitCode.InvalidArguments;
+            }
+
+            if (settings is ILogConfiguration logConfiguration)
+            {
+                try
+                {
+                    Trace.AutoFlush = true;
+                    Logger.Configure(new TraceLogger(), logConfiguration.LogSettings);
+                }
+                catch (Exception exception)
+                {
+                    Console.WriteLine(Describe(ExitCode.FailedToCreateLogFile) + " " + exception.Message);
+                    return ExitCode.FailedToCreateLogFile;
+                }
+            }
+
+            using ServiceProvider services = ConfigureServices(settings, commandType).BuildServiceProvider();
+            try
+            {
+                if (commandType == null)
+                {
+                    return services.GetRequiredService<FirmwareUpdateService>().PerformUpgrade();
+                }
+
+                object command = services.GetRequiredService(commandType);
+                return (ExitCode)commandType.GetMethod("Invoke").Invoke(command, new[] { settings });
+            }
+            catch (Exception exception)
+            {
+                if (exception is TargetInvocationException { InnerException: not null } invocation)
+                {
+                    exception = invocation.InnerException;
+                }
+
+                ExitCode exitCode = ToExitCode(exception);
+                services.GetRequiredService<ILogger>().LogError(exception, exception.Message);
+                Console.WriteLine(Describe(exitCode));
+                return exitCode;
+            }
+        }
+
+        private static IServiceCollection ConfigureServices(object settings, Type commandType)
+        {
+            var nlogConfiguration = new LoggingConfiguration();
+            nlogConfiguration.AddRuleForAllLevels(new TraceTarget("trace") { RawWrite = true, Layout = "${level:uppercase=true} ${message} ${exception:format=tostring}" });
+
+            var services = new ServiceCollection();
+            services.AddLogging(builder => builder.SetMinimumLevel(LogLevel.Debug).AddNLog(nlogConfiguration));
+            services.AddSingleton<ILogger>(provider => provider.GetRequiredService<ILoggerFactory>().CreateLogger("CydaZo"));
+
+            foreach (Type settingsInterface in settings.GetType().GetInterfaces().Append(settings.GetType()))
+            {
+                services.AddSingleton(settingsInterface, settings);
+            }
+
+            services.AddSingleton<AppSettings>();
+            services.AddSingleton<IDeviceInfoStore, AppDataDeviceInfoStore>();
+            services.AddSingleton<IDeviceInfoParser, DeviceInfoParser>();
+            services.AddSingleton<IDeviceFwuInfoLoader, DeviceFwuInfoLoader>();
+            services.AddSingleton(provider => provider.GetRequiredService<IDeviceFwuInfoLoader>().LoadDefaultDeviceFwuInfo());
+            services.AddSingleton<IDeviceFactory, DeviceFactory>();
+            services.AddSingleton<IHubService>(provider => new HubService(provider.GetRequiredService<IUsbDeviceScannerFactory>(), provider.GetRequiredService<IDeviceFactory>(),
+                provider.GetRequiredService<ILogger<HubService>>(), provider.GetService<IFirmwareUpdaterFactory>()));
+            services.AddSingleton<IMatchingDeviceRepository, MatchingDeviceRepository>();
+            services.AddSingleton<IDeviceMatcher, DeviceMatcher>();
+            services.AddSingleton<IDeviceQueryProvider, CommandLineDeviceQueryProvider>();
+            services.AddSingleton<ICommandLineQueryDeviceMatcher, CommandLineQueryDeviceMatcher>();
+            //DEVICEAPI
+            if (commandType != null)
+            {
+                services.AddTransient(commandType);
+            }
+
+            return services;
+        }
+
+        private static Type SettingsTypeOf(Type commandType) => commandType.BaseType.GetGenericArguments()[1];
+
+        private static bool IsOption(string arg, params string[] names) =>
+            names.Any(name => string.Equals(arg, "-" + name, StringComparison.OrdinalIgnoreCase));
+
+        private static ExitCode ToExitCode(Exception exception) => exception switch
+        {
+            DeviceInfoNotFoundException or FileNotFoundException or DirectoryNotFoundException => ExitCode.DeviceInfoXmlFileNotFound,
+            InvalidDeviceInfoException or XmlException => ExitCode.DeviceInfoXmlFileSyntaxError,
+            NoMatchingDeviceException => ExitCode.NoMatchingDeviceAttached,
+            DeviceMatchingException => ExitCode.ConflictingDeviceIds,
+            AmbiguousDeviceIdentificationException => ExitCode.AmbiguousDeviceIds,
+            _ => ExitCode.UnknownError
+        };
+
+        /// <summary>
+        /// The Description attribute of the exit code, which is its message.
+        /// </summary>
+        private static string Describe(ExitCode exitCode) =>
+            typeof(ExitCode).GetField(exitCode.ToString())?.GetCustomAttribute<DescriptionAttribute>()?.Description ?? exitCode.ToString();
+    }
 }

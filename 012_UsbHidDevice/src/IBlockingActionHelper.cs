@@ -1,6 +1,6 @@
 using System;
 
-namespace UsbHidDevice
+namespace CytaDor.DeviceApis.UsbHidDevices
 {
     /// <summary>
     /// Describes a helper class that can block a caller until a specific action is performed.

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
-using UsbDeviceInfo;
-using UsbHidDeviceInterface;
+using CytaDor.DeviceApis.UsbDeviceInformation;
+using Microsoft.Extensions.Logging;
 
 
 
-namespace UsbHidDevice
+namespace CytaDor.DeviceApis.UsbHidDevices
 {
     /// <summary>
     /// Identity follows the serial number or device instance id rather than the object reference,
@@ -17,11 +17,12 @@ namespace UsbHidDevice
     {
         bool isLyncCertified;
         bool hasLyncCertificationBeenRead;
+        readonly ILogger logger;
 
         public string Name { get; private set; }
-        public int VendorId { get; private set; }
-        public int ProductId { get; private set; }
-        public Version FirmwareVersion { get; private set; }
+        public VendorId VendorId { get; private set; }
+        public ProductId ProductId { get; private set; }
+        public FirmwareVersion FirmwareVersion { get; private set; }
         public string SerialNumber { get; private set; }
         public string DeviceInstanceId { get; private set; }
         public bool HasGnProtocolSupport { get; private set; }
@@ -56,14 +57,15 @@ namespace UsbHidDevice
 
 
 
-        public UsbHidDevice(UsbHidDeviceInfo deviceInfo)
+        public UsbHidDevice(ILogger logger, UsbHidDeviceInfo deviceInfo)
         {
+            this.logger = logger;
             this.Name = deviceInfo.Name;
             this.VendorId = deviceInfo.VendorId;
             this.ProductId = deviceInfo.ProductId;
             this.FirmwareVersion = deviceInfo.FirmwareVersion;
-            this.SerialNumber = deviceInfo.SerialNumber;
-            this.DeviceInstanceId = deviceInfo.DeviceInstanceId;
+            this.SerialNumber = deviceInfo.SerialNumber.Value;
+            this.DeviceInstanceId = deviceInfo.DeviceInstanceId.ToString();
             this.HasGnProtocolSupport = deviceInfo.IsGnProtocolSupported;
 
             // Collections keep the order given by the device info. That order decides which

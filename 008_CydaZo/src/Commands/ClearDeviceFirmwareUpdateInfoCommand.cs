@@ -1,5 +1,6 @@
 using CytaDor.CommandLineParser;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.FirmwareUpdateInfo;
+using CydaZo.Devices;
 using System;
 
 namespace CydaZo.Commands

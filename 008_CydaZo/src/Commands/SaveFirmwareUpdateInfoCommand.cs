@@ -5,6 +5,7 @@ using System.Text;
 using CytaDor.CommandLineParser;
 using CytaDor.CommandLineParser.ParameterAttributes;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.FirmwareUpdateInfo;
+using CydaZo.Devices;
 using CytaDor.FirmwareUpdate.DeviceFirmwareUpdateInfo;
 using CydaZo.Configuration;
 using Microsoft.Extensions.Logging;

@@ -27,7 +27,7 @@ namespace CydaZo.Devices
         SerialNumber GetSerialNumber();
         IFirmwareUpdater GetFirmwareUpdater(string firmwareFile);
         FirmwareVersion FirmwareVersion { get; }
-        int FirmwareUpdateProtocolId { get; }
+        FirmwareUpdateProtocolId FirmwareUpdateProtocolId { get; }
         /// <summary>
         /// Only meaningful when HasGnProtocolSupport is true.
         /// </summary>

@@ -16,7 +16,7 @@ namespace CydaZo.Devices
     public class OtaUpdatableDevice : IUpdateableDevice, IDisposable
     {
         private readonly IFirmwareUpdaterFactory firmwareUpdaterFactory;
-        public OtaUpdatableDevice(FwuOtaDevice childDevice, FwuDevice parentDevice, IFirmwareUpdaterFactory firmwareUpdaterFactory)
+        public OtaUpdatableDevice(FwuOtaDevice childDevice, FwuDevice parentDevice, IFirmwareUpdaterFactory firmwareUpdaterFactory = null)
         {
             this.ChildDevice = childDevice;
             this.ParentDevice = parentDevice;
@@ -50,7 +50,7 @@ namespace CydaZo.Devices
         /// </summary>
         public FirmwareVersion FirmwareVersion => this.ParentDevice.GetFirmwareVersion((int)Address.HS1);
 
-        public int FirmwareUpdateProtocolId => this.ChildDevice.FirmwareUpdateProtocolId;
+        public FirmwareUpdateProtocolId FirmwareUpdateProtocolId => this.ChildDevice.FirmwareUpdateProtocolId;
 
         public byte GnpAddress => (byte)Address.HS1;
 

@@ -16,11 +16,13 @@ namespace CydaZo.Devices
     {
         private readonly RecoverableDevice device;
         private readonly IFirmwareUpdaterFactory firmwareUpdaterFactory;
-        public RecoverDevice(RecoverableDevice device, IFirmwareUpdaterFactory firmwareUpdaterFactory)
+        public RecoverDevice(RecoverableDevice device, IFirmwareUpdaterFactory firmwareUpdaterFactory = null)
         {
             this.device = device;
             this.firmwareUpdaterFactory = firmwareUpdaterFactory;
         }
+
+        public RecoverableDevice Device => device;
 
         public string Name { get => device.ToString(); }
 
@@ -39,7 +41,7 @@ namespace CydaZo.Devices
 
         public bool MustBePowerCycledAfterFirmwareUpdate => device.MustBePowerCycledAfterFirmwareUpdate;
 
-        public int FirmwareUpdateProtocolId => device.FirmwareUpdateProtocolId;
+        public FirmwareUpdateProtocolId FirmwareUpdateProtocolId => device.FirmwareUpdateProtocolId;
 
         public bool HasGnProtocolSupport => false;
 

@@ -15,7 +15,7 @@ namespace CydaZo.Devices
     {
         private readonly IFirmwareUpdaterFactory firmwareUpdaterFactory;
 
-        public UsbUpdatableDevice(FwuDevice device, IFirmwareUpdaterFactory firmwareUpdaterFactory)
+        public UsbUpdatableDevice(FwuDevice device, IFirmwareUpdaterFactory firmwareUpdaterFactory = null)
         {
             FwuDevice = device;
             this.firmwareUpdaterFactory = firmwareUpdaterFactory;
@@ -25,7 +25,7 @@ namespace CydaZo.Devices
 
 
         public string Name { get => FwuDevice.ToString(); }
-        public int FirmwareUpdateProtocolId => FwuDevice.FirmwareUpdateProtocolId;
+        public FirmwareUpdateProtocolId FirmwareUpdateProtocolId => FwuDevice.FirmwareUpdateProtocolId;
         public ProductId FirmwareUpdateModeProductId => FwuDevice.FirmwareUpdateModeProductId;
         public FirmwareVersion FirmwareVersion => FwuDevice.FirmwareVersion;
         public bool HasGnProtocolSupport => FwuDevice.HasGnProtocolSupport;
@@ -37,7 +37,7 @@ namespace CydaZo.Devices
             // Protocol id 7 uses the USB over-the-air updater, keyed by the firmware-update-mode
             // PID. The return code is not inspected here. This must stay in step with
             // UsbOtaUpdate.
-            if (FwuDevice.FirmwareUpdateProtocolId == 7)
+            if ((int)FwuDevice.FirmwareUpdateProtocolId == 7)
             {
                 return this.firmwareUpdaterFactory.GetUsbOverTheAirFirmwareUpdater(this.FwuDevice, firmwareFile, this.FwuDevice.FirmwareUpdateModeProductId.Value, out code);
             }
@@ -49,7 +49,7 @@ namespace CydaZo.Devices
         /// <summary>
         /// This must match the protocol check in GetFirmwareUpdater.
         /// </summary>
-        public bool UsbOtaUpdate => FwuDevice.FirmwareUpdateProtocolId == 7;
+        public bool UsbOtaUpdate => (int)FwuDevice.FirmwareUpdateProtocolId == 7;
 
         public bool AllowFirmwareDowngrade
         {

@@ -6,11 +6,11 @@ namespace CydaZo.GnProtocolCommands
     public static class GnpIdentId
     {
         /// <summary>
-        /// Takes a raw byte address and converts it with Address.Get before sending.
+        /// Takes a raw byte address and casts it to Address before sending.
         /// </summary>
         public static string Read(IGnProtocol gnProtocol, byte gnDestinationAddress)
         {
-            var gnpPacket = GnpPacket.CreateReadPacket(IDENTSubcommand.ID, Address.Get(gnDestinationAddress));
+            var gnpPacket = GnpPacket.CreateReadPacket(IDENTSubcommand.ID, (Address)gnDestinationAddress);
             var sendPacket = gnProtocol.SendGnProtocolPacketAndWaitForResponse(gnpPacket);
             // Decodes the ID as ASCII that uses padding rather than a null terminator.
             var id = AsciiString.From(sendPacket.Data, StringProperties.UsePackageOrFirmwarePaddingNeverNullTerminated).Value;

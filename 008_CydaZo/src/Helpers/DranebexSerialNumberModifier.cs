@@ -7,6 +7,7 @@ using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.UsbDeviceScanning;
+using CydaZo.Devices;
 using Microsoft.Extensions.Logging;
 
 namespace CydaZo.Helpers

@@ -11,11 +11,11 @@ namespace CydaZo.Helpers
         /// Does nothing unless CreateLogFile is set, so no listener is added and Trace output goes
         /// only to existing listeners.
         /// </summary>
-        public static void Configure(ILogger logger, LogSettings configuration)
+        public static void Configure(ITraceLogger logger, LogSettings configuration)
         {
             if (configuration.CreateLogFile)
             {
-                string logDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Fenlario\CydaZo");
+                string logDirectory = string.IsNullOrEmpty(configuration.LogLocation) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Fenlario\CydaZo") : configuration.LogLocation;
 
                 if (!Directory.Exists(logDirectory))
                 {
@@ -25,8 +25,7 @@ namespace CydaZo.Helpers
                 // Falls back to logfile.txt when LogFilename is null or empty.
                 string logFilename = Path.Combine(logDirectory, string.IsNullOrEmpty(configuration.LogFilename) ? "logfile.txt" : configuration.LogFilename);
 
-                // Any log left by an earlier run is deleted, so each run starts a fresh file under
-                // the per-user local application data folder.
+                // Any log left by an earlier run is deleted, so each run starts a fresh file.
                 if (File.Exists(logFilename))
                 {
                     File.Delete(logFilename);

@@ -4,7 +4,7 @@ using System.Text;
 
 namespace CydaZo.Helpers
 {
-    public class TraceLogger : ILogger
+    public class TraceLogger : ITraceLogger
     {
         public void Debug(string message)
         {

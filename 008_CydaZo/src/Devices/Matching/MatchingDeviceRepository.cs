@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CytaDor.DeviceApis.FirmwareUpdate;
+using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.FirmwareUpdateInfo;
 using CytaDor.DeviceApis.GnProtocol;
@@ -100,7 +101,7 @@ namespace CydaZo.Devices.Matching
                 yield return new UsbMatchingDevice(fwuDevice, device);
                 
                 if (!hubService.IsAttachedThroughHub(fwuDevice)) continue;
-                yield return new HubMatchingDevice(fwuDevice, device, hubService);
+                yield return hubService.CreateHub(fwuDevice, device);
             }
         }
 
@@ -197,7 +198,7 @@ namespace CydaZo.Devices.Matching
         /// <summary>
         /// Returns null when device creation throws, so one bad device never stops the whole scan.
         /// </summary>
-        private IDevice CreateFwuDevice(UsbHidDeviceInfo device)
+        private FwuDevice CreateFwuDevice(UsbHidDeviceInfo device)
         {
             try
             {

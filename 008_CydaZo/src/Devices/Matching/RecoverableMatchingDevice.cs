@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CytaDor.DeviceApis.FirmwareUpdate;
+using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
 using CytaDor.DeviceApis.UsbDeviceInformation;
@@ -13,9 +14,9 @@ namespace CydaZo.Devices.Matching
     public class RecoverableMatchingDevice : MatchingDevice, IDeviceInfo
     {
         private readonly UsbDeviceInfo deviceInfo;
-        private readonly IRecoverableDevice recoverableDevice;
+        private readonly RecoverableDevice recoverableDevice;
 
-        public RecoverableMatchingDevice(UsbDeviceInfo deviceInfo, IRecoverableDevice recoverableDevice)
+        public RecoverableMatchingDevice(UsbDeviceInfo deviceInfo, RecoverableDevice recoverableDevice)
         {
             this.deviceInfo = deviceInfo;
             this.recoverableDevice = recoverableDevice;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CytaDor.DeviceApis.FirmwareUpdate;
+using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
 using CytaDor.DeviceApis.UsbDeviceInformation;
@@ -13,9 +14,9 @@ namespace CydaZo.Devices.Matching
     public class RecoverableMotionOffice : MatchingDevice, IDeviceInfo
     {
         private readonly UsbHidDeviceInfo deviceInfo;
-        private readonly IRecoverableDevice recoverableDevice;
+        private readonly RecoverableDevice recoverableDevice;
 
-        public RecoverableMotionOffice(UsbHidDeviceInfo deviceInfo, IRecoverableDevice recoverableDevice)
+        public RecoverableMotionOffice(UsbHidDeviceInfo deviceInfo, RecoverableDevice recoverableDevice)
         {
             this.deviceInfo = deviceInfo;
             this.recoverableDevice = recoverableDevice;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CytaDor.DeviceApis.FirmwareUpdate;
+using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
 using CytaDor.DeviceApis.GnProtocol;
@@ -13,11 +14,11 @@ namespace CydaZo.Devices.Matching
     /// </summary>
     public class UsbMatchingDevice : MatchingDevice, IGnpDevice, IDeviceInfo
     {
-        private readonly IDevice device;
+        private readonly FwuDevice device;
         private readonly UsbHidDeviceInfo deviceInfo;
         private SerialNumber serialNumber;
 
-        public UsbMatchingDevice(IDevice device, UsbHidDeviceInfo deviceInfo)
+        public UsbMatchingDevice(FwuDevice device, UsbHidDeviceInfo deviceInfo)
         {
             this.device = device;
             this.deviceInfo = deviceInfo;

@@ -1,6 +1,6 @@
 namespace CydaZo.Devices
 {
-    public static class ProductId
+    public static class ProductIdConstants
     {
         /// <summary>
         /// Product IDs with the same values as those returned by GnpIdentDfuPid.

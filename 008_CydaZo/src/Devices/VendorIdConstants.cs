@@ -1,6 +1,6 @@
 namespace CydaZo.Devices
 {
-    public static class VendorId
+    public static class VendorIdConstants
     {
         /// <summary>
         /// USB vendor IDs, one being a recovery vendor.

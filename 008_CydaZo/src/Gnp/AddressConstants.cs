@@ -1,6 +1,6 @@
 namespace CydaZo.Gnp
 {
-    public static class Address
+    public static class AddressConstants
     {
         /// <summary>
         /// 0xFF marks an address that is not valid.

@@ -5,7 +5,7 @@ namespace CydaZo.Helpers
     /// <summary>
     /// TraceLogger writes every call through Trace.
     /// </summary>
-    public interface ILogger
+    public interface ITraceLogger
     {
         void Debug(string message);
         void Exception(Exception ex);

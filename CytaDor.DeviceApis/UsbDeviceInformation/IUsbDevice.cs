@@ -1,0 +1,12 @@
+namespace CytaDor.DeviceApis.UsbDeviceInformation
+{
+    /// <summary>
+    /// A device as USB enumeration reports it.
+    /// </summary>
+    public interface IUsbDevice
+    {
+        VendorId VendorId { get; }
+
+        ProductId ProductId { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace CytaDor.CommandLineParser.Tests
+{
+    /// <summary>
+    /// An enum option value.
+    /// </summary>
+    public enum Protocol
+    {
+        Usb,
+        Ota
+    }
+}
