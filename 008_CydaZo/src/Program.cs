@@ -9,6 +9,9 @@ using CytaDor.CommandLineParser;
 using CytaDor.FirmwareUpdate.DeviceFirmwareUpdateInfo;
 using CytaDor.DeviceApis.FirmwareUpdate.Factories;
 using CytaDor.DeviceApis.UsbDeviceScanning;
+using CytaDor.DeviceApis.UsbDeviceInformation;
+using CytaDor.DeviceApis.PanaCast;
+using Stubs.Devices;
 using CydaZo.DeviceInfo;
 using CydaZo.Matching;
 using NLog.Config;
@@ -170,7 +173,10 @@ namespace CydaZo
             services.AddSingleton<IDeviceMatcher, DeviceMatcher>();
             services.AddSingleton<IDeviceQueryProvider, CommandLineDeviceQueryProvider>();
             services.AddSingleton<ICommandLineQueryDeviceMatcher, CommandLineQueryDeviceMatcher>();
-            //DEVICEAPI
+            services.AddSingleton<IUsbDeviceInfoService, SimulatedUsbDeviceInfoService>();
+            services.AddSingleton<IUsbDeviceScannerFactory, SimulatedUsbDeviceScannerFactory>();
+            services.AddSingleton<IPanaCastApiFactory, SimulatedPanaCastApiFactory>();
+            services.AddSingleton<IFwuDeviceFactory, FwuDeviceFactory>();
             if (commandType != null)
             {
                 services.AddTransient(commandType);

@@ -32,7 +32,12 @@ namespace CytaDor.DeviceApis.UsbDeviceInformation
         /// </summary>
         public static FirmwareVersion Parse(string text)
         {
-            return new FirmwareVersion(Version.Parse(text.Trim()));
+            if (!Version.TryParse(text?.Trim(), out Version version))
+            {
+                throw new FormatException($"'{text}' is not a firmware version.");
+            }
+
+            return new FirmwareVersion(version);
         }
 
         /// <summary>
