@@ -1,6 +1,6 @@
 using System.Collections.Concurrent;
 using System.ComponentModel.Composition;
-using JabraTelephonyApi;
+using TelephonyApi;
 using BroadSoftIntegration_Part;
 using BroadSoftIntegration_Part.BroadsoftSDK;
 

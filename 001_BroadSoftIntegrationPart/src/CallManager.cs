@@ -1,8 +1,7 @@
 using System;
 using System.Threading;
-using JabraTelephonyApi;
+using TelephonyApi;
 using System.Linq;
-using ApplicationConfiguration;
 using System.Runtime.Remoting.Contexts;
 
 namespace BroadSoftIntegration_Part
@@ -1006,7 +1005,8 @@ namespace BroadSoftIntegration_Part
         /// </summary>
         public void FromSoftphoneSignOut()
         {
-            Calls.AllCalls.ForEach(c => FromSoftphoneCallEnded(c.CallId));
+            // A copy is walked, because ending a call removes it from AllCalls.
+            Calls.AllCalls.ToList().ForEach(c => FromSoftphoneCallEnded(c.CallId));
         }
         #endregion
 

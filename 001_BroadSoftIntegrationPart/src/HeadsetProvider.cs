@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JabraTelephonyApi;
+using TelephonyApi;
 
 namespace BroadSoftIntegration_Part
 {

@@ -266,13 +266,14 @@ namespace BroadSoftIntegration_Part
             // busy with a message loop for the life of the integration.
             Task.Factory.StartNew(() =>
             {
-                // Set before any start-up work, so Start does not wait for the connection. A
-                // failed Connect schedules retries instead of faulting the task.
-                softphoneInterfaceStartedEvent.Set();
                 // Focus may have been set before Start, so it is handed to the provider before the
                 // provider starts.
                 headsetProvider.IsInFocus = isInFocus;
                 headsetProvider.Start();
+                // Set after the provider has started, so a device the host adds once Start returns
+                // is not cleared by it, and before Connect, so Start does not wait for the
+                // connection. A failed Connect schedules retries instead of faulting the task.
+                softphoneInterfaceStartedEvent.Set();
                 softphoneAdaptor.Connect();
                 Application.Run();
             }, TaskCreationOptions.LongRunning).ContinueWith(o =>

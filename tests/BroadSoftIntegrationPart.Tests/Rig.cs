@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using SoftphoneIntegrationPartInterface;
+using SoftphoneStandIn;
+using TelephonyApi;
+
+namespace BroadSoftIntegrationPart.Tests
+{
+    /// <summary>
+    /// The part as the host loads it (MEF, Start, DeviceAdded, focus), the softphone stand-in on
+    /// 127.0.0.1:5505 and the simulated headset. Needs the hosts entry for localhost.ucclient.net.
+    /// </summary>
+    internal sealed class Rig : IDisposable
+    {
+        private static readonly IntegrationState Connected = new IntegrationState(true, string.Empty);
+        private readonly CompositionContainer container;
+
+        public Rig(bool softphoneRunning = true)
+        {
+            Display.Ensure();
+            try
+            {
+                Dns.GetHostAddresses("localhost.ucclient.net");
+            }
+            catch (SocketException)
+            {
+                throw new InvalidOperationException("The part's softphone name needs the hosts entry '127.0.0.1 localhost.ucclient.net'.");
+            }
+            Softphone = new SoftphoneServer();
+            if (softphoneRunning) Softphone.Start();
+            container = new CompositionContainer(new DirectoryCatalog(AppDomain.CurrentDomain.BaseDirectory, "BroadSoftIntegration_Part.dll"));
+            Part = container.GetExportedValue<ISoftphoneIntegrationPart>();
+            Part.Start();
+            Part.DeviceAdded(new List<string> { HeadsetConsole.DevicePath });
+            Part.SoftphoneInFocus = Part.Id;
+            Headset = SimulatedHeadset.Current;
+            Assert(() => Headset.HasButtonListeners, "headset handlers");
+            if (softphoneRunning) WaitConnected(5000);
+        }
+
+        public SoftphoneServer Softphone { get; }
+        public ISoftphoneIntegrationPart Part { get; }
+        public SimulatedHeadset Headset { get; set; }
+
+        public bool IsConnected => Connected.Equals(Part.CurrentIntegrationState);
+
+        public void WaitConnected(int ms)
+        {
+            Assert(() => IsConnected && Softphone.Commands.Contains("SubscribeEvents&events=Calls"), "connected", ms);
+        }
+
+        /// <summary>An incoming call rings the headset.</summary>
+        public SoftphoneCall Ring(string address)
+        {
+            var call = Softphone.IncomingCall(address);
+            Assert(() => Headset.IsRinging, "ringing");
+            return call;
+        }
+
+        /// <summary>An incoming call answered from the headset.</summary>
+        public SoftphoneCall InCall(string address)
+        {
+            var call = Ring(address);
+            Headset.Press(ButtonId.hookSwitch, true);
+            Assert(() => call.State == "open" && Headset.IsOffHook && !Headset.IsRinging, "call answered");
+            return call;
+        }
+
+        /// <summary>The headset is back at rest: no call shown, lock released.</summary>
+        public void AssertIdle()
+        {
+            Assert(() => !Headset.IsOffHook && !Headset.IsRinging && !Headset.IsOnHold && !Headset.IsLocked && !Softphone.Calls.Any(), "idle");
+        }
+
+        public static void Assert(Func<bool> condition, string what, int ms = 5000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > ms) throw new TimeoutException("waited for " + what);
+                Thread.Sleep(20);
+            }
+        }
+
+        public void Dispose()
+        {
+            Part.Stop();
+            container.Dispose();
+            Softphone.Stop();
+        }
+
+        /// <summary>
+        /// The part runs a Windows Forms message loop, which under Mono needs an X display: without
+        /// DISPLAY an Xvfb is started for the test run.
+        /// </summary>
+        private static class Display
+        {
+            private static Process xvfb;
+
+            public static void Ensure()
+            {
+                if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY"))) return;
+                for (var n = 90; n < 110 && xvfb == null; n++)
+                {
+                    if (File.Exists("/tmp/.X11-unix/X" + n) || File.Exists($"/tmp/.X{n}-lock")) continue;
+                    xvfb = Process.Start(new ProcessStartInfo("Xvfb", $":{n} -nolisten tcp -terminate") { UseShellExecute = false });
+                    Assert(() => File.Exists("/tmp/.X11-unix/X" + n), "Xvfb");
+                    Environment.SetEnvironmentVariable("DISPLAY", ":" + n);
+                    AppDomain.CurrentDomain.ProcessExit += (s, e) => xvfb.Kill();
+                }
+            }
+        }
+    }
+}
