@@ -3,6 +3,7 @@ using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
 using CytaDor.DeviceApis.GnProtocol;
 using CytaDor.DeviceApis.UsbDeviceInformation;
+using CydaZo.GnProtocolCommands;
 
 namespace CydaZo.Devices.Matching
 {
@@ -34,7 +35,7 @@ namespace CydaZo.Devices.Matching
         public override SerialNumber SerialNumber => serialNumber ??= dongle.GetSerialNumber((int)Address.HS1);
         public override string Name => child.Name;
         public override VendorId VendorId => VendorId.Fenlario;
-        public override ProductId ProductId => ReadProductId();
+        public override ProductId ProductId => new ProductId(GnpIdentPid.Read(dongle.GnProtocolHandler, Address.HS1));
         public override DeviceInstanceId DeviceInstanceId => dongle.DeviceInstanceId;
         public override ProductId DfuProductId => child.FirmwareUpdateModeProductId;
         public override FirmwareVersion FirmwareVersion => dongle.GetFirmwareVersion((int)Address.HS1);
@@ -49,15 +50,6 @@ namespace CydaZo.Devices.Matching
         internal override IUpdateableDevice GetUpdatableDevice()
         {
             return new OtaUpdatableDevice(child, dongle);
-        }
-
-        /// <summary>
-        /// The IDENT PID answer is a little-endian 16-bit value.
-        /// </summary>
-        private ProductId ReadProductId()
-        {
-            var data = dongle.SendGnpReadPacket(Address.HS1, IDENTSubcommand.PID);
-            return new ProductId(data[0] + (data[1] * 256));
         }
     }
 }

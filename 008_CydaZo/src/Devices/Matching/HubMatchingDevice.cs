@@ -5,6 +5,7 @@ using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
 using CytaDor.DeviceApis.FirmwareUpdate.Factories;
 using CytaDor.DeviceApis.GnProtocol;
 using CytaDor.DeviceApis.UsbDeviceInformation;
+using CydaZo.GnProtocolCommands;
 using CydaZo.Gnp;
 
 namespace CydaZo.Devices.Matching
@@ -33,7 +34,7 @@ namespace CydaZo.Devices.Matching
         public override SerialNumber SerialNumber => serialNumber ??= fwuDevice.GetSerialNumber((int)Address.DESK_HUB);
         public override string Name => fwuDevice.GetGnpName(Address.DESK_HUB);
         public override VendorId VendorId => deviceInfo.VendorId;
-        public override ProductId ProductId => ReadProductId();
+        public override ProductId ProductId => new ProductId(GnpIdentPid.Read(fwuDevice.GnProtocolHandler, Address.DESK_HUB));
         public override DeviceInstanceId DeviceInstanceId => deviceInfo.DeviceInstanceId;
         public override ProductId DfuProductId => new ProductId(fwuDevice.GetDfuPid(Address.DESK_HUB));
         public override FirmwareVersion FirmwareVersion => fwuDevice.GetFirmwareVersion((int)Address.DESK_HUB);
@@ -48,15 +49,6 @@ namespace CydaZo.Devices.Matching
         internal override IUpdateableDevice GetUpdatableDevice()
         {
             return new RecoverDevice(hubService.SetHubInDfuMode(fwuDevice), firmwareUpdaterFactory);
-        }
-
-        /// <summary>
-        /// The IDENT PID answer is a little-endian 16-bit value.
-        /// </summary>
-        private ProductId ReadProductId()
-        {
-            var data = fwuDevice.SendGnpReadPacket(Address.DESK_HUB, IDENTSubcommand.PID);
-            return new ProductId(data[0] + (data[1] * 256));
         }
     }
 }
