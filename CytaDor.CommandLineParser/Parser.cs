@@ -14,11 +14,6 @@ namespace CytaDor.CommandLineParser
     /// </summary>
     public class Parser
     {
-        public TSettings Parse<TSettings>(string[] args) where TSettings : new()
-        {
-            return (TSettings)Parse(typeof(TSettings), args);
-        }
-
         /// <summary>
         /// Creates the settings object and every parameter group in it, then sets the options given
         /// in args. Throws MissingArgumentException or InvalidArgumentException.
@@ -210,13 +205,6 @@ namespace CytaDor.CommandLineParser
                 if (int.TryParse(digits, option.NumberStyle, CultureInfo.InvariantCulture, out int number))
                 {
                     return number;
-                }
-            }
-            else if (type.IsEnum)
-            {
-                if (Enum.TryParse(type, value, true, out object enumValue))
-                {
-                    return enumValue;
                 }
             }
             else

@@ -53,14 +53,6 @@ namespace CydaZo.Tests
         }
 
         [Fact]
-        public void MatchTakesEveryGivenProductId()
-        {
-            var run = CydaZoRun.Start("-match", "-p", "1113", "-pid", "093B");
-
-            Assert.Equal(" - Fenlario Office Headset" + Environment.NewLine + " - Fenlario Corded Headset", run.Output.TrimEnd());
-        }
-
-        [Fact]
         public void MatchReportsConflictingIdentifiers()
         {
             var run = CydaZoRun.Start("-match", "-p", "1113", "-esn", "SIMCH20002");

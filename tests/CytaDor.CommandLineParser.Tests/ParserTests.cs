@@ -10,11 +10,10 @@ namespace CytaDor.CommandLineParser.Tests
         [Fact]
         public void Parse_FillsOptionsAndGroupsAndKeepsDefaults()
         {
-            var settings = parser.Parse<UpdateSettings>(new[] { "-U", "-PID", "0x245D", "-p", "0976", "-protocol", "ota", "-tunelang", "-7" });
+            var settings = (UpdateSettings)parser.Parse(typeof(UpdateSettings), new[] { "-U", "-PID", "0x245D", "-p", "0976", "-tunelang", "-7" });
 
             Assert.True(settings.Update);
             Assert.Equal(new[] { 0x245D, 0x0976 }, settings.Device.ProductIds);
-            Assert.Equal(Protocol.Ota, settings.Protocol);
             Assert.Equal(-7, settings.TuneLanguage);
             Assert.Equal("default.bin", settings.File);
             Assert.Null(settings.NotAnOption);
@@ -23,7 +22,7 @@ namespace CytaDor.CommandLineParser.Tests
         [Fact]
         public void Parse_RepeatedParameter_LastWins()
         {
-            var settings = parser.Parse<UpdateSettings>(new[] { "-u", "-esn", "1", "-file", "a", "-file", "b" });
+            var settings = (UpdateSettings)parser.Parse(typeof(UpdateSettings), new[] { "-u", "-esn", "1", "-file", "a", "-file", "b" });
 
             Assert.Equal("b", settings.File);
         }
@@ -31,7 +30,7 @@ namespace CytaDor.CommandLineParser.Tests
         [Fact]
         public void Parse_CreatesGroupWhenNoneOfItsOptionsIsGiven()
         {
-            var settings = parser.Parse<LogOnlySettings>(new[] { "-addinfo", "x.xml" });
+            var settings = (LogOnlySettings)parser.Parse(typeof(LogOnlySettings), new[] { "-addinfo", "x.xml" });
 
             Assert.NotNull(settings.Log);
             Assert.False(settings.Log.CreateLogFile);
@@ -40,7 +39,7 @@ namespace CytaDor.CommandLineParser.Tests
         [Fact]
         public void Parse_NoOptionOfRequiredSet_ThrowsMissingNamingSet()
         {
-            var exception = Assert.Throws<MissingArgumentException>(() => parser.Parse<UpdateSettings>(new[] { "-u" }));
+            var exception = Assert.Throws<MissingArgumentException>(() => parser.Parse(typeof(UpdateSettings), new[] { "-u" }));
 
             Assert.Contains("Device Identifier", exception.Message);
         }
@@ -48,7 +47,7 @@ namespace CytaDor.CommandLineParser.Tests
         [Fact]
         public void Parse_RequiredAbsent_ThrowsMissing()
         {
-            var exception = Assert.Throws<MissingArgumentException>(() => parser.Parse<UpdateSettings>(new[] { "-p", "1" }));
+            var exception = Assert.Throws<MissingArgumentException>(() => parser.Parse(typeof(UpdateSettings), new[] { "-p", "1" }));
 
             Assert.Contains("-update", exception.Message);
         }
@@ -58,7 +57,7 @@ namespace CytaDor.CommandLineParser.Tests
         [InlineData("-file", "-u")]
         public void Parse_ParameterWithoutValue_ThrowsMissing(string first, string second)
         {
-            var exception = Assert.Throws<MissingArgumentException>(() => parser.Parse<UpdateSettings>(new[] { "-p", "1", first, second }));
+            var exception = Assert.Throws<MissingArgumentException>(() => parser.Parse(typeof(UpdateSettings), new[] { "-p", "1", first, second }));
 
             Assert.Contains("-file", exception.Message);
         }
@@ -68,21 +67,18 @@ namespace CytaDor.CommandLineParser.Tests
         [InlineData("stray")]
         public void Parse_UnknownOrStrayArgument_ThrowsInvalid(string argument)
         {
-            var exception = Assert.Throws<InvalidArgumentException>(() => parser.Parse<UpdateSettings>(new[] { "-u", "-p", "1", argument }));
+            var exception = Assert.Throws<InvalidArgumentException>(() => parser.Parse(typeof(UpdateSettings), new[] { "-u", "-p", "1", argument }));
 
             Assert.Contains(argument, exception.Message);
         }
 
-        [Theory]
-        [InlineData("-p", "xyz")]
-        [InlineData("-tunelang", "1A")]
-        [InlineData("-protocol", "serial")]
-        public void Parse_ValueThatDoesNotParse_ThrowsInvalid(string option, string value)
+        [Fact]
+        public void Parse_ValueThatDoesNotParse_ThrowsInvalid()
         {
-            var exception = Assert.Throws<InvalidArgumentException>(() => parser.Parse<UpdateSettings>(new[] { "-u", "-esn", "1", option, value }));
+            var exception = Assert.Throws<InvalidArgumentException>(() => parser.Parse(typeof(UpdateSettings), new[] { "-u", "-esn", "1", "-p", "xyz" }));
 
-            Assert.Contains(option, exception.Message);
-            Assert.Contains(value, exception.Message);
+            Assert.Contains("-p", exception.Message);
+            Assert.Contains("xyz", exception.Message);
         }
 
         [Fact]

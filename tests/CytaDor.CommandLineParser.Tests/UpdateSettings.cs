@@ -17,9 +17,6 @@ namespace CytaDor.CommandLineParser.Tests
         [Parameter("tunelang")]
         public int TuneLanguage { get; set; }
 
-        [Parameter("protocol")]
-        public Protocol Protocol { get; set; }
-
         [ParameterGroup(Description = "Device")]
         public DeviceSettings Device { get; set; }
 

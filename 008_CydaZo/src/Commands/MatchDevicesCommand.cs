@@ -7,7 +7,6 @@ using CytaDor.CommandLineParser;
 using CytaDor.CommandLineParser.ParameterAttributes;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.FirmwareUpdateInfo;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.Matching;
-using CytaDor.DeviceApis.FirmwareUpdate.Facade.Validation;
 using CydaZo.Configuration;
 using CydaZo.Devices.Matching;
 using CydaZo.Helpers;

@@ -11,7 +11,7 @@ namespace CydaZo.Configuration
     public class AppSettings : IFirmwareUpdateInfoSettings
     {
 
-        public static string UserDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Fenlario\\CydaZo");
+        public static string UserDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Fenlario\\CydaZo");
 
         /// <summary>
         /// Fixed when the object is built, from the static UserDataPath value at that time.

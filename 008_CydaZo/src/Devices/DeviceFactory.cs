@@ -4,7 +4,6 @@ using CytaDor.DeviceApis.FirmwareUpdate.Factories;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.UsbDeviceScanning;
 using CytaDor.DeviceApis.UsbHidDevices;
-using static CytaDor.DeviceApis.UsbDeviceInformation.VidPidPair;
 
 namespace CydaZo.Devices
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
 using CytaDor.DeviceApis.FirmwareUpdate;
-using CytaDor.DeviceApis.FirmwareUpdate.Facade;
-using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
 using CytaDor.DeviceApis.FirmwareUpdate.Factories;
 
 namespace CydaZo.Devices

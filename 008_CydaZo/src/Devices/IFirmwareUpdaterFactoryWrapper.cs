@@ -1,5 +1,4 @@
 using CytaDor.DeviceApis.FirmwareUpdate;
-using CytaDor.DeviceApis.FirmwareUpdate.Facade;
 
 namespace CydaZo.Devices
 {

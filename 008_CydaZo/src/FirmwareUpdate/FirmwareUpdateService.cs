@@ -2,7 +2,6 @@ using System;
 using CydaZo.Devices;
 using CydaZo.Devices.Matching;
 using CydaZo.Matching;
-using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
 
 namespace CydaZo.FirmwareUpdate
 {

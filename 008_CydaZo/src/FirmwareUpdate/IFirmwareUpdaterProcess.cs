@@ -1,5 +1,4 @@
 using CydaZo.Devices;
-using CytaDor.DeviceApis.FirmwareUpdate.Facade;
 
 namespace CydaZo.FirmwareUpdate
 {

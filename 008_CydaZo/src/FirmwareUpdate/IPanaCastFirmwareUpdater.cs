@@ -1,5 +1,4 @@
 using CydaZo.Devices;
-using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
 
 namespace CydaZo.FirmwareUpdate
 {

@@ -15,7 +15,7 @@ namespace CydaZo.Helpers
         {
             if (configuration.CreateLogFile)
             {
-                string logDirectory = string.IsNullOrEmpty(configuration.LogLocation) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Fenlario\CydaZo") : configuration.LogLocation;
+                string logDirectory = string.IsNullOrEmpty(configuration.LogLocation) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), @"Fenlario\CydaZo") : configuration.LogLocation;
 
                 if (!Directory.Exists(logDirectory))
                 {

@@ -87,31 +87,13 @@ namespace SoftphoneStandIn
         /// <summary>Someone calls the user: a new incoming call rings in the softphone.</summary>
         public SoftphoneCall IncomingCall(string address)
         {
-            SoftphoneCall call;
-            lock (sync)
-            {
-                call = new SoftphoneCall { ContactId = nextContactId++, Direction = "incoming", Address = address, State = "ringing" };
-                calls.Add(call);
-            }
-            Print($"incoming {call}");
-            SendCallEvent("NewCall", new JObject { ["contact_id"] = call.ContactId, ["direction"] = call.Direction, ["address"] = call.Address, ["type"] = "sip" });
-            SendCallState(call);
-            return call;
+            return StartCall("incoming", address, "ringing");
         }
 
         /// <summary>The user starts a call in the softphone's own window.</summary>
         public SoftphoneCall OutgoingCall(string address)
         {
-            SoftphoneCall call;
-            lock (sync)
-            {
-                call = new SoftphoneCall { ContactId = nextContactId++, Direction = "outgoing", Address = address, State = "open" };
-                calls.Add(call);
-            }
-            Print($"outgoing {call}");
-            SendCallEvent("NewCall", new JObject { ["contact_id"] = call.ContactId, ["direction"] = call.Direction, ["address"] = call.Address, ["type"] = "sip" });
-            SendCallState(call);
-            return call;
+            return StartCall("outgoing", address, "open");
         }
 
         /// <summary>The far end of the current call hangs up.</summary>
@@ -275,6 +257,20 @@ namespace SoftphoneStandIn
                 default:
                     return "unknown command";
             }
+        }
+
+        private SoftphoneCall StartCall(string direction, string address, string state)
+        {
+            SoftphoneCall call;
+            lock (sync)
+            {
+                call = new SoftphoneCall { ContactId = nextContactId++, Direction = direction, Address = address, State = state };
+                calls.Add(call);
+            }
+            Print($"{direction} {call}");
+            SendCallEvent("NewCall", new JObject { ["contact_id"] = call.ContactId, ["direction"] = call.Direction, ["address"] = call.Address, ["type"] = "sip" });
+            SendCallState(call);
+            return call;
         }
 
         /// <summary>The call a hang-up applies to: an open call, else a ringing one, else a held one.</summary>

@@ -65,10 +65,10 @@ namespace CydaZo.Devices.Matching
 
         private static IEnumerable<Matcher> CreateMatchers(DeviceQuery query)
         {
-            if (!string.IsNullOrEmpty(query.DeviceInstanceId)) yield return new DeviceInstanceIdMatcher(query.DeviceInstanceId);
-            if (query.ProductIds?.Count > 0) yield return new ProductIdMatcher(query.ProductIds);
-            if (query.DfuProductIds?.Count > 0) yield return new DfuProductIdMatcher(query.DfuProductIds);
-            if (!string.IsNullOrEmpty(query.SerialNumber)) yield return new SerialNumberMatcher(query.SerialNumber);
+            if (!string.IsNullOrEmpty(query.DeviceInstanceId)) yield return new IdentifierMatcher(query.DeviceInstanceId, d => d.DeviceInstanceId?.ToString());
+            if (query.ProductIds?.Count > 0) yield return new ProductIdMatcher(query.ProductIds, d => d.ProductId);
+            if (query.DfuProductIds?.Count > 0) yield return new ProductIdMatcher(query.DfuProductIds, d => d.DfuProductId);
+            if (!string.IsNullOrEmpty(query.SerialNumber)) yield return new IdentifierMatcher(query.SerialNumber, d => d.SerialNumber?.Value);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace CydaZo.Devices.Matching
     /// </summary>
     public static class DongleContainer
     {
-        private static readonly HashSet<int> dongleProductIds = new HashSet<int> { 0x245D, 0x2466 };
+        private static readonly HashSet<int> dongleProductIds = new HashSet<int> { 0x245D };
 
         public static bool IsDongle(UsbHidDeviceInfo device)
         {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
-using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.FirmwareUpdateInfo;
 using CytaDor.DeviceApis.GnProtocol;
 using CytaDor.DeviceApis.PanaCast;

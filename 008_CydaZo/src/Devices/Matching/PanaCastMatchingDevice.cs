@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CytaDor.DeviceApis.FirmwareUpdate;
-using CytaDor.DeviceApis.FirmwareUpdate.Facade;
 using CytaDor.DeviceApis.PanaCast;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 

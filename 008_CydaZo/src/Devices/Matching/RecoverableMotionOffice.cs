@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
-using CytaDor.DeviceApis.FirmwareUpdate.Facade;
-using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 
 namespace CydaZo.Devices.Matching

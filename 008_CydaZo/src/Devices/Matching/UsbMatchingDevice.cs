@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
-using CytaDor.DeviceApis.FirmwareUpdate.Facade;
-using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
 using CytaDor.DeviceApis.GnProtocol;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 

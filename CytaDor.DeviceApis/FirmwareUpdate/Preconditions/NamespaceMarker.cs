@@ -1,9 +1,0 @@
-namespace CytaDor.DeviceApis.FirmwareUpdate.Preconditions
-{
-    /// <summary>
-    /// CydaZo imports this namespace but uses no type from it; this type makes the namespace exist.
-    /// </summary>
-    internal static class NamespaceMarker
-    {
-    }
-}
