@@ -28,6 +28,7 @@ using CydaZo.Devices.Matching;
 using CydaZo.Devices;
 using CydaZo.Commands;
 using CydaZo.Configuration;
+using CydaZo.PanaCast;
 
 namespace CydaZo
 {
@@ -177,6 +178,11 @@ namespace CydaZo
             services.AddSingleton<IUsbDeviceScannerFactory, SimulatedUsbDeviceScannerFactory>();
             services.AddSingleton<IPanaCastApiFactory, SimulatedPanaCastApiFactory>();
             services.AddSingleton<IFwuDeviceFactory, FwuDeviceFactory>();
+            services.AddTransient<IPanaCastRebootChecker>(provider => new PanaCastRebootChecker(provider.GetRequiredService<IPanaCastApiFactory>(), TimeSpan.FromSeconds(1), TimeSpan.FromMinutes(2)));
+            services.AddTransient<IPanaCastFwUpdater, PanaCastFwUpdater>();
+            services.AddTransient<IPanaCastFirmwareUpdater, PanaCastFirmwareUpdater>();
+            services.AddSingleton(provider => new FirmwareUpdateService(provider.GetRequiredService<IPanaCastFirmwareUpdater>,
+                provider.GetRequiredService<IFirmwareUpdaterProcess>, provider.GetRequiredService<ICommandLineQueryDeviceMatcher>()));
             if (commandType != null)
             {
                 services.AddTransient(commandType);

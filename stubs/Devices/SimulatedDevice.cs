@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.Json.Serialization;
 using CytaDor.DeviceApis.GnProtocol;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 
@@ -37,6 +38,11 @@ namespace Stubs.Devices
         public bool Streaming { get; set; }
 
         /// <summary>
+        /// For a camera: until when (UTC) it reboots after taking a firmware image.
+        /// </summary>
+        public DateTime? RebootingUntil { get; set; }
+
+        /// <summary>
         /// The HID top level collections in normal mode; none makes a plain USB device.
         /// </summary>
         public List<SimulatedCollection> Collections { get; set; }
@@ -46,10 +52,13 @@ namespace Stubs.Devices
         /// </summary>
         public Dictionary<string, SimulatedGnpNode> Gnp { get; set; }
 
+        [JsonIgnore]
         public bool IsInDfuMode => string.Equals(Mode, "dfu", StringComparison.OrdinalIgnoreCase);
 
+        [JsonIgnore]
         public bool IsHid => !IsInDfuMode && Collections?.Count > 0;
 
+        [JsonIgnore]
         public UsbDeviceInstanceId InstanceId => new UsbDeviceInstanceId(
             new VendorId(ParseId(VendorId)),
             new ProductId(ParseId(IsInDfuMode ? DfuProductId : ProductId)),

@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace CydaZo.Tests
+{
+    public class PanaCastUpdateTests : IDisposable
+    {
+        private const string DevicesVariable = "CYDAZO_SIMULATED_DEVICES";
+
+        private readonly string folder = Directory.CreateTempSubdirectory("cydazo-panacast-").FullName;
+
+        public PanaCastUpdateTests()
+        {
+            File.Copy(CydaZoRun.DataFile("cameras.json"), Path.Combine(folder, "devices.json"));
+            File.WriteAllText(Path.Combine(folder, "4.2.0.img"), "4.2.0\n");
+            File.WriteAllText(Path.Combine(folder, "blank.img"), "no version here\n");
+            Environment.SetEnvironmentVariable(DevicesVariable, Path.Combine(folder, "devices.json"));
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable(DevicesVariable, null);
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void UpdateGivesTheCameraTheImagesVersion()
+        {
+            var run = CydaZoRun.Start("-f", Path.Combine(folder, "4.2.0.img"), "-p", "0010");
+
+            Assert.Equal(0, run.ExitCode);
+            Assert.Equal("0%  starting..|100%  updating..|100%  complete", run.Output.Trim().ReplaceLineEndings("|"));
+            Assert.Matches(@"USB\\VID_2B93&PID_0010\\SIMPC00001\s+4.2.0", CydaZoRun.Start("-attached").Output);
+        }
+
+        [Theory]
+        [InlineData("SIMPC00002", "4.2.0.img", 40)]
+        [InlineData("SIMPC00001", "missing.img", 4)]
+        [InlineData("SIMPC00001", "blank.img", 18)]
+        public void RefusedUpdateLeavesTheVersion(string serialNumber, string image, int exitCode)
+        {
+            var run = CydaZoRun.Start("-f", Path.Combine(folder, image), "-esn", serialNumber);
+
+            Assert.Equal(exitCode, run.ExitCode);
+            Assert.Contains("Error: ", run.Output);
+            Assert.Matches(serialNumber + @"\s+4.1.0", CydaZoRun.Start("-attached").Output);
+        }
+    }
+}
