@@ -2,9 +2,11 @@ using System;
 using System.Linq;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Collections.Generic;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 
-namespace FirmwareUpdateApi
+namespace CytaDor.DeviceApis.FirmwareUpdate
 {
     /// <summary>
     /// Drives an over-the-air update of a headset via the dongle as a state machine. Device events
@@ -119,6 +121,8 @@ namespace FirmwareUpdateApi
 
         public System.Version FirmwareFileVersion { get; private set; }
 
+        FirmwareVersion IFirmwareUpdater.FirmwareFileVersion => FirmwareVersion.From(FirmwareFileVersion);
+
         public System.Version DeviceFirmwareVersion { get; private set; }
 
         public int LanguagePackRegion { get; set; }
@@ -205,7 +209,7 @@ namespace FirmwareUpdateApi
             this.dongleDevice = dongleDevice ?? throw new ArgumentNullException(nameof(dongleDevice));
             this.firmwareFile = firmwareFile ?? throw new ArgumentNullException(nameof(firmwareFile));
             this.otaDevice = otaDevice;
-            this.fwUpdateModePid = otaDevice.FirmwareUpdateModeProductId;
+            this.fwUpdateModePid = otaDevice.FirmwareUpdateModeProductId.Value;
             this.otaTargetGnpAddress = otaDevice.TargetGnpAddress;
 
             stateTransitionHandlerLock = new object();
@@ -356,6 +360,11 @@ namespace FirmwareUpdateApi
             Cleanup();
         }
 
+        /// <summary>
+        /// The transfer goes in 52-byte chunks over the air, so a large image takes long.
+        /// </summary>
+        public TimeSpan GetMaxUpdateTimeout() => TimeSpan.FromMinutes(30);
+
         #endregion
 
         #region Private Methods
@@ -382,7 +391,7 @@ namespace FirmwareUpdateApi
             try
             {
                 // Read firmware version  
-                DeviceFirmwareVersion = dongleDevice.GetFirmwareVersion(otaTargetGnpAddress);
+                DeviceFirmwareVersion = dongleDevice.GetFirmwareVersion(otaTargetGnpAddress).Version;
             }
             catch (Exception)
             {
@@ -460,10 +469,10 @@ namespace FirmwareUpdateApi
 
         private void EnterStateAsync(UpdateState newState)
         {
-            // Uses the delegate's BeginInvoke, so the new state runs on a thread-pool thread after
+            // Runs the delegate on a thread-pool task, so the new state runs there after
             // the current handler releases the lock. This lets the TRANSFERRING_DFU_FILE state
             // re-enter itself once per preload window without deepening the stack.
-            stateTransitionHandler.BeginInvoke(newState, null, null);
+            Task.Run(() => stateTransitionHandler(newState));
         }
 
         private void EnterState(UpdateState newState)

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace FirmwareUpdateApi
+namespace CytaDor.DeviceApis.FirmwareUpdate
 {
     public interface IOtaWorkQueue
     {

@@ -1,14 +1,28 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using CytaDor.DeviceApis.UsbDeviceScanning;
+using Microsoft.Extensions.Logging;
 
-namespace FirmwareUpdateApi
+namespace CytaDor.DeviceApis.FirmwareUpdate.Factories
 {
 	/// <summary>
 	/// Use this class to create firmware updater instances.
 	/// </summary>
-	public static class FirmwareUpdaterFactory
+	public class FirmwareUpdaterFactory : IFirmwareUpdaterFactory
 	{
+		private readonly ILogger logger;
+		private readonly IUsbDeviceScannerFactory scannerFactory;
+
+		/// <summary>
+		/// The logger and the scanner factory go to the updaters that open the device themselves.
+		/// </summary>
+		public FirmwareUpdaterFactory(ILogger logger, IUsbDeviceScannerFactory scannerFactory)
+		{
+			this.logger = logger;
+			this.scannerFactory = scannerFactory;
+		}
+
 		const int GNP_IDENT_CMD = 0x02;
 
 		const int GNP_IDENT_GET_DFU_PID = 0x13;
@@ -21,7 +35,11 @@ namespace FirmwareUpdateApi
             TargetDeviceNotConnected,
             TargetDeviceDoesNotSupportOtaFwu,
             TargetDeviceDoesNotMatchProductId,
-            UnexpectedException
+            UnexpectedException,
+            NO_ERROR = Success,
+            PIDMISMATCH = TargetDeviceDoesNotMatchProductId,
+            OTA_FWU_NOT_SUPPORTED = TargetDeviceDoesNotSupportOtaFwu,
+            DEVICE_NOT_FOUND_IN_RECORD = TargetDeviceNotConnected
         }
 		/// <summary>
 		/// Returns a firmware updater instance for the specified device.
@@ -29,7 +47,15 @@ namespace FirmwareUpdateApi
 		/// <param name="targetDevice">The device that is to be updated.</param>
 		/// <param name="firmwareFilename">The firmware file that will be loaded into the target device.</param>
 		/// <returns>Firmware updater instance</returns>
-		public static IFirmwareUpdater GetFirmwareUpdater(IDevice targetDevice, string firmwareFilename)
+		public IFirmwareUpdater GetFirmwareUpdater(IDevice targetDevice, string firmwareFilename)
+		{
+			return GetFirmwareUpdater(targetDevice, firmwareFilename, targetDevice.FirmwareUpdateProtocolId);
+		}
+
+		/// <summary>
+		/// Returns a firmware updater instance for the specified device, by the given protocol.
+		/// </summary>
+		public IFirmwareUpdater GetFirmwareUpdater(IDevice targetDevice, string firmwareFilename, FirmwareUpdateProtocolId protocolId)
 		{
 			IFirmwareUpdater firmwareUpdater = null;
 
@@ -43,7 +69,7 @@ namespace FirmwareUpdateApi
 			{
 				// For protocol 0x04, building the updater also reads its precondition, so the
 				// device is queried before the factory returns.
-				switch (targetDevice.FirmwareUpdateProtocolId)
+				switch ((int)protocolId)
 				{
 					case 0x01:
 						firmwareUpdater = new DranebexFirmwareUpdater(targetDevice, firmwareFilename);
@@ -108,7 +134,7 @@ namespace FirmwareUpdateApi
 						firmwareUpdater = new CphAdvanceFirmwareUpdater(targetDevice, firmwareFilename);
 						break;
 				    case 0x0A:
-				        firmwareUpdater = new QualcommHidFirmwareUpdater(targetDevice, firmwareFilename);
+				        firmwareUpdater = new QualcommHidFirmwareUpdater(targetDevice, firmwareFilename, logger, scannerFactory);
 				        break;
                     case 0x0B:
                         firmwareUpdater = new MxUvcFirmwareUpdater(targetDevice, firmwareFilename);
@@ -134,7 +160,28 @@ namespace FirmwareUpdateApi
         /// id, which must equal targetProductId. Null arguments throw instead of setting rc, and rc
         /// is Success only when an updater is returned.
         /// </summary>
-        public static IFirmwareUpdater GetOverTheAirFirmwareUpdater(
+        public IFirmwareUpdater GetOverTheAirFirmwareUpdater(
+            IDevice usbToWirelessAdapterDevice,
+            string firmwareFilename, IOtaDevice targetDevice, out ReturnCode rc)
+        {
+            return GetOverTheAirFirmwareUpdater(usbToWirelessAdapterDevice, firmwareFilename, targetDevice.FirmwareUpdateModeProductId.Value, targetDevice, out rc);
+        }
+
+        /// <summary>
+        /// Over the air only the Dranebex OTA protocol (0x07) is known; null when the target
+        /// cannot be updated over the air.
+        /// </summary>
+        public IFirmwareUpdater GetOverTheAirFirmwareUpdater(
+            IDevice usbToWirelessAdapterDevice,
+            string firmwareFilename, IOtaDevice targetDevice, FirmwareUpdateProtocolId protocolId)
+        {
+            if (protocolId != FirmwareUpdateProtocolId.DranebexUsbOta)
+                throw new NotImplementedException();
+
+            return GetOverTheAirFirmwareUpdater(usbToWirelessAdapterDevice, firmwareFilename, targetDevice, out _);
+        }
+
+        public IFirmwareUpdater GetOverTheAirFirmwareUpdater(
             IDevice usbToWirelessAdapterDevice,
             string firmwareFilename, int targetProductId,
             IOtaDevice targetDevice, out ReturnCode rc)
@@ -223,7 +270,7 @@ namespace FirmwareUpdateApi
         /// Does the same checks as the adapter variant, but sends both queries straight to the
         /// device's own primary GNP address.
         /// </summary>
-        public static IFirmwareUpdater GetUsbOverTheAirFirmwareUpdater(
+        public IFirmwareUpdater GetUsbOverTheAirFirmwareUpdater(
             IDevice device,
             string firmwareFilename, int targetProductId, out ReturnCode rc)
         {
@@ -238,7 +285,7 @@ namespace FirmwareUpdateApi
             try
             {
                 var data = device.SendGnpReadPacket(
-                device.PrimaryGnpAddress,    // To this usb device                    
+                (int)device.PrimaryGnpAddress,    // To this usb device
                 GNP_IDENT_CMD,               // GNP Generic Identifier
                 new byte[] { GNP_IDENT_FWU_PROTOCOL }); // Identifier to send to the device
 
@@ -277,7 +324,7 @@ namespace FirmwareUpdateApi
             {
                 // Check the target device PID
                 var data = device.SendGnpReadPacket(
-                        device.PrimaryGnpAddress,    // To this usb device
+                        (int)device.PrimaryGnpAddress,    // To this usb device
                         GNP_IDENT_CMD,               // GNP Generic Identifier
                         new byte[] { GNP_IDENT_GET_DFU_PID }); // Identifier to send to the device
 
@@ -308,7 +355,7 @@ namespace FirmwareUpdateApi
         /// The target itself is not queried here; only the adapter's update-mode product id is
         /// checked.
         /// </summary>
-        public static IFirmwareUpdater GetBluetoothLeOverTheAirFirmwareUpdater(
+        public IFirmwareUpdater GetBluetoothLeOverTheAirFirmwareUpdater(
             IDevice usbToWirelessAdapterDevice,
             string firmwareFilename, byte[] btAddress, int connectionFlags,
             out ReturnCode rc)
@@ -324,7 +371,7 @@ namespace FirmwareUpdateApi
             // We don't know if the target supports FWU via BLE, but here
             // we make sure that we are connected to a USB device that is
             // powered by DRANEBEX192x.  If not, we can't use BLE updating
-            if (usbToWirelessAdapterDevice.FirmwareUpdateModeProductId != 0x096E)
+            if (usbToWirelessAdapterDevice.FirmwareUpdateModeProductId.Value != 0x096E)
             {
                 rc = ReturnCode.UnsupportedWirelessAdapter;
                 return null;
@@ -346,7 +393,15 @@ namespace FirmwareUpdateApi
 		/// <param name="targetDevice">The device that is to be updated.</param>
 		/// <param name="firmwareFilename">The firmware file that will be loaded into the target device.</param>
 		/// <returns>Firmware updater instance</returns>
-		public static IFirmwareUpdater GetFirmwareUpdater(IRecoverableDevice targetDevice, string firmwareFilename)
+		public IFirmwareUpdater GetFirmwareUpdater(IRecoverableDevice targetDevice, string firmwareFilename)
+		{
+			return GetFirmwareUpdater(targetDevice, firmwareFilename, targetDevice.FirmwareUpdateProtocolId);
+		}
+
+		/// <summary>
+		/// Returns a firmware updater instance for the specified device, by the given protocol.
+		/// </summary>
+		public IFirmwareUpdater GetFirmwareUpdater(IRecoverableDevice targetDevice, string firmwareFilename, FirmwareUpdateProtocolId protocolId)
 		{
 			IFirmwareUpdater firmwareUpdater = null;
 
@@ -358,7 +413,7 @@ namespace FirmwareUpdateApi
 
 			try
 			{
-				switch (targetDevice.FirmwareUpdateProtocolId)
+				switch ((int)protocolId)
 				{
 					case 0x01: // DRANEBEX Recovery
 						firmwareUpdater = new DranebexFirmwareUpdater(targetDevice, firmwareFilename);
@@ -398,7 +453,7 @@ namespace FirmwareUpdateApi
 						firmwareUpdater = new CphAdvanceFirmwareUpdater(targetDevice, firmwareFilename);
 						break;
                     case 0x0A: // Qualcomm
-                        firmwareUpdater = new QualcommHidFirmwareUpdater(targetDevice, firmwareFilename);
+                        firmwareUpdater = new QualcommHidFirmwareUpdater(targetDevice, firmwareFilename, logger, scannerFactory);
                         break;
                     default:
 						throw new NotImplementedException();
@@ -418,7 +473,7 @@ namespace FirmwareUpdateApi
         /// Only protocols 0x01 and 0x06 accept a dfuModeAction; any other id throws
         /// NotImplementedException.
         /// </summary>
-        internal static IFirmwareUpdater GetFirmwareUpdater(IDevice targetDevice, string firmwareFilename, Action dfuModeAction)
+        internal IFirmwareUpdater GetFirmwareUpdater(IDevice targetDevice, string firmwareFilename, Action dfuModeAction)
 		{
 			IFirmwareUpdater firmwareUpdater = null;
 
@@ -430,7 +485,7 @@ namespace FirmwareUpdateApi
 
 			try
 			{
-				switch (targetDevice.FirmwareUpdateProtocolId)
+				switch ((int)targetDevice.FirmwareUpdateProtocolId)
 				{
 					case 0x01:
                         firmwareUpdater = new DranebexFirmwareUpdater(targetDevice, firmwareFilename, dfuModeAction);

@@ -2,8 +2,10 @@ using System;
 
 namespace CydaZo
 {
-    static class ConsoleProgressHandler
+    class ConsoleProgressHandler : IProgressMonitor
     {
+        public void ProgressChanged(int percentage, ProgressState state) => ReportProgress(percentage, state);
+
         /// <summary>
         /// Prints one line per report; unknown states print nothing.
         /// </summary>

@@ -178,6 +178,14 @@ namespace CydaZo
             services.AddSingleton<IUsbDeviceScannerFactory, SimulatedUsbDeviceScannerFactory>();
             services.AddSingleton<IPanaCastApiFactory, SimulatedPanaCastApiFactory>();
             services.AddSingleton<IFwuDeviceFactory, FwuDeviceFactory>();
+            services.AddSingleton<IFirmwareUpdaterFactory, FirmwareUpdaterFactory>();
+            services.AddSingleton<IFirmwareUpdaterFactoryWrapper, FirmwareUpdaterFactoryWrapper>();
+            services.AddSingleton<IBuildVectorValidator, BuildVectorValidator>();
+            services.AddSingleton<IFirmwareConstraintsService, FirmwareConstraintsService>();
+            services.AddSingleton<IEnvironmentInfo, EnvironmentInfo>();
+            services.AddSingleton<IProgressMonitor, ConsoleProgressHandler>();
+            services.AddSingleton<IDriverService, SimulatedDriverService>();
+            services.AddTransient<IFirmwareUpdaterProcess, FwuManager>();
             services.AddTransient<IPanaCastRebootChecker>(provider => new PanaCastRebootChecker(provider.GetRequiredService<IPanaCastApiFactory>(), TimeSpan.FromSeconds(1), TimeSpan.FromMinutes(2)));
             services.AddTransient<IPanaCastFwUpdater, PanaCastFwUpdater>();
             services.AddTransient<IPanaCastFirmwareUpdater, PanaCastFirmwareUpdater>();
@@ -203,6 +211,28 @@ namespace CydaZo
             NoMatchingDeviceException => ExitCode.NoMatchingDeviceAttached,
             DeviceMatchingException => ExitCode.ConflictingDeviceIds,
             AmbiguousDeviceIdentificationException => ExitCode.AmbiguousDeviceIds,
+            CannotOpenFirmwareFileException => ExitCode.CannotOpenFirmwareFile,
+            FirmwareDoesNotMatchDeviceException => ExitCode.FirmwareFileDoesNotMatchDevice,
+            CreateFirmwareUpdaterException => ExitCode.FailedToCreateFirmwareUpdater,
+            HeadsetNotDockedException => ExitCode.HeadsetNotDocked,
+            HeadsetNotConnectedException => ExitCode.HeadsetNotConnected,
+            DfuDriverLoadingException => ExitCode.FailedToLoadDfuDriver,
+            RegionNotFoundInBuildVectorException => ExitCode.RegionNotFoundInBuildVector,
+            LanguageNotFoundInBuildVectorException => ExitCode.LanguageNotFoundInBuildVector,
+            InvalidBuildVectorException => ExitCode.InvalidBuildVector,
+            PreconditionsNotSatisfiedException => ExitCode.PreconditionsNotSatisfied,
+            FailedToStartUpdateException => ExitCode.FailedToStartFwUpdate,
+            FirmwareUpdateFailedException => ExitCode.FirmwareUpdateFailed,
+            FirmwareAlreadyUpToDateException => ExitCode.FirmwareAlreadyUpToDate,
+            DowngradeNotAllowedException => ExitCode.DowngradeNotAllowed,
+            FirmwareUpdateNotSupportedInThisVersionException => ExitCode.FirmwareUpdateNotSupportedByThisVersion,
+            BatteryTooLowForOtaUpdateException => ExitCode.BatteryLevelTooLowForOtaUpdate,
+            OtaFwuNotSupportedException => ExitCode.FailedToCreateOtaFwUpdaterConnectUsbCable,
+            FirmwareUpdateNotSupportedForDeviceException => ExitCode.FirmwareUpdateNotSupportedForThisDevice,
+            FirmwareUpdateNotSupportedOnArmException => ExitCode.FirmwareUpdateNotSupportedOnArmProcessor,
+            DeviceBusyException => ExitCode.DeviceBusy,
+            ChargingCaseBatteryLevelTooLowException => ExitCode.ChargingCaseBatteryLevelTooLow,
+            UnknownFirmwareUpdateProtocolException or NotImplementedException => ExitCode.UnsupportedProtocol,
             _ => ExitCode.UnknownError
         };
 

@@ -4,17 +4,27 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using FwBuildVectorReader;
+using CytaDor.DeviceApis.FwBuildVectorReader;
+using CytaDor.DeviceApis.UsbDeviceInformation;
 using MxUvcFwuWrapper;
 
-namespace FirmwareUpdateApi
+namespace CytaDor.DeviceApis.FirmwareUpdate
 {
    internal enum FwUpdateStates
    {
       Idle,
       UpdateInProgress,
       UpdateComplete,
-      Error
+      Error,
+      // The Qualcomm updater's states.
+      None = Idle,
+      WaitingForHidDeviceToDetachBeforeEject,
+      WaitingForHidDeviceToAttachBeforeEject,
+      WaitingForMassStorageDevice,
+      WaitingForHidDeviceToDetachAfterEject,
+      WaitingForHidDeviceToAttachAfterEject,
+      WaitingForHidDeviceToDetachAfterMyriadXUpdate,
+      WaitingForHidDeviceToAttachAfterMyriadXUpdate
    };
 
    public class MxUvcFirmwareUpdater : IFirmwareUpdater, IDisposable
@@ -34,6 +44,8 @@ namespace FirmwareUpdateApi
       public event FirmwareUpdateProgressHandler ProgressChanged;
 
       public Version FirmwareFileVersion { get; private set; }
+
+      FirmwareVersion IFirmwareUpdater.FirmwareFileVersion => FirmwareVersion.From(FirmwareFileVersion);
 
       public Version DeviceFirmwareVersion { get; private set; }
 
@@ -135,7 +147,7 @@ namespace FirmwareUpdateApi
          // is reported as a failed PID lookup.
          try
          {
-            var productId = device.FirmwareUpdateModeProductId;
+            var productId = device.FirmwareUpdateModeProductId.Value;
 
             if (!BuildVectorInfo.IsUsbPidSupported(productId))
             {
@@ -151,7 +163,7 @@ namespace FirmwareUpdateApi
 
          FirmwareFileVersion = BuildVectorInfo.MainVersion;
 
-         DeviceFirmwareVersion = device.FirmwareVersion;
+         DeviceFirmwareVersion = device.FirmwareVersion.Version;
          preconditionStatus = DeviceFirmwareVersion.CompareTo(FirmwareFileVersion) == 0
             ? PreconditionStatusCode.SameVersion
             : PreconditionStatusCode.Ok;
@@ -199,7 +211,7 @@ namespace FirmwareUpdateApi
             Task.Factory.StartNew(() =>
             {
                if (!mxUvcFwUpdateApi.UpdateFirmware(device.NormalModeProductId,
-                     device.GetSerialNumber(device.PrimaryGnpAddress), ffi.Filename))
+                     device.GetSerialNumber((int)device.PrimaryGnpAddress), ffi.Filename))
                {
                   // A false return moves the state to Error, and that also disarms the watchdog by
                   // setting it to Infinite.
@@ -220,6 +232,11 @@ namespace FirmwareUpdateApi
       {
          Dispose(true);
       }
+
+      /// <summary>
+      /// The flash watchdog, then the reboot and the device's return to normal mode.
+      /// </summary>
+      public TimeSpan GetMaxUpdateTimeout() => TimeSpan.FromMilliseconds(UPDATE_IN_PROGRESS_TIMEOUT) + TimeSpan.FromMinutes(3);
 
       /// <summary>
       /// Runs under the same lock as the progress work and the timer tick, so neither can run on
@@ -408,7 +425,7 @@ namespace FirmwareUpdateApi
          try
          {
             // The reset type is sent as a one-byte payload to the primary address.
-            device.SendGnpWritePacket(device.PrimaryGnpAddress, (int) GnpProp.Reset, new byte[] {(int) ResetType.Reboot});
+            device.SendGnpWritePacket((int)device.PrimaryGnpAddress, (int) GnpProp.Reset, new byte[] {(int) ResetType.Reboot});
             return true;
          }
          catch (Exception e)

@@ -5,7 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace FirmwareUpdateApi
+namespace CytaDor.DeviceApis.FirmwareUpdate
 {
    public interface IProgressWorkQueue
    {

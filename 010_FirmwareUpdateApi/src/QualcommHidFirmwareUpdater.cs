@@ -1,6 +1,6 @@
-using FwBuildVectorReader;
-using GnProtocol;
-using GnProtocolOverUsbHid;
+using CytaDor.DeviceApis.FwBuildVectorReader;
+using CytaDor.DeviceApis.GnProtocol;
+using CytaDor.DeviceApis.GnProtocol.UsbHid;
 using MassStorageFirmwareUpdate;
 using System;
 using System.Diagnostics;
@@ -9,16 +9,14 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using UsbDeviceInfo;
-using UsbDeviceScanner;
-using UsbDeviceScannerInterface;
-using UsbHidDeviceInterface;
+using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
+using CytaDor.DeviceApis.UsbDeviceInformation;
+using CytaDor.DeviceApis.UsbDeviceScanning;
+using CytaDor.DeviceApis.UsbHidDevices;
+using Microsoft.Extensions.Logging;
 
-namespace FirmwareUpdateApi
+namespace CytaDor.DeviceApis.FirmwareUpdate
 {
-    enum FwUpdateStates { None, WaitingForHidDeviceToDetachBeforeEject, WaitingForHidDeviceToAttachBeforeEject, WaitingForMassStorageDevice,
-                          WaitingForHidDeviceToDetachAfterEject, WaitingForHidDeviceToAttachAfterEject, WaitingForHidDeviceToDetachAfterMyriadXUpdate, WaitingForHidDeviceToAttachAfterMyriadXUpdate }
-
     enum FwuStep { ACCEPT_FILE = 0, FILE_TRANSFER_DONE, START_UPGRADE }
 
     public class QualcommHidFirmwareUpdater : IFirmwareUpdater, IDisposable
@@ -43,6 +41,8 @@ namespace FirmwareUpdateApi
         readonly int normalModePid;
         readonly int primaryGnpAddress;
         readonly bool isRecovery;
+        readonly ILogger logger;
+        readonly IUsbDeviceScannerFactory scannerFactory;
 
         IUsbDeviceScanner deviceScanner;
         IMassStorageDevice massStorageDeviceToUpdate;
@@ -56,8 +56,8 @@ namespace FirmwareUpdateApi
         FwUpdateStates state;
         int fakeProgressCounter;
 
-        UsbHidDevice.UsbHidDevice hidDevice;
-        GnProtocolOverUsbHid.GnProtocolOverUsbHid gnpDevice;
+        UsbHidDevice hidDevice;
+        GnProtocolOverUsbHid gnpDevice;
 
         PreconditionStatusCode preconditionStatus;
 
@@ -78,6 +78,8 @@ namespace FirmwareUpdateApi
         public event FirmwareUpdateProgressHandler ProgressChanged;
 
         public Version FirmwareFileVersion { get; private set; }
+
+        FirmwareVersion IFirmwareUpdater.FirmwareFileVersion => FirmwareVersion.From(FirmwareFileVersion);
 
         public Version DeviceFirmwareVersion { get; private set; }
 
@@ -109,13 +111,15 @@ namespace FirmwareUpdateApi
 
         public int LibraryErrorCode => 0;
 
-        public QualcommHidFirmwareUpdater(IDevice device, string firmwareFile)
+        public QualcommHidFirmwareUpdater(IDevice device, string firmwareFile, ILogger logger, IUsbDeviceScannerFactory scannerFactory)
         {
+            this.logger = logger;
+            this.scannerFactory = scannerFactory;
             this.firmwareFile = firmwareFile ?? throw new ArgumentNullException(nameof(firmwareFile));
             if (device == null)
                 throw new ArgumentNullException(nameof(device));
-            normalModePid = device.NormalModeProductId;
-            primaryGnpAddress = device.PrimaryGnpAddress;
+            normalModePid = device.NormalModeProductId.Value;
+            primaryGnpAddress = (int)device.PrimaryGnpAddress;
             stateChangeDetectionTimer = new Timer(StateChangeDetectionTimerTick);
             fakeProgressTimer = new Timer(FakeProgressTimerTick);
             // Fake programming progress starts where the file copy progress ends (20). Each tick
@@ -125,8 +129,10 @@ namespace FirmwareUpdateApi
             Initialize(device, null);
         }
 
-        public QualcommHidFirmwareUpdater(IRecoverableDevice recoverableDevice, string firmwareFile)
+        public QualcommHidFirmwareUpdater(IRecoverableDevice recoverableDevice, string firmwareFile, ILogger logger, IUsbDeviceScannerFactory scannerFactory)
         {
+            this.logger = logger;
+            this.scannerFactory = scannerFactory;
             this.firmwareFile = firmwareFile ?? throw new ArgumentNullException(nameof(firmwareFile));
             if (recoverableDevice == null)
                 throw new ArgumentNullException(nameof(recoverableDevice));
@@ -165,7 +171,7 @@ namespace FirmwareUpdateApi
 
             try
             {
-                fwUpdateModePid = isRecovery ? recoverableDevice.FirmwareUpdateModeProductId : device.FirmwareUpdateModeProductId;
+                fwUpdateModePid = (isRecovery ? recoverableDevice.FirmwareUpdateModeProductId : device.FirmwareUpdateModeProductId).Value;
             }
             catch (Exception)
             {
@@ -182,24 +188,25 @@ namespace FirmwareUpdateApi
             FirmwareFileVersion = BuildVectorInfo.MainVersion;
             if (!isRecovery)
             {
-                DeviceFirmwareVersion = device.FirmwareVersion;
+                DeviceFirmwareVersion = device.FirmwareVersion.Version;
                 isFirmwareUpToDate = DeviceFirmwareVersion.CompareTo(FirmwareFileVersion) == 0;
             }
 
             preconditionStatus = (isFirmwareUpToDate == false) ? PreconditionStatusCode.OK : PreconditionStatusCode.SKIPPING_USB_PID_PREVENTION_IF_UP_TO_DATE;
 
-            deviceScanner = new UsbDeviceScanner.UsbDeviceScanner();
+            deviceScanner = scannerFactory.CreateScannerFor(VendorId.Fenlario);
+            deviceScanner.StartAsync().Wait();
 
-            foreach (UsbHidDeviceInfo deviceInfo in deviceScanner.AttachedFenlarioHidDevices)
+            foreach (UsbHidDeviceInfo deviceInfo in deviceScanner.AttachedUsbDevices.OfType<UsbHidDeviceInfo>())
             {
                 // In normal mode the exact HID instance passed in is reopened. In recovery the
                 // first attached device with the update-mode PID is used instead.
-                if (isRecovery == false && deviceInfo.DeviceInstanceId.Equals(((FwuDevice)device).HidDevice.DeviceInstanceId))
+                if (isRecovery == false && deviceInfo.DeviceInstanceId.ToString().Equals(((FwuDevice)device).HidDevice.DeviceInstanceId))
                 {
                     CreateGnpHidDevice(deviceInfo);
                     break;
                 }
-                else if (isRecovery && deviceInfo.ProductId == fwUpdateModePid)
+                else if (isRecovery && deviceInfo.ProductId.Value == fwUpdateModePid)
                 {
                     CreateGnpHidDevice(deviceInfo);
                     break;
@@ -226,16 +233,21 @@ namespace FirmwareUpdateApi
 
             // Handlers are attached only after the serial number is known, because the added
             // handler matches against it.
-            deviceScanner.FenlarioUsbHidDeviceAdded += DeviceScanner_FenlarioUsbHidDeviceAdded;
-            deviceScanner.FenlarioUsbHidDeviceRemoved += DeviceScanner_FenlarioUsbHidDeviceRemoved;
-
-            deviceScanner.Start();
+            deviceScanner.UsbHidDeviceAdded += DeviceScanner_FenlarioUsbHidDeviceAdded;
+            deviceScanner.UsbHidDeviceRemoved += DeviceScanner_FenlarioUsbHidDeviceRemoved;
         }
 
         public void Dispose()
         {
             Cleanup();
         }
+
+        /// <summary>
+        /// Every wait of the update in turn, then the device's return to normal mode.
+        /// </summary>
+        public TimeSpan GetMaxUpdateTimeout() => TimeSpan.FromMilliseconds(WAITING_FOR_HID_DEVICE_TO_DETACH_BEFORE_EJECT_TIMEOUT + WAITING_FOR_HID_DEVICE_TO_ATTACH_BEFORE_EJECT_TIMEOUT +
+            WAITING_FOR_MASS_STORAGE_DEVICE_TIMEOUT + WAITING_FOR_HID_DEVICE_TO_DETACH_AFTER_EJECT_TIMEOUT + WAITING_FOR_HID_DEVICE_TO_ATTACH_AFTER_EJECT_TIMEOUT +
+            WAITING_FOR_HID_DEVICE_TO_DETACH_AFTER_MYRIAD_X_UPDATE_TIMEOUT + WAITING_FOR_HID_DEVICE_TO_ATTACH_AFTER_MYRIAD_X_UPDATE_TIMEOUT) + TimeSpan.FromMinutes(3);
 
         public bool StartUpdate()
         {
@@ -271,8 +283,9 @@ namespace FirmwareUpdateApi
             }
         }
 
-        private void DeviceScanner_FenlarioUsbHidDeviceAdded(UsbHidDeviceInfo deviceInfo)
+        private void DeviceScanner_FenlarioUsbHidDeviceAdded(object sender, UsbHidDeviceEventArgs args)
         {
+            var deviceInfo = (UsbHidDeviceInfo)args.Device;
             if (state == FwUpdateStates.WaitingForHidDeviceToAttachBeforeEject || state == FwUpdateStates.WaitingForHidDeviceToAttachAfterEject
                                                                                || state == FwUpdateStates.WaitingForHidDeviceToAttachAfterMyriadXUpdate)
             {
@@ -298,14 +311,14 @@ namespace FirmwareUpdateApi
                         // The device that re-attaches in update mode is matched by PID and by a
                         // serial number containing the one read at start. The state is re-read
                         // after the sleeps, because a timeout may have moved it in the meantime.
-                        if (state == FwUpdateStates.WaitingForHidDeviceToAttachBeforeEject && deviceInfo.ProductId == fwUpdateModePid &&
-                                deviceInfo.SerialNumber.Contains(serialNumber))
+                        if (state == FwUpdateStates.WaitingForHidDeviceToAttachBeforeEject && deviceInfo.ProductId.Value == fwUpdateModePid &&
+                                deviceInfo.SerialNumber.Value.Contains(serialNumber))
                         {
                             CreateGnpHidDevice(deviceInfo);
                             ChangeState(FwUpdateStates.WaitingForMassStorageDevice, WAITING_FOR_MASS_STORAGE_DEVICE_TIMEOUT);
                         }
-                        else if (state == FwUpdateStates.WaitingForHidDeviceToAttachAfterEject && deviceInfo.ProductId == fwUpdateModePid &&
-                                     deviceInfo.SerialNumber.Contains(serialNumber))
+                        else if (state == FwUpdateStates.WaitingForHidDeviceToAttachAfterEject && deviceInfo.ProductId.Value == fwUpdateModePid &&
+                                     deviceInfo.SerialNumber.Value.Contains(serialNumber))
                         {
                             CreateGnpHidDevice(deviceInfo);
                             ChangeState(FwUpdateStates.WaitingForHidDeviceToDetachAfterMyriadXUpdate, WAITING_FOR_HID_DEVICE_TO_DETACH_AFTER_MYRIAD_X_UPDATE_TIMEOUT);
@@ -314,7 +327,7 @@ namespace FirmwareUpdateApi
                         else if (state == FwUpdateStates.WaitingForHidDeviceToAttachAfterMyriadXUpdate)
                         {
                             //This is how we detect that Myriad X firmware was updated (PID changes from DFU mode to normal mode)
-                            if ((isRecovery || deviceInfo.ProductId == normalModePid) && deviceInfo.SerialNumber.Contains(serialNumber))
+                            if ((isRecovery || deviceInfo.ProductId.Value == normalModePid) && deviceInfo.SerialNumber.Value.Contains(serialNumber))
                             {
                                 // Both timers are stopped before reporting success so that no late
                                 // timeout or fake-progress tick reports after completion.
@@ -333,14 +346,15 @@ namespace FirmwareUpdateApi
             }
         }
 
-        private void DeviceScanner_FenlarioUsbHidDeviceRemoved(UsbHidDeviceInfo deviceInfo)
+        private void DeviceScanner_FenlarioUsbHidDeviceRemoved(object sender, UsbHidDeviceEventArgs args)
         {
+            var deviceInfo = args.Device;
             try
             {
                 // Only removal of the device currently held is acted on. Other Fenlario devices
                 // coming and going are ignored. The handle is released before the state changes
                 // because the device is gone.
-                if (hidDevice == null || hidDevice.DeviceInstanceId.Equals(deviceInfo.DeviceInstanceId) == false)
+                if (hidDevice == null || hidDevice.DeviceInstanceId.Equals(deviceInfo.DeviceInstanceId.ToString()) == false)
                     return;
                 ClearGnpHidDevice();
 
@@ -527,8 +541,8 @@ namespace FirmwareUpdateApi
 
             if (deviceScanner != null)
             {
-                deviceScanner.FenlarioUsbHidDeviceAdded -= DeviceScanner_FenlarioUsbHidDeviceAdded;
-                deviceScanner.FenlarioUsbHidDeviceRemoved -= DeviceScanner_FenlarioUsbHidDeviceRemoved;
+                deviceScanner.UsbHidDeviceAdded -= DeviceScanner_FenlarioUsbHidDeviceAdded;
+                deviceScanner.UsbHidDeviceRemoved -= DeviceScanner_FenlarioUsbHidDeviceRemoved;
                 deviceScanner = null;
             }
 
@@ -551,8 +565,8 @@ namespace FirmwareUpdateApi
         {
             try
             {
-                hidDevice = new UsbHidDevice.UsbHidDevice(deviceInfo);
-                gnpDevice = new GnProtocolOverUsbHid.GnProtocolOverUsbHid(hidDevice);
+                hidDevice = new UsbHidDevice(logger, deviceInfo);
+                gnpDevice = new GnProtocolOverUsbHid(logger, hidDevice);
             }
             catch (Exception e)
             {
@@ -582,7 +596,7 @@ namespace FirmwareUpdateApi
             }
         }
 
-        private void GnpUpdateFromFileWrite(GnProtocolOverUsbHid.GnProtocolOverUsbHid gnpHandler, FwuStep fwuStep)
+        private void GnpUpdateFromFileWrite(GnProtocolOverUsbHid gnpHandler, FwuStep fwuStep)
         {
             try
             {
@@ -603,7 +617,7 @@ namespace FirmwareUpdateApi
             }
         }
 
-        private string GnpIdentIdRead(GnProtocolOverUsbHid.GnProtocolOverUsbHid gnpHandler)
+        private string GnpIdentIdRead(GnProtocolOverUsbHid gnpHandler)
         {
             try
             {
@@ -617,16 +631,9 @@ namespace FirmwareUpdateApi
 
                 var response = gnpHandler.SendGnProtocolPacketAndWaitForResponse(request);
 
-                byte length = response.Data[1];
-                // Data[1] holds the identity string length and the string starts at Data[2], so
-                // Data[length + 1] is its last byte. If that byte is zero, it is a null terminator
-                // and is dropped. For example, length 9 with a zero at Data[10] gives an
-                // 8-character string.
-                int withNullTerminator = (response.Data[length + 1] != 0) ? 0 : 1;
-
-                // Throws if the length byte points past the end of Data. The caller turns any
-                // failure here into COULD_NOT_READ_DEVICE_INFORMATION.
-                return Encoding.ASCII.GetString(response.Data, 2, response.Data[1] - withNullTerminator);
+                // The identity string follows the echoed subcommand at Data[0], as in every other
+                // IDENT ID read; trailing zero padding is dropped.
+                return Encoding.ASCII.GetString(response.Data, 1, response.Data.Length - 1).TrimEnd('\0');
             }
             catch (Exception e)
             {

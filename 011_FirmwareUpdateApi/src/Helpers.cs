@@ -1,9 +1,8 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using FirmwareUpdateApi;
 
-namespace FirmwareUpdateApi
+namespace CytaDor.DeviceApis.FirmwareUpdate
 {
     /// <summary>
     /// These helpers turn a build vector into a stack of UpdateTarget jobs, where popping gives
@@ -155,7 +154,7 @@ namespace FirmwareUpdateApi
                         case FwBuildVectorReader.FirmwareBuildVector.ContentID.Firmware:
                             // The default of 1 is never used, because the check above returns when
                             // TargetGnpAddress has no value.
-                            version = device.GetFirmwareVersion(file.TargetGnpAddress.GetValueOrDefault(1));
+                            version = device.GetFirmwareVersion(file.TargetGnpAddress.GetValueOrDefault(1)).Version;
                             break;
                             
                         case FwBuildVectorReader.FirmwareBuildVector.ContentID.Graphics:

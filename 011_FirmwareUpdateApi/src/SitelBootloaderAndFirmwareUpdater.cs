@@ -1,14 +1,13 @@
-namespace FirmwareUpdateApi
+namespace CytaDor.DeviceApis.FirmwareUpdate
 {
     using System;
     using System.Diagnostics;
     using System.IO;
     using System.Linq;
     using System.Threading;
+    using System.Threading.Tasks;
     using FwBuildVectorReader;
-    using UsbDeviceScanner;
-    using UsbDeviceScannerInterface;
-    using UsbHidDeviceInterface;
+    using UsbDeviceInformation;
     using SitelHidFwuWrapper;
 
     /// <summary>
@@ -89,6 +88,8 @@ namespace FirmwareUpdateApi
 
         public Version FirmwareFileVersion { get; private set; }
 
+        FirmwareVersion IFirmwareUpdater.FirmwareFileVersion => FirmwareVersion.From(FirmwareFileVersion);
+
         public Version DeviceFirmwareVersion { get; private set; }
 
         public int LanguageCode { get; set; }
@@ -161,7 +162,7 @@ namespace FirmwareUpdateApi
         {
             // Constructor for bootloader loader recovery
             this.buildVectorFilename = buildVectorFilename;
-            this.fwUpdateModePid = deviceToRecover.FirmwareUpdateModeProductId;
+            this.fwUpdateModePid = deviceToRecover.FirmwareUpdateModeProductId.Value;
             // Recovery takes the PID the device shows while stuck and maps it to the update-mode
             // PID of the same product. A PID not in this list stays unchanged and must itself be a
             // known update-mode PID, or Initialize rejects it as IncompatibleProduct.
@@ -391,7 +392,7 @@ namespace FirmwareUpdateApi
                 try
                 {
                     // Get the PID for Firmware Update mode
-                    this.fwUpdateModePid = this.device.FirmwareUpdateModeProductId;
+                    this.fwUpdateModePid = this.device.FirmwareUpdateModeProductId.Value;
                 }
                 catch (Exception)
                 {
@@ -442,7 +443,7 @@ namespace FirmwareUpdateApi
             this.FirmwareFileVersion = this.buildVector.MainVersion;
             if (this.device != null)
             {
-                this.DeviceFirmwareVersion = this.device.FirmwareVersion;
+                this.DeviceFirmwareVersion = this.device.FirmwareVersion.Version;
             }
 
             try
@@ -531,10 +532,10 @@ namespace FirmwareUpdateApi
 
         private void EnterStateAsync(State newState)
         {
-            // The transition runs on a thread-pool thread through BeginInvoke. The library
+            // The transition runs on a thread-pool task. The library
             // callback therefore returns before Sleep, BootNormal or Cleanup run, and transitions
             // can interleave with further OnProgress calls.
-            this.stateTransitionHandler.BeginInvoke(newState, null, null);
+            Task.Run(() => this.stateTransitionHandler(newState));
         }
 
         private void EnterState(State newState)
@@ -1082,6 +1083,12 @@ namespace FirmwareUpdateApi
         {
             this.Cleanup();
         }
+
+        /// <summary>
+        /// Three downloads, each with up to two minutes to find the device and two to open it, then
+        /// the device's return to normal mode.
+        /// </summary>
+        public TimeSpan GetMaxUpdateTimeout() => TimeSpan.FromMinutes(20);
 
         /// <summary>
         /// Order of the overall flow. The DETECTING and OPENING states are repeated between

@@ -1,4 +1,5 @@
 using System;
+using CytaDor.DeviceApis.FwBuildVectorReader;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 
 namespace CytaDor.DeviceApis.FirmwareUpdate
@@ -21,6 +22,16 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         PreconditionStatusCode PreconditionStatus { get; }
 
         FirmwareVersion FirmwareFileVersion { get; }
+
+        /// <summary>
+        /// The version the device runs now; null where the updater has not read it.
+        /// </summary>
+        Version DeviceFirmwareVersion { get; }
+
+        /// <summary>
+        /// The package's build vector; null for a file that is not a package.
+        /// </summary>
+        FirmwareBuildVector BuildVectorInfo { get; }
 
         event FirmwareUpdateProgressHandler ProgressChanged;
 

@@ -20,8 +20,10 @@ namespace CytaDor.DeviceApis.GnProtocol
             GN_EVENT = Event,
             Request = 1,
             GN_GET = Request,
+            READ_REQUEST = Request,
             Command = 2,
-            GN_SET = Command
+            GN_SET = Command,
+            COMMAND_REQUEST = Command
         }
 
         public byte DestinationAddress { get; set; }

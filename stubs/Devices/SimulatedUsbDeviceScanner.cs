@@ -12,7 +12,8 @@ namespace Stubs.Devices
 {
     /// <summary>
     /// Rescans the simulated devices every 250 ms; a HID device that was not attached at the
-    /// previous scan raises UsbHidDeviceAdded.
+    /// previous scan raises UsbHidDeviceAdded, and a device attached then but not now
+    /// UsbHidDeviceRemoved.
     /// </summary>
     public class SimulatedUsbDeviceScanner : IUsbDeviceScanner
     {
@@ -27,6 +28,8 @@ namespace Stubs.Devices
         }
 
         public event EventHandler<UsbHidDeviceEventArgs> UsbHidDeviceAdded;
+
+        public event EventHandler<UsbHidDeviceEventArgs> UsbHidDeviceRemoved;
 
         public IEnumerable<IUsbDevice> AttachedUsbDevices
         {
@@ -50,9 +53,15 @@ namespace Stubs.Devices
         {
             try
             {
+                List<UsbDeviceInfo> before = attached;
                 foreach (UsbHidDeviceInfo device in Scan().OfType<UsbHidDeviceInfo>())
                 {
                     UsbHidDeviceAdded?.Invoke(this, new UsbHidDeviceEventArgs(device));
+                }
+
+                foreach (UsbDeviceInfo device in before.Where(d => !attached.Any(a => a.DeviceInstanceId.Equals(d.DeviceInstanceId))))
+                {
+                    UsbHidDeviceRemoved?.Invoke(this, new UsbHidDeviceEventArgs(device));
                 }
             }
             catch (Exception)

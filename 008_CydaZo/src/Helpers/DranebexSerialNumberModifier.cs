@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using BluecorePsKeyApi;
 using CytaDor.DeviceApis.FirmwareUpdate;
-using CytaDor.DeviceApis.FirmwareUpdate.Facade.Devices;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 using CytaDor.DeviceApis.UsbDeviceScanning;
 using CydaZo.Devices;

@@ -1,14 +1,15 @@
 using System;
+using System.Runtime.InteropServices;
 
 namespace CydaZo.Helpers
 {
     public class EnvironmentInfo : IEnvironmentInfo
     {
         public bool IsArmProcessor 
-            => IsArmProcessorArchitecture(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE", EnvironmentVariableTarget.Machine));
+            => IsArmProcessorArchitecture(RuntimeInformation.OSArchitecture.ToString());
 
         /// <summary>
-        /// Case-insensitive prefix check; a missing variable means not ARM.
+        /// Case-insensitive prefix check on the architecture name (Arm, Arm64).
         /// </summary>
         private static bool IsArmProcessorArchitecture(string processorArchitecture) 
             => processorArchitecture != null && processorArchitecture.ToLower().StartsWith("arm");

@@ -1,5 +1,3 @@
-using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
-
 namespace CytaDor.DeviceApis.FirmwareUpdate.Factories
 {
     /// <summary>
@@ -7,18 +5,18 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Factories
     /// </summary>
     public interface IFirmwareUpdaterFactory
     {
-        IFirmwareUpdater GetFirmwareUpdater(FwuDevice device, string firmwareFile);
+        IFirmwareUpdater GetFirmwareUpdater(IDevice targetDevice, string firmwareFilename);
 
-        IFirmwareUpdater GetFirmwareUpdater(RecoverableDevice device, string firmwareFile);
+        IFirmwareUpdater GetFirmwareUpdater(IRecoverableDevice targetDevice, string firmwareFilename);
 
-        IFirmwareUpdater GetFirmwareUpdater(FwuDevice device, string firmwareFile, FirmwareUpdateProtocolId protocolId);
+        IFirmwareUpdater GetFirmwareUpdater(IDevice targetDevice, string firmwareFilename, FirmwareUpdateProtocolId protocolId);
 
-        IFirmwareUpdater GetFirmwareUpdater(RecoverableDevice device, string firmwareFile, FirmwareUpdateProtocolId protocolId);
+        IFirmwareUpdater GetFirmwareUpdater(IRecoverableDevice targetDevice, string firmwareFilename, FirmwareUpdateProtocolId protocolId);
 
-        IFirmwareUpdater GetUsbOverTheAirFirmwareUpdater(FwuDevice device, string firmwareFile, int targetProductId, out FirmwareUpdaterFactory.ReturnCode returnCode);
+        IFirmwareUpdater GetUsbOverTheAirFirmwareUpdater(IDevice device, string firmwareFilename, int targetProductId, out FirmwareUpdaterFactory.ReturnCode rc);
 
-        IFirmwareUpdater GetOverTheAirFirmwareUpdater(FwuDevice parentDevice, string firmwareFile, FwuOtaDevice childDevice, out FirmwareUpdaterFactory.ReturnCode returnCode);
+        IFirmwareUpdater GetOverTheAirFirmwareUpdater(IDevice usbToWirelessAdapterDevice, string firmwareFilename, IOtaDevice targetDevice, out FirmwareUpdaterFactory.ReturnCode rc);
 
-        IFirmwareUpdater GetOverTheAirFirmwareUpdater(FwuDevice parentDevice, string firmwareFile, FwuOtaDevice childDevice, FirmwareUpdateProtocolId protocolId);
+        IFirmwareUpdater GetOverTheAirFirmwareUpdater(IDevice usbToWirelessAdapterDevice, string firmwareFilename, IOtaDevice targetDevice, FirmwareUpdateProtocolId protocolId);
     }
 }

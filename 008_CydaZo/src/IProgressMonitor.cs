@@ -1,0 +1,10 @@
+namespace CydaZo
+{
+    /// <summary>
+    /// Shows the progress of an update run.
+    /// </summary>
+    public interface IProgressMonitor
+    {
+        void ProgressChanged(int percentage, ProgressState state);
+    }
+}
