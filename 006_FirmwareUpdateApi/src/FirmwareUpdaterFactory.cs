@@ -133,6 +133,10 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Factories
 					case 0x06:
 						firmwareUpdater = new CphAdvanceFirmwareUpdater(targetDevice, firmwareFilename);
 						break;
+					case 0x07:
+						// As UsbUpdatableDevice asks it: null when the device refuses.
+						firmwareUpdater = GetUsbOverTheAirFirmwareUpdater(targetDevice, firmwareFilename, targetDevice.FirmwareUpdateModeProductId.Value, out _);
+						break;
 				    case 0x0A:
 				        firmwareUpdater = new QualcommHidFirmwareUpdater(targetDevice, firmwareFilename, logger, scannerFactory);
 				        break;

@@ -14,7 +14,9 @@ namespace Stubs.Devices
     /// <summary>
     /// One device of the data file. Ids are written "0x245D"; mode is "normal" or "dfu". In DFU
     /// mode the device enumerates as a plain USB device with its DFU product id and speaks no GN
-    /// protocol.
+    /// protocol. A device reached through another one (ReachedThrough, a desk hub) answers at its
+    /// GN protocol address there in normal mode, and enumerates on its own only in DFU mode, as a
+    /// HID device (it updates over HID).
     /// </summary>
     public class SimulatedDevice
     {
@@ -52,11 +54,19 @@ namespace Stubs.Devices
         /// </summary>
         public Dictionary<string, SimulatedGnpNode> Gnp { get; set; }
 
+        /// <summary>
+        /// The serial number of the device this one is reached through.
+        /// </summary>
+        public string ReachedThrough { get; set; }
+
         [JsonIgnore]
         public bool IsInDfuMode => string.Equals(Mode, "dfu", StringComparison.OrdinalIgnoreCase);
 
         [JsonIgnore]
-        public bool IsHid => !IsInDfuMode && Collections?.Count > 0;
+        public bool IsAttached => ReachedThrough == null || IsInDfuMode;
+
+        [JsonIgnore]
+        public bool IsHid => (ReachedThrough == null ? !IsInDfuMode : IsInDfuMode) && Collections?.Count > 0;
 
         [JsonIgnore]
         public UsbDeviceInstanceId InstanceId => new UsbDeviceInstanceId(
@@ -84,12 +94,23 @@ namespace Stubs.Devices
         }
 
         /// <summary>
+        /// The device that answers at the address: one reached through this device there, else
+        /// this device.
+        /// </summary>
+        public SimulatedDevice Reach(IEnumerable<SimulatedDevice> devices, Address address)
+        {
+            return devices.FirstOrDefault(d => d.ReachedThrough == SerialNumber && !d.IsInDfuMode && d.Gnp?.ContainsKey(address.ToString()) == true) ?? this;
+        }
+
+        /// <summary>
         /// Answers a GN protocol packet: the reply payload (the echoed subcommand, then the value),
         /// or null for a NACK. An address without a node, a request the node does not list in
-        /// Supports, or one without a value NACKs. A DFU command without subcommand at a node that
-        /// supports ENTER_FWU_MODE puts the device in DFU mode.
+        /// Supports, or one without a value NACKs. A DFU command without subcommand, or with
+        /// FIRMWARE_UPDATE_OVER_HID_AND_SLAVE_UPDATING, at a node that supports ENTER_FWU_MODE puts
+        /// the device in DFU mode. The over the air commands and the battery level go to
+        /// SimulatedOtaTarget; event packets the device sends back are added to events.
         /// </summary>
-        public byte[] Answer(Address address, byte command, byte[] payload, out bool stateChanged)
+        public byte[] Answer(Address address, byte command, byte[] payload, List<GnpPacket> events, out bool stateChanged)
         {
             stateChanged = false;
             if (Gnp == null || !Gnp.TryGetValue(address.ToString(), out SimulatedGnpNode node))
@@ -97,15 +118,21 @@ namespace Stubs.Devices
                 return null;
             }
 
+            if (command == SimulatedOtaTarget.FwuCommand || command == SimulatedOtaTarget.BatteryCommand)
+            {
+                return SimulatedOtaTarget.Answer(this, node, command, payload, events, out stateChanged);
+            }
+
+            if (command == Subcommand.DfuCommand && node.Supports.Contains("ENTER_FWU_MODE")
+                && (payload.Length == 0 || payload[0] == (byte)DFUSubcommand.FIRMWARE_UPDATE_OVER_HID_AND_SLAVE_UPDATING))
+            {
+                Mode = "dfu";
+                stateChanged = true;
+                return payload;
+            }
+
             if (payload.Length == 0)
             {
-                if (command == Subcommand.DfuCommand && node.Supports.Contains("ENTER_FWU_MODE"))
-                {
-                    Mode = "dfu";
-                    stateChanged = true;
-                    return Array.Empty<byte>();
-                }
-
                 return null;
             }
 

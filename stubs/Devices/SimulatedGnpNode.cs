@@ -5,8 +5,9 @@ using System.Collections.Generic;
 namespace Stubs.Devices
 {
     /// <summary>
-    /// Supports lists the requests the node answers (IDENT and status subcommand names, and
-    /// ENTER_FWU_MODE); every other request NACKs. Values left out fall back to the device's own.
+    /// Supports lists the requests the node answers (IDENT and status subcommand names,
+    /// ENTER_FWU_MODE, and BATTERY and OTA, see SimulatedOtaTarget); every other request NACKs.
+    /// Values left out fall back to the device's own.
     /// </summary>
     public class SimulatedGnpNode
     {
@@ -37,5 +38,15 @@ namespace Stubs.Devices
         public bool Busy { get; set; }
 
         public bool CameraBusy { get; set; }
+
+        /// <summary>
+        /// The battery level in percent.
+        /// </summary>
+        public int? BatteryLevel { get; set; }
+
+        /// <summary>
+        /// The over the air update in progress, until the node runs the image.
+        /// </summary>
+        public SimulatedOtaTransfer Ota { get; set; }
     }
 }

@@ -18,7 +18,7 @@ namespace Stubs.Devices
 
         public IEnumerable<UsbDeviceInfo> GetAttachedUsbDevices(VendorId vendorId)
         {
-            return SimulatedDeviceList.Load().Select(d => d.ToUsbDeviceInfo()).Where(d => d.VendorId == vendorId).ToList();
+            return SimulatedDeviceList.Load().Where(d => d.IsAttached).Select(d => d.ToUsbDeviceInfo()).Where(d => d.VendorId == vendorId).ToList();
         }
     }
 }

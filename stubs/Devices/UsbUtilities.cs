@@ -15,7 +15,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         /// </summary>
         public static bool IsUsbDevicePresent(int vendorId, int productId)
         {
-            return SimulatedDeviceList.Load().Any(d => d.InstanceId.VendorId.Value == vendorId && d.InstanceId.ProductId.Value == productId);
+            return SimulatedDeviceList.Load().Any(d => d.IsAttached && d.InstanceId.VendorId.Value == vendorId && d.InstanceId.ProductId.Value == productId);
         }
 
         /// <summary>

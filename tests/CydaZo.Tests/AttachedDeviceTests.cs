@@ -27,7 +27,7 @@ namespace CydaZo.Tests
             Assert.Matches(@"Fenlario Wireless Headset\s+0B0E\s+2467\s+USB\\VID_0B0E&PID_245D\\SIMDG30003\s+3.0.7", run.Output);
             Assert.Matches(@"Fenlario Desk Hub\s+0B0E\s+4040", run.Output);
             Assert.Matches(@"Fenlario PanaCast\s+2B93", run.Output);
-            Assert.Matches(@"Device in firmware update mode.\s+0B0E\s+24A1\s+\S+\s+Unknown", run.Output);
+            Assert.Matches(@"Device in firmware update mode.\s+0B0E\s+2300\s+\S+\s+Unknown", run.Output);
         }
 
         [Fact]
@@ -42,7 +42,7 @@ namespace CydaZo.Tests
         [InlineData("-p", "1113", " - Fenlario Office Headset")]
         [InlineData("-esn", "simwh30004", " - Fenlario Wireless Headset")]
         [InlineData("-instanceid", @"USB\VID_0B0E&PID_093B\SIMCH20002", " - Fenlario Corded Headset")]
-        [InlineData("-dfupid", "24A1", " - Device in firmware update mode.")]
+        [InlineData("-dfupid", "2300", " - Device in firmware update mode.")]
         [InlineData("-p", "7777", "No matching devices found")]
         public void MatchPrintsTheMatchingDevices(string option, string value, string expected)
         {

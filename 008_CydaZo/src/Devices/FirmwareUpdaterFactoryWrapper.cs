@@ -47,6 +47,9 @@ namespace CydaZo.Devices
 
         private IFirmwareUpdater GetOtaDeviceUpdater(OtaUpdatableDevice device, string firmwareFile, FirmwareUpdateProtocolId protocolId)
         {
+            // With its own protocol the device asks the factory itself and turns a refusal into
+            // its exception.
+            if (protocolId == device.FirmwareUpdateProtocolId) return device.GetFirmwareUpdater(firmwareFile);
             return firmwareUpdaterFactory.GetOverTheAirFirmwareUpdater(device.ParentDevice, firmwareFile, device.ChildDevice, protocolId);
         }
 

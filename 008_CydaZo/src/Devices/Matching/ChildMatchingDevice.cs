@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
+using CytaDor.DeviceApis.FirmwareUpdate.Factories;
 using CytaDor.DeviceApis.GnProtocol;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 using CydaZo.GnProtocolCommands;
@@ -15,12 +16,14 @@ namespace CydaZo.Devices.Matching
     {
         private readonly FwuDevice dongle;
         private readonly FwuOtaDevice child;
+        private readonly IFirmwareUpdaterFactory firmwareUpdaterFactory;
         private SerialNumber serialNumber;
 
-        public ChildMatchingDevice(FwuDevice dongle, FwuOtaDevice child)
+        public ChildMatchingDevice(FwuDevice dongle, FwuOtaDevice child, IFirmwareUpdaterFactory firmwareUpdaterFactory)
         {
             this.dongle = dongle;
             this.child = child;
+            this.firmwareUpdaterFactory = firmwareUpdaterFactory;
         }
 
         public override bool IsBusy
@@ -49,7 +52,7 @@ namespace CydaZo.Devices.Matching
 
         internal override IUpdateableDevice GetUpdatableDevice()
         {
-            return new OtaUpdatableDevice(child, dongle);
+            return new OtaUpdatableDevice(child, dongle, firmwareUpdaterFactory);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
 using CytaDor.DeviceApis.FirmwareUpdate.Facade.FirmwareUpdateInfo;
+using CytaDor.DeviceApis.FirmwareUpdate.Factories;
 using CytaDor.DeviceApis.GnProtocol;
 using CytaDor.DeviceApis.PanaCast;
 using CytaDor.DeviceApis.UsbDeviceInformation;
@@ -23,15 +24,18 @@ namespace CydaZo.Devices.Matching
         private readonly IDeviceFactory deviceFactory;
         private readonly IHubService hubService;
         private readonly IPanaCastApiFactory panaCastApiFactory;
+        private readonly IFirmwareUpdaterFactory firmwareUpdaterFactory;
 
         public MatchingDeviceRepository(ILogger logger, IUsbDeviceInfoService deviceInfoService,
-            IDeviceFactory deviceFactory, IHubService hubService, IPanaCastApiFactory panaCastApiFactory)
+            IDeviceFactory deviceFactory, IHubService hubService, IPanaCastApiFactory panaCastApiFactory,
+            IFirmwareUpdaterFactory firmwareUpdaterFactory)
         {
             this.logger = logger;
             this.deviceInfoService = deviceInfoService;
             this.deviceFactory = deviceFactory;
             this.hubService = hubService;
             this.panaCastApiFactory = panaCastApiFactory;
+            this.firmwareUpdaterFactory = firmwareUpdaterFactory;
         }
 
         /// <summary>
@@ -141,7 +145,7 @@ namespace CydaZo.Devices.Matching
                     // Inside the try block, continue still moves on to the next dongle.
                     if (child == null) continue;
 
-                    matchingDevice = new ChildMatchingDevice(dongle, child);
+                    matchingDevice = new ChildMatchingDevice(dongle, child, firmwareUpdaterFactory);
                 }
                 catch (GnpNackException)
                 {
