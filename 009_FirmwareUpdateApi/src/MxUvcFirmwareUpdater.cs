@@ -17,14 +17,14 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
       UpdateComplete,
       Error,
       // The Qualcomm updater's states.
-      None = Idle,
       WaitingForHidDeviceToDetachBeforeEject,
       WaitingForHidDeviceToAttachBeforeEject,
       WaitingForMassStorageDevice,
       WaitingForHidDeviceToDetachAfterEject,
       WaitingForHidDeviceToAttachAfterEject,
       WaitingForHidDeviceToDetachAfterMyriadXUpdate,
-      WaitingForHidDeviceToAttachAfterMyriadXUpdate
+      WaitingForHidDeviceToAttachAfterMyriadXUpdate,
+      None = Idle
    };
 
    public class MxUvcFirmwareUpdater : IFirmwareUpdater, IDisposable

@@ -6,18 +6,22 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.Json.Serialization;
+using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.GnProtocol;
 using CytaDor.DeviceApis.UsbDeviceInformation;
 
 namespace Stubs.Devices
 {
     /// <summary>
-    /// One device of the data file. Ids are written "0x245D"; mode is "normal" or "dfu". In DFU
-    /// mode the device enumerates as a plain USB device with its DFU product id and speaks no GN
-    /// protocol.
+    /// One device of the data file. Ids are written "0x245D"; mode is "normal", "dfu",
+    /// "massStorage" or "update". In DFU mode the device enumerates as a plain USB device with its
+    /// DFU product id and speaks no GN protocol; in the last two (see SimulatedFileUpdate) it keeps
+    /// its HID collections and GN protocol but enumerates with its DFU product id.
     /// </summary>
     public class SimulatedDevice
     {
+        private static readonly TimeSpan RebootTime = TimeSpan.FromSeconds(1);
+
         public string Name { get; set; }
 
         public string VendorId { get; set; }
@@ -38,9 +42,15 @@ namespace Stubs.Devices
         public bool Streaming { get; set; }
 
         /// <summary>
-        /// For a camera: until when (UTC) it reboots after taking a firmware image.
+        /// Until when (UTC) it is off USB while it reboots (a camera after taking a firmware image).
         /// </summary>
         public DateTime? RebootingUntil { get; set; }
+
+        /// <summary>
+        /// The version of the firmware image copied onto its mass-storage drive, until it has
+        /// programmed itself with it.
+        /// </summary>
+        public string CopiedFirmwareVersion { get; set; }
 
         /// <summary>
         /// The HID top level collections in normal mode; none makes a plain USB device.
@@ -56,12 +66,15 @@ namespace Stubs.Devices
         public bool IsInDfuMode => string.Equals(Mode, "dfu", StringComparison.OrdinalIgnoreCase);
 
         [JsonIgnore]
-        public bool IsHid => !IsInDfuMode && Collections?.Count > 0;
+        public bool IsAttached => !(RebootingUntil > DateTime.UtcNow);
+
+        [JsonIgnore]
+        public bool IsHid => IsAttached && !IsInDfuMode && Collections?.Count > 0;
 
         [JsonIgnore]
         public UsbDeviceInstanceId InstanceId => new UsbDeviceInstanceId(
             new VendorId(ParseId(VendorId)),
-            new ProductId(ParseId(IsInDfuMode ? DfuProductId : ProductId)),
+            new ProductId(ParseId(IsInDfuMode || SimulatedFileUpdate.IsUpdating(this) ? DfuProductId : ProductId)),
             CytaDor.DeviceApis.UsbDeviceInformation.SerialNumber.Parse(SerialNumber));
 
         public UsbDeviceInfo ToUsbDeviceInfo()
@@ -87,7 +100,9 @@ namespace Stubs.Devices
         /// Answers a GN protocol packet: the reply payload (the echoed subcommand, then the value),
         /// or null for a NACK. An address without a node, a request the node does not list in
         /// Supports, or one without a value NACKs. A DFU command without subcommand at a node that
-        /// supports ENTER_FWU_MODE puts the device in DFU mode.
+        /// supports ENTER_FWU_MODE puts the device in DFU mode; a reboot reset (RESET) makes it leave
+        /// USB for a moment; the DFU update from a file (FIRMWARE_UPDATE_FROM_FILE) is
+        /// SimulatedFileUpdate's.
         /// </summary>
         public byte[] Answer(Address address, byte command, byte[] payload, out bool stateChanged)
         {
@@ -110,6 +125,18 @@ namespace Stubs.Devices
             }
 
             byte subcommand = payload[0];
+            if (command == (byte)GnpProp.Reset && subcommand == (byte)ResetType.Reboot && node.Supports.Contains("RESET"))
+            {
+                Reboot();
+                stateChanged = true;
+                return Array.Empty<byte>();
+            }
+
+            if (command == Subcommand.DfuCommand && subcommand == SimulatedFileUpdate.FromFile && node.Supports.Contains("FIRMWARE_UPDATE_FROM_FILE"))
+            {
+                return SimulatedFileUpdate.Answer(this, payload, out stateChanged);
+            }
+
             string request = command switch
             {
                 Subcommand.IdentCommand => Enum.GetName(typeof(IDENTSubcommand), subcommand),
@@ -138,6 +165,14 @@ namespace Stubs.Devices
             };
 
             return value == null ? null : new[] { subcommand }.Concat(value).ToArray();
+        }
+
+        /// <summary>
+        /// Leaves USB and comes back a moment later.
+        /// </summary>
+        public void Reboot()
+        {
+            RebootingUntil = DateTime.UtcNow + RebootTime;
         }
 
         public static int ParseId(string id)

@@ -7,7 +7,7 @@ using CytaDor.DeviceApis.UsbDeviceInformation;
 namespace Stubs.Devices
 {
     /// <summary>
-    /// Lists the simulated devices as USB enumeration would.
+    /// Lists the simulated devices as USB enumeration would; a rebooting device is not attached.
     /// </summary>
     public class SimulatedUsbDeviceInfoService : IUsbDeviceInfoService
     {
@@ -18,7 +18,7 @@ namespace Stubs.Devices
 
         public IEnumerable<UsbDeviceInfo> GetAttachedUsbDevices(VendorId vendorId)
         {
-            return SimulatedDeviceList.Load().Select(d => d.ToUsbDeviceInfo()).Where(d => d.VendorId == vendorId).ToList();
+            return SimulatedDeviceList.Load().Where(d => d.IsAttached).Select(d => d.ToUsbDeviceInfo()).Where(d => d.VendorId == vendorId).ToList();
         }
     }
 }
