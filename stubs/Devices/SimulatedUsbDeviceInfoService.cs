@@ -7,7 +7,7 @@ using CytaDor.DeviceApis.UsbDeviceInformation;
 namespace Stubs.Devices
 {
     /// <summary>
-    /// Lists the simulated devices as USB enumeration would.
+    /// Lists the simulated devices as USB enumeration would; a rebooting device is not attached.
     /// </summary>
     public class SimulatedUsbDeviceInfoService : IUsbDeviceInfoService
     {
