@@ -18,6 +18,12 @@ namespace Stubs.Devices
     /// </summary>
     public class SimulatedDevice
     {
+        /// <summary>
+        /// The DECT command: its production test (subcommand 3) 48, the bandgap test sent before a
+        /// Sitel bootloader update, is answered with the test's bytes.
+        /// </summary>
+        private const byte DectCommand = 0x10;
+
         public string Name { get; set; }
 
         public string VendorId { get; set; }
@@ -114,6 +120,7 @@ namespace Stubs.Devices
             {
                 Subcommand.IdentCommand => Enum.GetName(typeof(IDENTSubcommand), subcommand),
                 Subcommand.StatusCommand => Enum.GetName(typeof(STATUSSubcommand), subcommand),
+                DectCommand when subcommand == 3 && payload.Length > 1 && payload[1] == 48 => "TEST_BANDGAP",
                 _ => null
             };
 
@@ -134,6 +141,7 @@ namespace Stubs.Devices
                 "VERSION_REQ" => Hex(node.VersionReq),
                 "USB_STATE" => new byte[] { (byte)(node.Busy ? 0x04 : 0x00) },
                 "VIDEO_CAMERA" => new byte[] { (byte)(node.CameraBusy ? 1 : 0) },
+                "TEST_BANDGAP" => payload.Skip(1).ToArray(),
                 _ => null
             };
 
