@@ -1,38 +1,27 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using CytaDor.DeviceApis.FwBuildVectorReader;
-using CytaDor.DeviceApis.UsbDeviceInformation;
 using SitelHidFwuWrapper;
 
 namespace CytaDor.DeviceApis.FirmwareUpdate
 {
     /// <summary>
-    /// Updates a Sitel device (protocol 0x04) through the Sitel HID library: the device is switched
-    /// to firmware update mode and opened there, the package's targets are written in update order
+    /// Updates a Sitel device (protocol 0x04) through the Sitel HID library: once the device is in
+    /// firmware update mode it is opened there, the package's targets are written in update order
     /// (language and tune packs of the chosen regions only), and the device boots into normal mode.
     /// While up-to-date targets are skipped, only targets whose version differs from the device's are
-    /// written. A device found in update mode (recovery) gets every target. An instance runs once.
+    /// written. A device found in update mode (recovery) gets every target.
     /// </summary>
-    public class SitelFirmwareUpdater : IFirmwareUpdater
+    public class SitelFirmwareUpdater : PackageFirmwareUpdater
     {
         private const int UPDATE_MODE_DETECTION_TIMEOUT = 120000;
-        private const int UPDATE_MODE_DETECTION_POLL_INTERVAL = 500;
         private const int DEVICE_PRESENT_TIMEOUT = 120000;
         private const int TARGET_DOWNLOAD_TIMEOUT = 300000;
         private const int REBOOT_TIMEOUT = 20000;
 
-        private readonly IDevice device;
-        private readonly string firmwareFile;
-        private readonly int fwUpdateModeVid;
-        private readonly int fwUpdateModePid;
-        private string unzipTempFolder;
-        private PreconditionStatusCode loadStatus;
-        private bool started;
         private TaskCompletionSource<bool> step;
         private FirmwareUpdateProgressStatus failedStatus;
         private string failedMessage;
@@ -41,36 +30,14 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         private int progressShare;
 
         internal SitelFirmwareUpdater(IDevice device, string firmwareFile)
+            : base(device, firmwareFile, null)
         {
-            this.device = device ?? throw new ArgumentNullException(nameof(device));
-            this.firmwareFile = firmwareFile ?? throw new ArgumentNullException(nameof(firmwareFile));
-            fwUpdateModeVid = device.FirmwareUpdateModeVendorId.Value;
-            fwUpdateModePid = device.FirmwareUpdateModeProductId.Value;
-            DeviceFirmwareVersion = device.FirmwareVersion.Version;
-            Initialize();
         }
 
         internal SitelFirmwareUpdater(IRecoverableDevice recoverableDevice, string firmwareFile)
+            : base(recoverableDevice, firmwareFile)
         {
-            if (recoverableDevice == null)
-                throw new ArgumentNullException(nameof(recoverableDevice));
-            this.firmwareFile = firmwareFile ?? throw new ArgumentNullException(nameof(firmwareFile));
-            fwUpdateModeVid = recoverableDevice.FirmwareUpdateModeVendorId.Value;
-            fwUpdateModePid = recoverableDevice.FirmwareUpdateModeProductId.Value;
-            Initialize();
         }
-
-        public event FirmwareUpdateProgressHandler ProgressChanged;
-
-        public int LanguagePackRegion { get; set; }
-
-        public int LanguageCode { get; set; }
-
-        public int TunePackRegion { get; set; }
-
-        public bool SkipSubtargetUpdateIfUpToDate { get; set; }
-
-        public bool CreateLogFile { get; set; }
 
         /// <summary>
         /// Success (UpdateIsNeeded) when there are targets to write. HaveSameVersion when every
@@ -78,90 +45,22 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         /// dockable headset is not docked, they are left out: WillNotUpdateAsRequested when other
         /// targets remain, HeadsetNotDocked when none do.
         /// </summary>
-        public PreconditionStatusCode PreconditionStatus => CollectTargets(new Stack<UpdateTarget>());
+        public override PreconditionStatusCode PreconditionStatus => CollectTargets(new Stack<UpdateTarget>());
 
-        public FirmwareVersion FirmwareFileVersion => FirmwareVersion.From(BuildVectorInfo?.MainVersion);
-
-        public Version DeviceFirmwareVersion { get; }
-
-        public FirmwareBuildVector BuildVectorInfo { get; private set; }
-
-        public bool StartUpdate()
-        {
-            var targets = new Stack<UpdateTarget>();
-            PreconditionStatusCode status = CollectTargets(targets);
-            if (started || (status != PreconditionStatusCode.UpdateIsNeeded && status != PreconditionStatusCode.WillNotUpdateAsRequested))
-            {
-                return false;
-            }
-
-            started = true;
-            if (device != null)
-            {
-                try
-                {
-                    device.EnterFwUpdateMode();
-                }
-                catch (Exception e)
-                {
-                    Trace.WriteLine("Enter firmware update mode failed: " + e.Message);
-                    return false;
-                }
-
-                ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.RebootingDevice, false, "Switching device to firmware update mode");
-            }
-
-            Task.Run(() => Update(targets));
-            return true;
-        }
+        protected override int UpdateModeDetectionTimeout => UPDATE_MODE_DETECTION_TIMEOUT;
 
         /// <summary>
         /// Finding the device in update mode, opening it, each file's download and the reboot, then
         /// the device's return to normal mode.
         /// </summary>
-        public TimeSpan GetMaxUpdateTimeout() => TimeSpan.FromMilliseconds(UPDATE_MODE_DETECTION_TIMEOUT + DEVICE_PRESENT_TIMEOUT + REBOOT_TIMEOUT
+        public override TimeSpan GetMaxUpdateTimeout() => TimeSpan.FromMilliseconds(UPDATE_MODE_DETECTION_TIMEOUT + DEVICE_PRESENT_TIMEOUT + REBOOT_TIMEOUT
             + TARGET_DOWNLOAD_TIMEOUT * Math.Max(1, BuildVectorInfo?.FirmwareFiles.Count ?? 0)) + TimeSpan.FromMinutes(2);
 
-        public void Dispose()
+        protected override Action PrepareUpdate()
         {
-            if (unzipTempFolder != null && Directory.Exists(unzipTempFolder))
-            {
-                try
-                {
-                    FileUtilities.DeleteFolder(unzipTempFolder);
-                }
-                catch (Exception e)
-                {
-                    Trace.WriteLine("Could not delete temporary folder: " + e.Message);
-                }
-            }
-
-            unzipTempFolder = null;
-        }
-
-        private void Initialize()
-        {
-            if (!File.Exists(firmwareFile))
-            {
-                loadStatus = PreconditionStatusCode.FileNotFound;
-                return;
-            }
-
-            unzipTempFolder = Path.Combine(Path.GetTempPath(), "FenlarioTempFiles");
-            try
-            {
-                BuildVectorInfo = BuildVectorReader.Load(firmwareFile, unzipTempFolder);
-            }
-            catch (Exception e)
-            {
-                Trace.WriteLine("BuildVectorReader.Load exception: " + e.Message);
-                loadStatus = PreconditionStatusCode.InvalidBuildVector;
-                return;
-            }
-
-            loadStatus = !BuildVectorInfo.IsUsbPidSupported(fwUpdateModePid) ? PreconditionStatusCode.FirmwareDoesNotMatchDevice
-                : !Helpers.IsBuildVectorValidForGenericUpdate(BuildVectorInfo) ? PreconditionStatusCode.InvalidBuildVector
-                : PreconditionStatusCode.Success;
+            var targets = new Stack<UpdateTarget>();
+            PreconditionStatusCode status = CollectTargets(targets);
+            return status == PreconditionStatusCode.UpdateIsNeeded || status == PreconditionStatusCode.WillNotUpdateAsRequested ? () => Update(targets) : null;
         }
 
         /// <summary>
@@ -171,9 +70,14 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         /// </summary>
         private PreconditionStatusCode CollectTargets(Stack<UpdateTarget> targets)
         {
-            if (loadStatus != PreconditionStatusCode.Success)
+            if (LoadStatus != PreconditionStatusCode.Success)
             {
-                return loadStatus;
+                return LoadStatus;
+            }
+
+            if (!Helpers.IsBuildVectorValidForGenericUpdate(BuildVectorInfo))
+            {
+                return PreconditionStatusCode.InvalidBuildVector;
             }
 
             if (IsRegionMissing(FirmwareBuildVector.ContentID.LanguagePack, LanguagePackRegion) || IsRegionMissing(FirmwareBuildVector.ContentID.TunePack, TunePackRegion))
@@ -181,7 +85,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                 return PreconditionStatusCode.RegionNotFoundInBuildVector;
             }
 
-            if (device == null || !SkipSubtargetUpdateIfUpToDate)
+            if (Device == null || !SkipSubtargetUpdateIfUpToDate)
             {
                 if (!Helpers.PushUpdateTargets(BuildVectorInfo, targets, LanguagePackRegion, TunePackRegion, false))
                 {
@@ -190,14 +94,14 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             }
             else
             {
-                PreconditionStatusCode status = Helpers.PushUpdateTargetsThatAreNotUpToDate(device, BuildVectorInfo, targets, LanguagePackRegion, TunePackRegion, false);
+                PreconditionStatusCode status = Helpers.PushUpdateTargetsThatAreNotUpToDate(Device, BuildVectorInfo, targets, LanguagePackRegion, TunePackRegion, false);
                 if (status != PreconditionStatusCode.Success || targets.Count == 0)
                 {
                     return status != PreconditionStatusCode.Success ? status : PreconditionStatusCode.HaveSameVersion;
                 }
             }
 
-            if (device != null && device.HasDockableHeadset && targets.Any(target => target.HeadsetTarget) && !device.IsHeadsetDocked())
+            if (Device != null && Device.HasDockableHeadset && targets.Any(target => target.HeadsetTarget) && !Device.IsHeadsetDocked())
             {
                 Helpers.RemoveHeadsetUpdateTargets(targets);
                 return targets.Count > 0 ? PreconditionStatusCode.WillNotUpdateAsRequested : PreconditionStatusCode.HeadsetNotDocked;
@@ -217,18 +121,6 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
 
         private void Update(Stack<UpdateTarget> targets)
         {
-            var waited = Stopwatch.StartNew();
-            while (!UsbUtilities.IsUsbDevicePresent(fwUpdateModeVid, fwUpdateModePid) || UsbUtilities.IsDriverInstallationInProgress())
-            {
-                if (waited.ElapsedMilliseconds > UPDATE_MODE_DETECTION_TIMEOUT && !UsbUtilities.IsDriverInstallationInProgress())
-                {
-                    ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.DeviceNotFound, true, "Device not found in firmware update mode");
-                    return;
-                }
-
-                Thread.Sleep(UPDATE_MODE_DETECTION_POLL_INTERVAL);
-            }
-
             var sitelFwuApi = new SitelHidFwUpdateApi();
             try
             {
@@ -237,7 +129,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                 sitelFwuApi.SetProgressHandler(OnProgress);
                 sitelFwuApi.SetDevicePresentHandler(headsetPresent => step.TrySetResult(true));
                 sitelFwuApi.SetDeviceAbsentHandler(() => Fail(FirmwareUpdateProgressStatus.DeviceRemoved, "Device removed"));
-                if (!Run(() => sitelFwuApi.OpenDevice(fwUpdateModeVid, fwUpdateModePid), DEVICE_PRESENT_TIMEOUT,
+                if (!Run(() => sitelFwuApi.OpenDevice(FwUpdateModeVid, FwUpdateModePid), DEVICE_PRESENT_TIMEOUT,
                         FirmwareUpdateProgressStatus.FailedNoDevice, "Unable to open device in firmware update mode"))
                 {
                     return;
@@ -248,7 +140,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                 {
                     UpdateTarget target = targets.Pop();
                     currentTargetName = $"{target.TargetName} {target.SubtargetName}".Trim() is string name && name.Length > 0 ? name : Path.GetFileName(target.Filename);
-                    ProgressChanged?.Invoke(progressBase, FirmwareUpdateProgressStatus.PreparingToTransfer, false, "Downloading " + currentTargetName);
+                    ReportProgress(progressBase, FirmwareUpdateProgressStatus.PreparingToTransfer, false, "Downloading " + currentTargetName);
                     if (!Run(() => sitelFwuApi.FirmwareUpdate(target.Target, target.Filename), TARGET_DOWNLOAD_TIMEOUT,
                             FirmwareUpdateProgressStatus.FailedToStartUpdate, "Downloading " + currentTargetName + " failed"))
                     {
@@ -258,10 +150,10 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
 
                 // The device leaves the bus while it reboots; that is no removal.
                 sitelFwuApi.SetDeviceAbsentHandler(null);
-                ProgressChanged?.Invoke(100, FirmwareUpdateProgressStatus.RestartingDevice, false, "Returning device to normal mode");
+                ReportProgress(100, FirmwareUpdateProgressStatus.RestartingDevice, false, "Returning device to normal mode");
                 if (Run(() => { sitelFwuApi.BootNormal(); return true; }, REBOOT_TIMEOUT, FirmwareUpdateProgressStatus.FailedNoReboot, "Device did not reboot to normal mode"))
                 {
-                    ProgressChanged?.Invoke(100, FirmwareUpdateProgressStatus.CompletedSuccessfully, true, "Update completed");
+                    ReportProgress(100, FirmwareUpdateProgressStatus.CompletedSuccessfully, true, "Update completed");
                 }
             }
             finally
@@ -287,7 +179,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                 return true;
             }
 
-            ProgressChanged?.Invoke(0, failedStatus, true, failedMessage);
+            ReportProgress(0, failedStatus, true, failedMessage);
             return false;
         }
 
@@ -309,7 +201,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                 case Status.MEMORY_ERASING:
                     break;
                 case Status.MEMORY_WRITING:
-                    ProgressChanged?.Invoke(progressBase + percent * progressShare / 100, FirmwareUpdateProgressStatus.TransferringFile, false, "Writing " + currentTargetName);
+                    ReportProgress(progressBase + percent * progressShare / 100, FirmwareUpdateProgressStatus.TransferringFile, false, "Writing " + currentTargetName);
                     break;
                 case Status.MEMORY_VERIFYING:
                     if (percent == 100)
