@@ -31,6 +31,14 @@ namespace Stubs.Devices
         /// </summary>
         private const byte DectCommand = 0x10;
 
+        /// <summary>
+        /// The IDENT reads of the language and tune packs, which the library names no value for.
+        /// </summary>
+        private static readonly Dictionary<byte, string> PackReads = new Dictionary<byte, string>
+        {
+            [0x06] = "LANGUAGE_PACK_VERSION", [0x07] = "LANGUAGE_PACK_REGION", [0x21] = "TUNE_PACK_VERSION", [0x22] = "TUNE_PACK_REGION"
+        };
+
         public string Name { get; set; }
 
         public string VendorId { get; set; }
@@ -170,7 +178,7 @@ namespace Stubs.Devices
 
             string request = command switch
             {
-                Subcommand.IdentCommand => Enum.GetName(typeof(IDENTSubcommand), subcommand),
+                Subcommand.IdentCommand => Enum.GetName(typeof(IDENTSubcommand), subcommand) ?? PackReads.GetValueOrDefault(subcommand),
                 Subcommand.StatusCommand => Enum.GetName(typeof(STATUSSubcommand), subcommand),
                 DectCommand when subcommand == 3 && payload.Length > 1 && payload[1] == 48 => "TEST_BANDGAP",
                 _ => null
@@ -191,6 +199,10 @@ namespace Stubs.Devices
                 "FWU_PROTOCOL" => node.FwuProtocols?.Select(id => (byte)id).ToArray(),
                 "TYPE" => Hex(node.DeviceType),
                 "VERSION_REQ" => Hex(node.VersionReq),
+                "LANGUAGE_PACK_REGION" => Region(node.LanguagePackRegion),
+                "LANGUAGE_PACK_VERSION" => Text(Encoding.ASCII, node.LanguagePackVersion),
+                "TUNE_PACK_REGION" => Region(node.TunePackRegion),
+                "TUNE_PACK_VERSION" => Text(Encoding.ASCII, node.TunePackVersion),
                 "USB_STATE" => new byte[] { (byte)(node.Busy ? 0x04 : 0x00) },
                 "VIDEO_CAMERA" => new byte[] { (byte)(node.CameraBusy ? 1 : 0) },
                 "TEST_BANDGAP" => payload.Skip(1).ToArray(),
@@ -214,6 +226,8 @@ namespace Stubs.Devices
         }
 
         private static byte[] Text(Encoding encoding, string text) => text == null ? null : encoding.GetBytes(text);
+
+        private static byte[] Region(int? region) => region == null ? null : new[] { (byte)region };
 
         private static byte[] LittleEndian(string id)
         {

@@ -11,7 +11,8 @@ namespace Stubs.Devices
     /// <summary>
     /// A simulated firmware image names its version on its first line and, on its second, the
     /// vendor and product id (in firmware update mode) of the device it is for, as "0B0E:1114";
-    /// any bytes may follow. A device refuses an image it cannot read this way.
+    /// any bytes may follow (SitelHidFwUpdateApi reads a third line: a bootloader's "VVVV:PPPP", or
+    /// a pack's "LanguagePack 7" / "TunePack 1"). A device refuses an image it cannot read this way.
     /// </summary>
     public class SimulatedFirmwareImage
     {

@@ -5,7 +5,8 @@ using System.Collections.Generic;
 namespace Stubs.Devices
 {
     /// <summary>
-    /// Supports lists the requests the node answers (IDENT and status subcommand names,
+    /// Supports lists the requests the node answers (IDENT and status subcommand names, the pack
+    /// reads LANGUAGE_PACK_REGION, LANGUAGE_PACK_VERSION, TUNE_PACK_REGION and TUNE_PACK_VERSION,
     /// ENTER_FWU_MODE, and BATTERY and OTA, see SimulatedOtaTarget); every other request NACKs.
     /// Values left out fall back to the device's own.
     /// </summary>
@@ -34,6 +35,17 @@ namespace Stubs.Devices
         /// The VERSION_REQ answer as hex bytes: hardware id, configuration id.
         /// </summary>
         public string VersionReq { get; set; }
+
+        /// <summary>
+        /// The region and version of the language pack and of the tune pack the node has.
+        /// </summary>
+        public int? LanguagePackRegion { get; set; }
+
+        public string LanguagePackVersion { get; set; }
+
+        public int? TunePackRegion { get; set; }
+
+        public string TunePackVersion { get; set; }
 
         public bool Busy { get; set; }
 

@@ -14,8 +14,11 @@ namespace SitelHidFwuWrapper
     /// <summary>
     /// Works on one simulated device in firmware update mode, reporting from a background thread as
     /// the library does. An image whose third line names "VVVV:PPPP" is a bootloader (loader): after
-    /// BootNormal the device stays in update mode and shows that product id. Any other image is
-    /// firmware: after BootNormal the device is in normal mode with the image's version.
+    /// BootNormal the device stays in update mode and shows that product id. One whose third line is
+    /// "LanguagePack 7" or "TunePack 1" is a language or tune pack of that region: after BootNormal
+    /// the device's own node (BASE) has that pack region and the image's version as pack version.
+    /// Any other image is firmware: after BootNormal the device is in normal mode with the image's
+    /// version.
     /// </summary>
     public class SitelHidFwUpdateApi
     {
@@ -33,6 +36,8 @@ namespace SitelHidFwuWrapper
         private string serialNumber;
         private string bootVersion;
         private int? bootProductId;
+        private (int Region, string Version)? bootLanguagePack;
+        private (int Region, string Version)? bootTunePack;
 
         /// <summary>
         /// Starts a session; each report is appended to the log file when one is named.
@@ -100,13 +105,16 @@ namespace SitelHidFwuWrapper
             SimulatedFirmwareImage image = SimulatedFirmwareImage.Read(path);
             string[] lines = File.ReadAllText(path).Split('\n');
             int? loaderProductId = lines.Length > 2 && int.TryParse(lines[2].Split(':').Last().Trim(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out int id) ? id : null;
-            Task.Run(() => Write(image, loaderProductId));
+            string[] pack = lines.Length > 2 ? lines[2].Trim().Split(' ') : Array.Empty<string>();
+            int packRegion = 0;
+            string packKind = pack.Length == 2 && (pack[0] == "LanguagePack" || pack[0] == "TunePack") && int.TryParse(pack[1], out packRegion) ? pack[0] : null;
+            Task.Run(() => Write(image, loaderProductId, packKind, packRegion));
             return true;
         }
 
         /// <summary>
-        /// Reboots the opened device into what was written last; DOWNLOAD_COMPLETE follows once it is
-        /// back.
+        /// Reboots the opened device into the firmware or loader written last, with the packs written;
+        /// DOWNLOAD_COMPLETE follows once it is back.
         /// </summary>
         public void BootNormal()
         {
@@ -122,6 +130,17 @@ namespace SitelHidFwuWrapper
                         device.FirmwareVersion = bootVersion ?? device.FirmwareVersion;
                         device.DfuProductId = bootProductId.HasValue ? $"0x{bootProductId:X4}" : device.DfuProductId;
                         device.Mode = bootProductId.HasValue ? "dfu" : "normal";
+                        SimulatedGnpNode node = device.Gnp?.GetValueOrDefault("BASE");
+                        if (node != null && bootLanguagePack.HasValue)
+                        {
+                            (node.LanguagePackRegion, node.LanguagePackVersion) = bootLanguagePack.Value;
+                        }
+
+                        if (node != null && bootTunePack.HasValue)
+                        {
+                            (node.TunePackRegion, node.TunePackVersion) = bootTunePack.Value;
+                        }
+
                         booted = true;
                     }
 
@@ -135,7 +154,7 @@ namespace SitelHidFwuWrapper
             });
         }
 
-        private void Write(SimulatedFirmwareImage image, int? loaderProductId)
+        private void Write(SimulatedFirmwareImage image, int? loaderProductId, string packKind, int packRegion)
         {
             Report(Status.DOWNLOAD_STARTED, 0);
             if (image == null || image.VendorId != vendorId || image.ProductId != productId)
@@ -158,7 +177,19 @@ namespace SitelHidFwuWrapper
             }
 
             bootProductId = loaderProductId;
-            bootVersion = loaderProductId.HasValue ? bootVersion : image.Version.ToString();
+            if (packKind == "LanguagePack")
+            {
+                bootLanguagePack = (packRegion, image.Version.ToString());
+            }
+            else if (packKind == "TunePack")
+            {
+                bootTunePack = (packRegion, image.Version.ToString());
+            }
+            else
+            {
+                bootVersion = loaderProductId.HasValue ? bootVersion : image.Version.ToString();
+            }
+
             Report(Status.MEMORY_VERIFYING, 100);
         }
 

@@ -45,26 +45,31 @@ namespace CydaZo.Tests
         }
 
         /// <summary>
-        /// The package has the device's version, language packs for regions 1 and 7 (region 1's is
-        /// for another product) and a tune pack for region 1.
+        /// The package has the device's version, language packs 1.0.0 for regions 1 and 7 (region 1's
+        /// is for another product) and a tune pack 1.0.0 for region 1; the device has packs 1.0.0 of
+        /// region 2. When given, the same command is run again and ends with exitCodeAgain.
         /// </summary>
         [Theory]
         [InlineData("", 22)]
         [InlineData("-region 3", 13)]
         [InlineData("-tuneregion 2", 13)]
+        [InlineData("-region 7 -tuneregion 1", 0, 22)]
         [InlineData("-alltargets -region 7 -tuneregion 1", 0)]
         [InlineData("-alltargets -region 1", 18)]
-        public void RegionsPickThePacksAndAllTargetsWritesUpToDateOnes(string options, int exitCode)
+        public void RegionsPickThePacksAndAllTargetsWritesUpToDateOnes(string options, int exitCode, int? exitCodeAgain = null)
         {
             string package = folder.Package("<MainVersion>1.16.0</MainVersion><TargetUsbProductId>0x1114</TargetUsbProductId>"
                 + File("lang1.img", "LanguagePack", "1.0.0", 1, "regionId=\"1\" ") + File("lang7.img", "LanguagePack", "1.0.0", 1, "regionId=\"7\" ")
                 + File("tune1.img", "TunePack", "1.0.0", 2, "regionId=\"1\" ") + File("app.img", "Firmware", "1.16.0", 3),
-                ("lang1.img", UpdateFolder.Image("1.16.0", "9999")), ("lang7.img", UpdateFolder.Image("1.16.0", "1114")),
-                ("tune1.img", UpdateFolder.Image("1.16.0", "1114")), ("app.img", UpdateFolder.Image("1.16.0", "1114")));
+                ("lang1.img", UpdateFolder.Image("1.0.0", "9999") + "LanguagePack 1\n"), ("lang7.img", UpdateFolder.Image("1.0.0", "1114") + "LanguagePack 7\n"),
+                ("tune1.img", UpdateFolder.Image("1.0.0", "1114") + "TunePack 1\n"), ("app.img", UpdateFolder.Image("1.16.0", "1114")));
+            string[] args = ["-f", package, "-p", "1113", .. options.Split(' ', StringSplitOptions.RemoveEmptyEntries)];
 
-            var run = CydaZoRun.Start(["-f", package, "-p", "1113", .. options.Split(' ', StringSplitOptions.RemoveEmptyEntries)]);
-
-            Assert.Equal(exitCode, run.ExitCode);
+            Assert.Equal(exitCode, CydaZoRun.Start(args).ExitCode);
+            if (exitCodeAgain.HasValue)
+            {
+                Assert.Equal(exitCodeAgain, CydaZoRun.Start(args).ExitCode);
+            }
         }
     }
 }
