@@ -128,7 +128,13 @@ namespace CydaZo
             {
                 if (commandType == null)
                 {
-                    return services.GetRequiredService<FirmwareUpdateService>().PerformUpgrade();
+                    ExitCode result = services.GetRequiredService<FirmwareUpdateService>().PerformUpgrade();
+                    if (result != ExitCode.Success)
+                    {
+                        Console.WriteLine(Describe(result));
+                    }
+
+                    return result;
                 }
 
                 object command = services.GetRequiredService(commandType);
