@@ -23,6 +23,11 @@ namespace Stubs.Devices
         public int ProductId { get; private set; }
 
         /// <summary>
+        /// The third line, where an image says what else it is; empty when there is none.
+        /// </summary>
+        public string Kind { get; private set; }
+
+        /// <summary>
         /// Reads the image's bytes; null when they name no version and product.
         /// </summary>
         public static SimulatedFirmwareImage From(byte[] image)
@@ -36,7 +41,7 @@ namespace Stubs.Devices
                 return null;
             }
 
-            return new SimulatedFirmwareImage { Version = version, VendorId = vendorId, ProductId = productId };
+            return new SimulatedFirmwareImage { Version = version, VendorId = vendorId, ProductId = productId, Kind = lines.Length > 2 ? lines[2] : string.Empty };
         }
 
         /// <summary>

@@ -103,9 +103,9 @@ namespace SitelHidFwuWrapper
             }
 
             SimulatedFirmwareImage image = SimulatedFirmwareImage.Read(path);
-            string[] lines = File.ReadAllText(path).Split('\n');
-            int? loaderProductId = lines.Length > 2 && int.TryParse(lines[2].Split(':').Last().Trim(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out int id) ? id : null;
-            string[] pack = lines.Length > 2 ? lines[2].Trim().Split(' ') : Array.Empty<string>();
+            string kind = image?.Kind ?? string.Empty;
+            int? loaderProductId = int.TryParse(kind.Split(':').Last(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out int id) ? id : null;
+            string[] pack = kind.Split(' ');
             int packRegion = 0;
             string packKind = pack.Length == 2 && (pack[0] == "LanguagePack" || pack[0] == "TunePack") && int.TryParse(pack[1], out packRegion) ? pack[0] : null;
             Task.Run(() => Write(image, loaderProductId, packKind, packRegion));
