@@ -41,7 +41,7 @@ namespace CytaDor.CommandLineParser
                 }
                 else
                 {
-                    if (i + 1 >= args.Length || Find(options, args[i + 1]) != null)
+                    if (i + 1 >= args.Length || args[i + 1].Length == 0 || Find(options, args[i + 1]) != null)
                     {
                         throw new MissingArgumentException($"Missing value for argument '{arg}'.");
                     }

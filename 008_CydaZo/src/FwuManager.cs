@@ -162,8 +162,8 @@ namespace CydaZo
 
         private void StartFirmwareUpdate()
         {
-            SetFirmwareConfiguration(fwuConfiguration.FirmwareConfiguration);
             fwUpdater.SkipSubtargetUpdateIfUpToDate = fwuConfiguration.SkipSubtargets;
+            SetFirmwareConfiguration(fwuConfiguration.FirmwareConfiguration);
             fwUpdater.CreateLogFile = fwuConfiguration.LogSettings.CreateLogFile;
 
             // Known precondition failures get their own exceptions. Any other status that is not

@@ -128,7 +128,8 @@ namespace CydaZo
             {
                 if (commandType == null)
                 {
-                    ExitCode result = services.GetRequiredService<FirmwareUpdateService>().PerformUpgrade();
+                    using FileStream updateLock = LockUpdate();
+                    ExitCode result = updateLock == null ? ExitCode.AlreadyRunning : services.GetRequiredService<FirmwareUpdateService>().PerformUpgrade();
                     if (result != ExitCode.Success)
                     {
                         Console.WriteLine(Describe(result));
@@ -203,6 +204,22 @@ namespace CydaZo
             }
 
             return services;
+        }
+
+        /// <summary>
+        /// Locks the file that the one firmware update running on this machine holds until it ends;
+        /// null while another update holds it.
+        /// </summary>
+        private static FileStream LockUpdate()
+        {
+            try
+            {
+                return new FileStream(Path.Combine(Path.GetTempPath(), "CydaZo.lock"), FileMode.OpenOrCreate, FileAccess.Read, FileShare.None);
+            }
+            catch (IOException)
+            {
+                return null;
+            }
         }
 
         private static Type SettingsTypeOf(Type commandType) => commandType.BaseType.GetGenericArguments()[1];

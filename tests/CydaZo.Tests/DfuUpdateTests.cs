@@ -121,5 +121,22 @@ namespace CydaZo.Tests
             Assert.Equal(0, run.ExitCode);
             Assert.Contains("Selected Updater: ConexantFirmwareUpdater", File.ReadAllText(Path.Combine(folder.Folder, "run.txt")));
         }
+
+        [Fact]
+        public void UpdateWhileAnotherRunsIsRefusedAndTheLockIsLeftFree()
+        {
+            string package = Package("2.9.0", "093C");
+            string lockFile = Path.Combine(Path.GetTempPath(), "CydaZo.lock");
+            using (new FileStream(lockFile, FileMode.OpenOrCreate, FileAccess.Read, FileShare.None))
+            {
+                var run = Start(package, "-esn SIMCH00002");
+
+                Assert.Equal(1, run.ExitCode);
+                Assert.Contains("A firmware update is already in progress.", run.Output);
+            }
+
+            Assert.Equal(0, Start(package, "-esn SIMCH00002").ExitCode);
+            new FileStream(lockFile, FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
+        }
     }
 }

@@ -54,6 +54,18 @@ namespace CydaZo.Tests
                 CydaZoRun.Start("-attached").Output);
         }
 
+        [Fact]
+        public void SameVersionIsWrittenOnlyWithAllTargets()
+        {
+            string package = Package("3.0.7", "2468", "FirmwareApp", "SenseiQFlash");
+
+            var run = CydaZoRun.Start("-f", package, "-esn", "SIMWH30004");
+
+            Assert.Equal(22, run.ExitCode);
+            Assert.DoesNotContain("updating", run.Output);
+            Assert.Equal(0, CydaZoRun.Start("-f", package, "-esn", "SIMWH30004", "-alltargets").ExitCode);
+        }
+
         [Theory]
         [InlineData("SIMWH30014", "2468", 29)]
         [InlineData("SIMWH30024", "2468", 30)]

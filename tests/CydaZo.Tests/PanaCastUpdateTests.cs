@@ -43,7 +43,7 @@ namespace CydaZo.Tests
             var run = CydaZoRun.Start("-f", Path.Combine(folder, image), "-esn", serialNumber);
 
             Assert.Equal(exitCode, run.ExitCode);
-            Assert.Contains("Error: ", run.Output);
+            Assert.Single(run.Output.Split('\n'), line => line.Length > 0 && !line.Contains('%'));
             Assert.Matches(serialNumber + @"\s+4.1.0", CydaZoRun.Start("-attached").Output);
         }
     }

@@ -55,6 +55,7 @@ namespace CytaDor.CommandLineParser.Tests
         [Theory]
         [InlineData("-u", "-file")]
         [InlineData("-file", "-u")]
+        [InlineData("-file", "")]
         public void Parse_ParameterWithoutValue_ThrowsMissing(string first, string second)
         {
             var exception = Assert.Throws<MissingArgumentException>(() => parser.Parse(typeof(UpdateSettings), new[] { "-p", "1", first, second }));

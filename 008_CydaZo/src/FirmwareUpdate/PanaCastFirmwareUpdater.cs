@@ -33,7 +33,6 @@ namespace CydaZo.FirmwareUpdate
             catch (Exception exception)
             {
                 logger.LogError(exception, exception.Message);
-                Console.WriteLine($"Error: {exception.Message}");
                 return exception switch
                 {
                     DeviceBusyException => ExitCode.DeviceBusy,
