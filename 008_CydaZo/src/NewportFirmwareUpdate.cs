@@ -283,6 +283,8 @@ namespace CydaZo
             catch (Exception ex)
             {
                 Trace.WriteLine("Error while ejecting Fenlario USB mass storage device. " + ex.Message);
+                this.fakeProgressTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                this.ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.Error, true, "Error while ejecting Fenlario USB mass storage device");
             }
         }
 
@@ -322,11 +324,12 @@ namespace CydaZo
                 }
 
                 // Only the first file in the build vector is copied. When there is none, the
-                // method returns without raising any progress event.
+                // update ends with an error.
                 FwBuildVectorReader.FirmwareBuildVector.FirmwareFileInfo fileToCopy = this.BuildVectorInfo.FirmwareFiles.FirstOrDefault();
                 if (fileToCopy == null)
                 {
                     Trace.WriteLine("Start copy failed because no file exists");
+                    this.ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.Error, true, "Start copy failed because no file exists");
                     return;
                 }
 
@@ -347,27 +350,27 @@ namespace CydaZo
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread every 4 seconds from the end of the file copy. In the
-        /// earlier states it only moves the fake progress, and once the device reports the final
-        /// state it also polls for completion.
+        /// Runs on a thread-pool thread every 4 seconds from the end of the file copy, and counts
+        /// towards the timeout in every state. In the earlier states it only moves the fake
+        /// progress, and once the device reports the final state it also polls for completion.
         /// </summary>
         private void FakeProgressTimerTick(object o)
         {
             try
             {
+                this.timeoutCounter++;
+
+                // If we are waiting for long, trigger an error
+                if (this.timeoutCounter * FAKE_PROGRESS_POLL_TIMEOUT > FWU_TIMEOUT)
+                {
+                    Trace.WriteLine(String.Format("Firmware update timeout in state {0}.", this.state));
+                    this.ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.Error, true, "Timeout while programming device");
+                    this.fakeProgressTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                    return;
+                }
+
                 if (this.state == FwUpdateStates.WaitingForMyriadXUpdateToComplete)
                 {
-                    this.timeoutCounter++;
-
-                    // If we are waiting for long, trigger an error
-                    if (this.timeoutCounter * FAKE_PROGRESS_POLL_TIMEOUT > FWU_TIMEOUT)
-                    {
-                        Trace.WriteLine(String.Format("Firmware update timeout in state {0}.", this.state));
-                        this.ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.Error, true, "Timeout while programming device");
-                        this.fakeProgressTimer.Change(Timeout.Infinite, Timeout.Infinite);
-                        return;
-                    }
-
                     // Check if update is complete
                     byte status = this.device.SendGnpReadPacket(this.device.PrimaryGnpAddress, GNP_VIDEO_CMD, new byte[] { GNP_VIDEO_BOOTSTATE })[1];        
                     Trace.WriteLine(String.Format("Current BOOTSTATE = {0:X2}", status));

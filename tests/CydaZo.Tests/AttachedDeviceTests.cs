@@ -57,6 +57,7 @@ namespace CydaZo.Tests
         {
             var run = CydaZoRun.Start("-match", "-p", "1113", "-esn", "SIMCH20002");
 
+            Assert.Equal(35, run.ExitCode);
             Assert.Equal("Error: The provided device identification parameters are in conflict with each other.", run.Output.TrimEnd());
         }
 

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Threading;
+using CydaZo.PanaCast;
+using Stubs.Devices;
 using Xunit;
 
 namespace CydaZo.Tests
@@ -32,6 +35,21 @@ namespace CydaZo.Tests
             Assert.Equal(0, run.ExitCode);
             Assert.Equal("0%  starting..|100%  updating..|100%  complete", run.Output.Trim().ReplaceLineEndings("|"));
             Assert.Matches(@"USB\\VID_2B93&PID_0010\\SIMPC00001\s+4.2.0", CydaZoRun.Start("-attached").Output);
+        }
+
+        [Fact]
+        public void RebootCheckerWaitsOutEachReboot()
+        {
+            var camera = new SimulatedPanaCastApi();
+            using var checker = new PanaCastRebootChecker(new SimulatedPanaCastApiFactory(), TimeSpan.FromSeconds(1), TimeSpan.FromMinutes(2));
+
+            for (int update = 0; update < 2; update++)
+            {
+                camera.UpdateFirmware("SIMPC00001", Path.Combine(folder, "4.2.0.img"));
+                checker.WaitForRebootComplete("SIMPC00001");
+                Assert.Equal(new Version(4, 2, 0), camera.GetFirmwareVersion("SIMPC00001").FirmwareVersion);
+                Thread.Sleep(TimeSpan.FromSeconds(2)); // the camera stays up a while before the next update
+            }
         }
 
         [Theory]

@@ -31,8 +31,7 @@ namespace CydaZo.Commands
         }
 
         /// <summary>
-        /// Always returns Success: an unexpected error is printed and logged, but the exit code
-        /// does not change.
+        /// An unexpected error is printed and logged, and returns UnknownError.
         /// </summary>
         public override ExitCode Invoke(AttachedDeviceListSettings settings)
         {
@@ -68,6 +67,7 @@ namespace CydaZo.Commands
                 Console.WriteLine("An unexpected error occurred");
 
                 logger.LogError(exception, "An unexpected error occurred: " + exception.Message);
+                return ExitCode.UnknownError;
             }
 
             return ExitCode.Success;

@@ -32,8 +32,8 @@ namespace CydaZo.Commands
         }
 
         /// <summary>
-        /// Always returns Success. A matching error prints its message, and any other error is also
-        /// logged. Conflicting or ambiguous identifiers therefore do not set codes 35 or 36 here.
+        /// A matching error prints its message and returns ConflictingDeviceIds; any other error is
+        /// also logged and returns UnknownError.
         /// </summary>
         public override ExitCode Invoke(DeviceMatchSettings settings)
         {
@@ -56,12 +56,14 @@ namespace CydaZo.Commands
             catch (DeviceMatchingException exception)
             {
                 Console.WriteLine($"Error: {exception.Message}");
+                return ExitCode.ConflictingDeviceIds;
             }
             catch (Exception exception)
             {
                 Console.WriteLine("An unexpected error occurred");
 
                 logger.LogError(exception, "An unexpected error occurred: " + exception.Message);
+                return ExitCode.UnknownError;
             }
 
             return ExitCode.Success;

@@ -77,6 +77,7 @@ namespace CydaZo.Devices
             _logger.LogDebug($"Setting hub {fwuDevice.DeviceInstanceId} in DFU mode");
             // The event and flag are armed before the scanner starts and the command is sent, so
             // an arrival right after the command is not missed.
+            _hubInDfuModeEvent?.Dispose();
             _hubInDfuModeEvent = new AutoResetEvent(false);
             _waitingForHubInDfuMode = true;
 
@@ -130,7 +131,7 @@ namespace CydaZo.Devices
 
         public void Dispose()
         {
-            // Releases the event created by the most recent SetHubInDfuMode call.
+            // Releases the event of the most recent SetHubInDfuMode call; each call releases the one before.
             _hubInDfuModeEvent?.Dispose();
         }
     }

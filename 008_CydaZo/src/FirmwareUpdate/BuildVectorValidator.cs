@@ -20,7 +20,7 @@ namespace CydaZo.FirmwareUpdate
         /// </summary>
         public void ValidateBuildVectorFile(string firmwareFile)
         {
-            if (firmwareFile.EndsWith(".zip"))
+            if (firmwareFile.EndsWith(".zip", StringComparison.InvariantCultureIgnoreCase))
             {
                 var buildVector = LoadBuildVector(firmwareFile);
                 // Rejects a package whose required minimum app version is above this application's

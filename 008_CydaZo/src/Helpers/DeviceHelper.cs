@@ -31,19 +31,30 @@ namespace CydaZo.Helpers
         /// </summary>
         public static UsbHidDeviceInfo GetDeviceInfoWithRealUsbProductId(ILogger logger, UsbHidDeviceInfo deviceInfo)
         {
-            // Stays 0 when the device has no GN protocol support, so such a device gets a copy
-            // with product ID 0.
-            var usbProductId = 0;
+            // Stays the reported one when the device has no GN protocol support, so such a device
+            // is returned unchanged.
+            var usbProductId = deviceInfo.ProductId.Value;
 
             var device = new UsbHidDevice(logger, deviceInfo);
-            if (device.HasGnProtocolSupport)
+            try
             {
-                var gnp = new GnProtocolOverUsbHid(logger, device);
-                usbProductId = GnpIdentPid.Read(gnp, Address.BASE); // The deviceInfo supplied on macOS contains a fake PID of 0
-                ((IDisposable)gnp).Dispose();
+                if (device.HasGnProtocolSupport)
+                {
+                    var gnp = new GnProtocolOverUsbHid(logger, device);
+                    try
+                    {
+                        usbProductId = GnpIdentPid.Read(gnp, Address.BASE); // The deviceInfo supplied on macOS contains a fake PID of 0
+                    }
+                    finally
+                    {
+                        ((IDisposable)gnp).Dispose();
+                    }
+                }
             }
-
-            device.Dispose();
+            finally
+            {
+                device.Dispose();
+            }
 
             if (usbProductId != deviceInfo.ProductId.Value)
             {

@@ -152,6 +152,10 @@ namespace CydaZo.Helpers
                                     {
                                         matchingDevice = device;
                                     }
+                                    else
+                                    {
+                                        device.Dispose();
+                                    }
                                 }
                                 else
                                 {
@@ -160,8 +164,6 @@ namespace CydaZo.Helpers
                             }
                             else
                             {
-                                // A device that matches the DFU product id but not the serial
-                                // number falls through both branches and is not disposed here.
                                 device.Dispose();
                             }
                         }

@@ -269,6 +269,8 @@ namespace CydaZo.Helpers
                             Trace.WriteLine("Unknown child element: " + child.Name);
                             break;
                     }
+
+                break;
             }
         }
     }

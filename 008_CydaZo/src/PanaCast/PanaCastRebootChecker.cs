@@ -32,15 +32,18 @@ namespace CydaZo.PanaCast
         }
 
         /// <summary>
-        /// Blocks until a poll succeeds or the timeout expires. The timer is never stopped
-        /// afterwards, so polling continues until Dispose.
+        /// Blocks until a poll succeeds or the timeout expires. Polling stops when the wait ends,
+        /// so a later wait starts from a fresh poll.
         /// </summary>
         public void WaitForRebootComplete(string serialNumber)
         {
             this.serialNumber = serialNumber;
+            autoEvent.Reset();
             rebootPollTimer.Change(pollInterval, pollInterval);
             // AutoResetEvent: one successful poll releases one wait and then resets.
-            if (!autoEvent.WaitOne(timeout))
+            var rebooted = autoEvent.WaitOne(timeout);
+            rebootPollTimer.Change(Timeout.Infinite, Timeout.Infinite);
+            if (!rebooted)
             {
                 throw new RebootTimeoutException();
             }
