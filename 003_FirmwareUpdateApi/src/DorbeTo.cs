@@ -272,8 +272,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                 }
             }
 
-            // Check battery level
-            if (!otaDevice.IsSelfPowered)
+            // Check battery level, unless Initialize failed and cleaned up (its status is reported
+            // below)
+            if (!otaDevice.IsSelfPowered && dongleDevice != null)
             {
                 try
                 {
@@ -411,9 +412,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
 
             if (firmwareFile.EndsWith(".zip", StringComparison.InvariantCultureIgnoreCase))
             {
-                // This is a fixed folder shared by all instances. Cleanup deletes the whole
-                // folder.
-                unzipTempFolder = Path.Combine(Path.GetTempPath(), "FenlarioTempFiles");
+                // A folder of this instance's own, which Cleanup deletes.
+                unzipTempFolder = Path.Combine(Path.GetTempPath(), "FenlarioTempFiles-" + Guid.NewGuid().ToString("N"));
                 
                 try
                 {

@@ -61,7 +61,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                             work();
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
                         if (exit)
                         {
@@ -69,9 +69,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                         }
                         else
                         {
-                            // Any exception while running isn't stopping faults the task, which
-                            // ends the worker and runs the trace continuation.
-                            throw;
+                            // A failed action is traced and the worker goes on with the next one.
+                            Trace.WriteLine("OtaWorkQueue: GnpEventQueue - action failed: " + ex);
                         }
                     }
                 }
@@ -89,9 +88,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             cancellationTokenSource.Cancel();
 
             // Discards actions still waiting, so none of them run.
-            while (actionQueue.Count != 0)
+            while (actionQueue.TryTake(out _))
             {
-                actionQueue.Take();
             }
         }
     }

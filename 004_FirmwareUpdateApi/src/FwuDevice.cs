@@ -115,8 +115,17 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
         // this instance alive.
         this.GnProtocolHandler.GnProtocolEventPacketReceived += this.OnGnProtocolEventPacketReceived;
 
-        // Read some basic information from the device:
-        this.FirmwareVersion = this.GetFirmwareVersion((int)this.PrimaryGnpAddress);
+        // Read some basic information from the device; when that fails, what was opened is
+        // released before the exception goes on.
+        try
+        {
+          this.FirmwareVersion = this.GetFirmwareVersion((int)this.PrimaryGnpAddress);
+        }
+        catch
+        {
+          this.Dispose();
+          throw;
+        }
       }
     }
 

@@ -57,18 +57,18 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                             action();
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
                         // Any exception seen after Stop, including the cancellation, is logged and
-                        // ends the loop. Before Stop, it faults the task and stops all further
-                        // processing.
+                        // ends the loop. Before Stop, a failed action is logged and the next one
+                        // runs.
                         if (this.exit)
                         {
                             Trace.WriteLine("UsbOtaWorkQueue: GnpEventQueue - action cancelled - plugin disposed");
                         }
                         else
                         {
-                            throw;
+                            Trace.WriteLine("UsbOtaWorkQueue: GnpEventQueue - action failed: " + ex);
                         }
                     }
                 }
@@ -87,9 +87,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             this.cancellationTokenSource.Cancel();
 
             // Discards pending actions without running them.
-            while (this.actionQueue.Count > 0)
+            while (this.actionQueue.TryTake(out _))
             {
-                this.actionQueue.Take();
             }
         }
     }

@@ -150,8 +150,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Factories
 			catch (Exception e)
 			{
 				// Only the message is traced; the rethrow keeps the original exception and stack
-				// for the caller.
+				// for the caller. An updater already made is released first.
 				Trace.WriteLine("Failed to create a firmware updater - exception: " + e.Message);
+				firmwareUpdater?.Dispose();
 				throw;
 			}
 
@@ -466,6 +467,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Factories
 			catch (Exception e)
 			{
 				Trace.WriteLine("Failed to create a firmware updater - exception: " + e.Message);
+				firmwareUpdater?.Dispose();
 				throw;
 			}
 

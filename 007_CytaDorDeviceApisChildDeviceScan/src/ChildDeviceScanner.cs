@@ -227,9 +227,9 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
 
         private void CreateDongleDevice(UsbHidDeviceInfo deviceInfo)
         {
-            IUsbHidDevice usbHidDevice;
+            IUsbHidDevice usbHidDevice = null;
             ITopLevelCollection gnProtocolTopLevelCollection;
-            IGnProtocol gnpHandler;
+            IGnProtocol gnpHandler = null;
 
             try
             {
@@ -284,6 +284,12 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
             catch (Exception ex)
             {
                 logger.Write("ChildDeviceScanner.CreateDongleDevice: Exception: " + ex.Message);
+                // Without a protocol handler the dongle was not saved, so nothing else releases
+                // its HID device.
+                if (gnpHandler == null)
+                {
+                    usbHidDevice?.Dispose();
+                }
             }
         }
 
@@ -464,6 +470,11 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
                 {
                     //Thats fine, Dispose has been called
                     break;
+                }
+                catch (Exception ex)
+                {
+                    // A failed action is logged and the worker goes on with the next one.
+                    logger.Write("ChildDeviceScanner.ExecuteOutOfRangeActions: Exception: " + ex);
                 }
             }
         }

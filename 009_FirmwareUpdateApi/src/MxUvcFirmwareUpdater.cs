@@ -129,8 +129,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             return;
          }
 
-         // Load unpacks the package into this folder, and Dispose deletes the folder again.
-         unzipTempFolder = Path.Combine(Path.GetTempPath(), "FenlarioTempFiles");
+         // Load unpacks the package into this instance's own folder, and Dispose deletes the
+         // folder again.
+         unzipTempFolder = Path.Combine(Path.GetTempPath(), "FenlarioTempFiles-" + Guid.NewGuid().ToString("N"));
 
          try
          {
@@ -213,9 +214,9 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                if (!mxUvcFwUpdateApi.UpdateFirmware(device.NormalModeProductId,
                      device.GetSerialNumber((int)device.PrimaryGnpAddress), ffi.Filename))
                {
-                  // A false return moves the state to Error, and that also disarms the watchdog by
-                  // setting it to Infinite.
-                  ChangeState(FwUpdateStates.Error);
+                  // A false return is handled as the library's undefined error, after any status
+                  // the library reported first.
+                  MxUvcFwUpdateApiOnProgress(MxUvcFwuWrapper.Status.UndefinedError, 0);
                }
             });
             return true;
@@ -278,6 +279,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                   device = null;
                   firmwareFile = null;
 
+                  stateChangeDetectionTimer.Dispose();
+
                   if (mxUvcFwUpdateApi != null)
                   {
                      // The handler is removed before disposing so late callbacks from the library
@@ -334,20 +337,26 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                         //call progress callback with new status so UI can update
                         if (!RebootDevice())
                         {
-                           // A failed reboot is reported as an error, yet the
-                           // completed-and-reconnecting status below is still sent afterwards.
-                           ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.ErrorUpdateFailedStatusDescription, false,
+                           // A failed reboot ends the update with an error.
+                           ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.ErrorUpdateFailedStatusDescription, true,
                               status.ToString());
+                           break;
                         }
 
                         ProgressChanged?.Invoke(percent, FirmwareUpdateProgressStatus.UpdateCompletedReconnecting,
                            true /*canContinueExecution*/, status.ToString());
                         break;
-                     // These failures leave the state as it is, so the watchdog may later raise a
-                     // second timeout error.
+                     // These failures end the update and disarm the watchdog; one already ended
+                     // by an error is not reported again.
                      case MxUvcFwuWrapper.Status.VersionMismatch:
                      case MxUvcFwuWrapper.Status.ImageFileCorrupt:
                      case MxUvcFwuWrapper.Status.UndefinedError:
+                        if (state == FwUpdateStates.Error)
+                        {
+                           break;
+                        }
+
+                        ChangeState(FwUpdateStates.Error);
                         //call progress callback with new status so UI can update
                         ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.ErrorUpdateFailedStatusDescription, true,
                            status.ToString());

@@ -64,18 +64,17 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                         action();
                      }
                   }
-                  catch (Exception)
+                  catch (Exception ex)
                   {
                      // An exception after Stop is the expected cancellation. Any other exception,
-                     // including one thrown by an action, ends the loop and is only traced by the
-                     // continuation.
+                     // including one thrown by an action, is traced and the loop goes on.
                      if (exit)
                      {
                         Trace.WriteLine(name + ": action cancelled - plugin disposed");
                      }
                      else
                      {
-                        throw;
+                        Trace.WriteLine(name + ": action failed: " + ex);
                      }
                   }
                }
@@ -94,9 +93,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
          exit = true;
          cancellationTokenSource.Cancel();
 
-         while (actionQueue.Count != 0)
+         while (actionQueue.TryTake(out _))
          {
-            actionQueue.Take();
          }
       }
 

@@ -210,10 +210,10 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         public bool StartUpdate()
         {
             // An instance runs once. Cleanup sets buildVectorFilename to null, so any call after a
-            // finished, failed or rejected run ends up here.
+            // finished or failed run ends up here; a failed precondition is reported below.
             if (this.currentMainFlowState != MainFlowState.IDLE ||
                 this.currentState != State.READY ||
-                this.buildVectorFilename == null)
+                (this.buildVectorFilename == null && this.preconditionStatus == PreconditionStatusCode.OK))
             {
                 // StartUpdate is already in progress. StartUpdate is called twice in the lifetime of an object.
                 this.preconditionStatus = PreconditionStatusCode.NEW_INSTANCE_NEEDED;
@@ -417,8 +417,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                 return;
             }
 
-            // Always read the build vector.
-            this.unzipTempFolder = Path.Combine(Path.GetTempPath(), "FenlarioTempFiles");
+            // Always read the build vector, into this instance's own folder.
+            this.unzipTempFolder = Path.Combine(Path.GetTempPath(), "FenlarioTempFiles-" + Guid.NewGuid().ToString("N"));
             try
             {
                 this.buildVector = BuildVectorReader.Load(this.buildVectorFilename, this.unzipTempFolder);
@@ -484,7 +484,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         {
             // Stop the 120 second timeout and unregister, so this handler runs once per opened
             // device.
-            this.timerDevicePresentTimeout.Change(Timeout.Infinite, Timeout.Infinite);
+            this.timerDevicePresentTimeout?.Change(Timeout.Infinite, Timeout.Infinite);
             this.sitelFwuApi.SetDevicePresentHandler(null);
             Trace.WriteLine("OnDevicePresent, headsetPresent = " + headsetPresent);
 
@@ -496,7 +496,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             this.EnterMainFlowState(this.nextDownloadState);
             // Start the download 1 second later on a timer thread instead of inside the library
             // callback.
-            this.startFirmwareUpdateTimer.Change(1000, Timeout.Infinite);
+            this.startFirmwareUpdateTimer?.Change(1000, Timeout.Infinite);
         }
 
         private void OnDeviceAbsent()
@@ -512,7 +512,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                 this.currentState == State.VERIFYING)
             {
                 this.device = null;
-                this.startFirmwareUpdateTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                this.startFirmwareUpdateTimer?.Change(Timeout.Infinite, Timeout.Infinite);
 
                 if (this.ProgressChanged != null)
                 {
@@ -573,7 +573,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                     System.Diagnostics.Trace.WriteLine("Starting timerRebootTimeout - will fire after 20 seconds if device has not rebooted");
                     // TimerRebootTimeoutTick fails the update unless DOWNLOAD_COMPLETE arrives
                     // within 20 seconds and stops this timer.
-                    this.timerRebootTimeout.Change(20000, Timeout.Infinite); // Wait 20 seconds for device to reboot normally
+                    this.timerRebootTimeout?.Change(20000, Timeout.Infinite); // Wait 20 seconds for device to reboot normally
                     break;
 
                 case State.REBOOTED:
@@ -594,8 +594,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                             this.EnterMainFlowState(MainFlowState.DETECTING_DEVICE_IN_BOOTLOADER_LOADER_MODE);
                             // Poll for the new PID every 3 seconds. The 120 second timer fails the
                             // update if the PID never appears.
-                            this.timerDetectDevice.Change(3000, Timeout.Infinite);
-                            this.timerDevicePresentTimeout.Change(120000, Timeout.Infinite);
+                            this.timerDetectDevice?.Change(3000, Timeout.Infinite);
+                            this.timerDevicePresentTimeout?.Change(120000, Timeout.Infinite);
                             // 33 and 66 mark the end of the first and second of the three
                             // downloads; they are the base for the progress formula.
                             this.overallProgress = 33;
@@ -606,8 +606,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                             this.nextDownloadState = MainFlowState.DOWNLOADING_FIRMWARE;
                             this.InitializeSitelFwuLibrary();
                             this.EnterMainFlowState(MainFlowState.DETECTING_DEVICE_IN_UPDATE_MODE);
-                            this.timerDetectDevice.Change(3000, Timeout.Infinite);
-                            this.timerDevicePresentTimeout.Change(120000, Timeout.Infinite);
+                            this.timerDetectDevice?.Change(3000, Timeout.Infinite);
+                            this.timerDevicePresentTimeout?.Change(120000, Timeout.Infinite);
                             this.overallProgress = 66;
                             this.lastProgressPercent = 66;
                             break;
@@ -715,7 +715,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                 case SitelHidFwuWrapper.Status.DOWNLOAD_COMPLETE:
                     // The reboot after this stage was seen, so the 20 second failure timer must
                     // not fire.
-                    this.timerRebootTimeout.Change(Timeout.Infinite, Timeout.Infinite);
+                    this.timerRebootTimeout?.Change(Timeout.Infinite, Timeout.Infinite);
                     this.EnterStateAsync(State.REBOOTED);
                     break;
 
@@ -768,7 +768,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
 
                 // Each new open round gets a fresh count of 30 attempts.
                 this.failedOpenDeviceAttempts = 0;
-                this.openDeviceRetryTimer.Change(1000, Timeout.Infinite);
+                this.openDeviceRetryTimer?.Change(1000, Timeout.Infinite);
             }
             else
             {
@@ -777,7 +777,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                     this.ProgressChanged(this.overallProgress, FirmwareUpdateProgressStatus.WaitingForFirmwareUpdateDriver, false, "Loading firmware update driver");
                 }
 
-                this.driverInstallationPollTimer.Change(5000, Timeout.Infinite);
+                this.driverInstallationPollTimer?.Change(5000, Timeout.Infinite);
             }
         }
 
@@ -804,10 +804,10 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                     Trace.WriteLine(String.Format("Detecting device in update mode (iteration {0} of {1})", this.failedOpenDeviceAttempts, 30));
                     if (this.ProgressChanged != null)
                     {
-                        this.ProgressChanged(0, FirmwareUpdateProgressStatus.DetectingDeviceInUpdateMode, false, "Opening device in firmware update mode");
+                        this.ProgressChanged(this.overallProgress, FirmwareUpdateProgressStatus.DetectingDeviceInUpdateMode, false, "Opening device in firmware update mode");
                     }
 
-                    this.openDeviceRetryTimer.Change(4000, Timeout.Infinite);
+                    this.openDeviceRetryTimer?.Change(4000, Timeout.Infinite);
                 }
                 else
                 {
@@ -846,7 +846,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                             this.ProgressChanged(this.overallProgress, FirmwareUpdateProgressStatus.DetectingDeviceInUpdateMode, false, "Opening device in firmware update mode");
                         }
 
-                        this.openDeviceRetryTimer.Change(4000, Timeout.Infinite);
+                        this.openDeviceRetryTimer?.Change(4000, Timeout.Infinite);
                     }
                     else
                     {
@@ -864,7 +864,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                 // Open device succeeded to start DevicePresent watcher
                 Trace.WriteLine("OpenDevice() succeeded - now waiting for DevicePresent callback, timerDevicePresentTimeout is started.");
                 // After a successful open, OnDevicePresent must arrive within 120 seconds.
-                this.timerDevicePresentTimeout.Change(120000, Timeout.Infinite);
+                this.timerDevicePresentTimeout?.Change(120000, Timeout.Infinite);
             }
         }
 
@@ -939,7 +939,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             // While a driver installs, the reboot deadline keeps being pushed back by 5 seconds.
             if (UsbUtilities.IsDriverInstallationInProgress())
             {
-                this.timerRebootTimeout.Change(5000, Timeout.Infinite);
+                this.timerRebootTimeout?.Change(5000, Timeout.Infinite);
                 return;
             }
 
@@ -979,16 +979,16 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             {
                 if (UsbUtilities.IsUsbDevicePresent(USB_VENDOR_ID, pid))
                 {
-                    this.timerDevicePresentTimeout.Change(Timeout.Infinite, Timeout.Infinite);
+                    this.timerDevicePresentTimeout?.Change(Timeout.Infinite, Timeout.Infinite);
                     Trace.WriteLine(String.Format("Device detected with PID 0x{0:X04}, next state: {1}", pid, nextState));
                     this.EnterMainFlowState(nextState);
                     // A short 500 ms delay before the driver check, because the device is already
                     // visible.
-                    this.driverInstallationPollTimer.Change(500, Timeout.Infinite);
+                    this.driverInstallationPollTimer?.Change(500, Timeout.Infinite);
                 }
                 else
                 {
-                    this.timerDetectDevice.Change(3000, Timeout.Infinite);
+                    this.timerDetectDevice?.Change(3000, Timeout.Infinite);
                 }
             }
         }
