@@ -81,8 +81,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         {
             Trace.WriteLine("OtaWorkQueue: GnpEventQueue - Stopping WorkQueue");
 
-            // Set before Cancel so the catch above treats the cancellation as a normal stop and
-            // does not rethrow.
+            // Set before Cancel so the catch above treats the cancellation as a normal stop.
             exit = true;
 
             cancellationTokenSource.Cancel();
