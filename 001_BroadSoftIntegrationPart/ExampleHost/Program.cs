@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
+using System.IO;
 using SoftphoneIntegrationPartInterface;
 using TelephonyApi;
 
@@ -9,7 +10,7 @@ namespace ExampleHost
     /// <summary>
     /// Does what the desktop program does for a softphone part: loads it through MEF, starts it,
     /// shows its state, tells it about the headset and gives it focus, and stops it at the end.
-    /// The console input goes to the headset stand-in (HeadsetConsole).
+    /// The console input goes to the headset stand-in (HeadsetConsole), but for stop and start.
     /// </summary>
     public static class Program
     {
@@ -50,7 +51,28 @@ namespace ExampleHost
                 part.SoftphoneInFocus = part.Id;
                 Console.WriteLine("[host] focus on " + part.Id);
 
-                HeadsetConsole.Run(Console.In);
+                // "stop" and "start" stop the part and start it again, as the host does when the
+                // user turns the integration off and on; every other line goes to the headset.
+                string line;
+                while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+                {
+                    switch (line.Trim())
+                    {
+                        case "stop":
+                            part.Stop();
+                            Console.WriteLine("[host] stopped");
+                            break;
+                        case "start":
+                            part.Start();
+                            Console.WriteLine("[host] started, DeviceAdded " + HeadsetConsole.DevicePath);
+                            part.DeviceAdded(headset);
+                            part.SoftphoneInFocus = part.Id;
+                            break;
+                        default:
+                            HeadsetConsole.Run(new StringReader(line));
+                            break;
+                    }
+                }
 
                 Console.WriteLine("[host] stopping");
                 part.Stop();
