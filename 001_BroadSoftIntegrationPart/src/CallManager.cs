@@ -8,8 +8,8 @@ namespace BroadSoftIntegration_Part
 {
     /// <summary>
     /// Every call into this object is serialized by the remoting Synchronization context;
-    /// lockObject additionally guards the call list and device commands inside handlers, while
-    /// timer callbacks run on thread-pool threads and touch state without taking lockObject.
+    /// lockObject additionally guards the call list and device commands inside handlers and the
+    /// delayed on-hook, while the off-hook window's timer callback touches its flag without it.
     /// </summary>
     [Synchronization]
     public class CallManager : ICallManager, IDisposable
@@ -102,20 +102,25 @@ namespace BroadSoftIntegration_Part
         /// <summary>
         /// Runs on a timer thread after ON_HOOK_DELAY_MS. Hook state is only changed while the
         /// device is still locked; if the lock was released meanwhile the device is left alone.
+        /// It takes lockObject like the handlers, and leaves the hook alone once a call has become
+        /// active, because Change cannot stop a callback that has already started.
         /// </summary>
         private void SetOnHookDelayed(object state)
         {
-            onHookTimer.Change(Timeout.Infinite, Timeout.Infinite);
-            if (Headset != null)
+            lock (lockObject)
             {
-                if (Headset.IsLocked)
+                onHookTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                if (Headset != null && !AnyCallsActive())
                 {
-                    Log.Write("CallManager.SetOnHookDelayed Setting hook switch = false delayed");
-                    Headset.SetHookState(false);
-                }
-                else
-                {
-                    Log.Write("CallManager.SetOnHookDelayed : Device not locked!");
+                    if (Headset.IsLocked)
+                    {
+                        Log.Write("CallManager.SetOnHookDelayed Setting hook switch = false delayed");
+                        Headset.SetHookState(false);
+                    }
+                    else
+                    {
+                        Log.Write("CallManager.SetOnHookDelayed : Device not locked!");
+                    }
                 }
             }
         }
@@ -878,39 +883,45 @@ namespace BroadSoftIntegration_Part
                     }
                     var localCallerId = string.Empty;
 
-                    // Avoid sending ring more than one time for only one conference
-                    if (!Calls.Any(CallState.IncomingRing))
+                    // Avoid sending ring more than one time for only one conference. The caller id
+                    // is parsed for a call that comes while another rings too, so that it can be
+                    // shown once that call is answered or ends.
+                    var alreadyRinging = Calls.Any(CallState.IncomingRing);
+                    if (!alreadyRinging)
                     {
                         Headset.SetRinger(true);
-                        if (Headset.IsCallerIdSupported & !String.IsNullOrEmpty(callerId))
+                    }
+                    if (Headset.IsCallerIdSupported & !String.IsNullOrEmpty(callerId))
+                    {
+                        int posEmailAt = callerId.IndexOf('@');
+                        int posPlusSign = callerId.IndexOf('+');
+                        int posColon = callerId.IndexOf(':');
+                        try
                         {
-                            int posEmailAt = callerId.IndexOf('@');
-                            int posPlusSign = callerId.IndexOf('+');
-                            int posColon = callerId.IndexOf(':');
-                            try
+                            // Example: "sip:+4512345678@host" yields "+4512345678" (from '+'
+                            // up to '@'); "sip:alice@host" yields "alice" (from after ':' up
+                            // to '@'). A '+' or ':' in the first position does not count, and
+                            // with no match the whole string is used.
+                            if (posPlusSign > 0 && posEmailAt > 0 && posEmailAt > posPlusSign)
                             {
-                                // Example: "sip:+4512345678@host" yields "+4512345678" (from '+'
-                                // up to '@'); "sip:alice@host" yields "alice" (from after ':' up
-                                // to '@'). A '+' or ':' in the first position does not count, and
-                                // with no match the whole string is used.
-                                if (posPlusSign > 0 && posEmailAt > 0 && posEmailAt > posPlusSign)
-                                {
-                                    localCallerId = callerId.Substring(posPlusSign, posEmailAt - posPlusSign);
-                                }
-                                else if (posColon > 0 && posEmailAt > 0 && posEmailAt > posColon)
-                                {
-                                    localCallerId = callerId.Substring(posColon + 1, posEmailAt - posColon - 1);
-                                }
-                                else
-                                {
-                                    localCallerId = callerId;
-                                }
+                                localCallerId = callerId.Substring(posPlusSign, posEmailAt - posPlusSign);
                             }
-                            catch (Exception e)
+                            else if (posColon > 0 && posEmailAt > 0 && posEmailAt > posColon)
                             {
-                                Log.Write("CallManager.FromSoftphoneIncomingCall - error parsing callerId:", e);
+                                localCallerId = callerId.Substring(posColon + 1, posEmailAt - posColon - 1);
+                            }
+                            else
+                            {
                                 localCallerId = callerId;
                             }
+                        }
+                        catch (Exception e)
+                        {
+                            Log.Write("CallManager.FromSoftphoneIncomingCall - error parsing callerId:", e);
+                            localCallerId = callerId;
+                        }
+                        if (!alreadyRinging)
+                        {
                             Headset.SetCallerId(localCallerId);
                         }
                     }
@@ -1120,8 +1131,8 @@ namespace BroadSoftIntegration_Part
         }
 
         /// <summary>
-        /// Only drops the references to the headset and softphone; the timers are not stopped here,
-        /// and a repeat call does nothing.
+        /// Drops the references to the headset and softphone and disposes both timers; a repeat
+        /// call does nothing.
         /// </summary>
         public void Dispose(bool disposing)
         {
@@ -1131,6 +1142,8 @@ namespace BroadSoftIntegration_Part
             }
             if (disposing)
             {
+                onHookTimer.Dispose();
+                offHookEventWindowTimer.Dispose();
                 headset = null;
                 softphone = null;
             }

@@ -43,6 +43,12 @@ namespace BroadSoftIntegration_Part
                     CurrentDevice = null;
                     CallManager.Headset = null;
                 }
+                // The devices are released, so none keeps its handle open or its events coming.
+                foreach (var device in availableDevices)
+                {
+                    ReSetEventHandlers(device);
+                    device.Dispose();
+                }
                 availableDevices.Clear();
             }
             catch (Exception ex)
@@ -99,8 +105,8 @@ namespace BroadSoftIntegration_Part
                         Log.Write(string.Format("Call control device = '{0}', FW ver: {1}", newDevice.Name, newDevice.FirmwareVersion));
 
                         // Handlers are attached on a thread-pool thread, so events can be lost for
-                        // a short time after attach. This runs outside deviceLock and reads
-                        // CurrentDevice only when it runs.
+                        // a short time after attach. It takes deviceLock and reads CurrentDevice
+                        // only when it runs.
                         new System.Windows.Forms.MethodInvoker(SetEventHandlers).BeginInvoke(null, null);
                     }
                 }
@@ -144,16 +150,20 @@ namespace BroadSoftIntegration_Part
         }
 
         /// <summary>
-        /// Subscribing twice to the same device would double every event, since nothing here
-        /// unsubscribes first.
+        /// Unsubscribes first, under deviceLock, so a device that is subscribed twice (the queued
+        /// call after a detach has already subscribed the fallback) still gets each event once.
         /// </summary>
         private void SetEventHandlers()
         {
-            if (CurrentDevice != null)
+            lock (deviceLock)
             {
-                Log.Write(string.Format("HeadsetProvider.SetEventHandlers  for {0}", CurrentDevice.Name));
-                CurrentDevice.StateChanged += OnDeviceStateEvent;
-                CurrentDevice.ButtonInput += OnDeviceButtonInput;
+                if (CurrentDevice != null)
+                {
+                    Log.Write(string.Format("HeadsetProvider.SetEventHandlers  for {0}", CurrentDevice.Name));
+                    ReSetEventHandlers(CurrentDevice);
+                    CurrentDevice.StateChanged += OnDeviceStateEvent;
+                    CurrentDevice.ButtonInput += OnDeviceButtonInput;
+                }
             }
         }
 		private void ReSetEventHandlers(ITelephonyDevice device)
@@ -288,7 +298,7 @@ namespace BroadSoftIntegration_Part
 
         /// <summary>
         /// CallManager is disposed here as well, even though it was passed in from outside.
-        /// Attached devices are not disposed.
+        /// Attached devices are released through Stop first.
         /// </summary>
         public void Dispose(bool disposing)
         {
@@ -297,6 +307,7 @@ namespace BroadSoftIntegration_Part
 
             if (disposing)
             {
+                Stop();
                 if (CallManager != null)
                 {
                     CallManager.Dispose();

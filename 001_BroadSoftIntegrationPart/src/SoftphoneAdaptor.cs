@@ -30,7 +30,9 @@ namespace BroadSoftIntegration_Part
 
         /// <summary>
         /// Null means no retry is pending. Connect and OnConnectionDisconnectedDel create a timer
-        /// only when this is null, so a failure while one is pending does not add a second.
+        /// only when this is null, so a failure while one is pending does not add a second. Every
+        /// check and change of it is made under lockObject, because the timer callback, the
+        /// disconnect handler and Dispose run on different threads.
         /// </summary>
         private System.Threading.Timer connectRetryTimer;
 
@@ -461,9 +463,12 @@ namespace BroadSoftIntegration_Part
                 // throwing to the worker thread. Only ex.Message is logged.
                 Log.Write("SoftphoneAdaptor: Connect exception:" + ex.Message);
 
-                if (this.connectRetryTimer == null)
+                lock (lockObject)
                 {
-                    this.connectRetryTimer = new System.Threading.Timer(this.Reconnect, (object)null, CONNECT_RETRY_INTERVAL_MS, CONNECT_RETRY_INTERVAL_MS);
+                    if (this.connectRetryTimer == null)
+                    {
+                        this.connectRetryTimer = new System.Threading.Timer(this.Reconnect, (object)null, CONNECT_RETRY_INTERVAL_MS, CONNECT_RETRY_INTERVAL_MS);
+                    }
                 }
             }
         }
@@ -478,10 +483,15 @@ namespace BroadSoftIntegration_Part
         {
             try
             {
-                if (connectRetryTimer != null)
+                System.Threading.Timer timer;
+                lock (lockObject)
                 {
-                    connectRetryTimer.Dispose();
+                    timer = connectRetryTimer;
                     connectRetryTimer = null;
+                }
+                if (timer != null)
+                {
+                    timer.Dispose();
                     Log.Write("SoftphoneAdaptor: Reconnect");
                     Connect();
                 }
@@ -495,14 +505,23 @@ namespace BroadSoftIntegration_Part
         }
 
         /// <summary>
-        /// Stops the API and clears the softphone from the call manager. Errors are logged rather
-        /// than thrown, so a caller can go on to Dispose.
+        /// Cancels a pending retry, stops the API and clears the softphone from the call manager.
+        /// Errors are logged rather than thrown, so a caller can go on to Dispose.
         /// </summary>
         public void Disconnect()
         {
             try
             {
                 Log.Write("SoftphoneAdaptor.Disconnect");
+
+                lock (lockObject)
+                {
+                    if (connectRetryTimer != null)
+                    {
+                        connectRetryTimer.Dispose();
+                        connectRetryTimer = null;
+                    }
+                }
 
                 if (broadsoftApi != null)
                 {
@@ -692,9 +711,12 @@ namespace BroadSoftIntegration_Part
             Log.Write("Broadsoft plugin Disconnected from Communicator.");
 
             //opret timeren
-            if (this.connectRetryTimer == null)
+            lock (lockObject)
             {
-                connectRetryTimer = new System.Threading.Timer(this.Reconnect, null, CONNECT_RETRY_INTERVAL_MS, CONNECT_RETRY_INTERVAL_MS);
+                if (this.connectRetryTimer == null)
+                {
+                    connectRetryTimer = new System.Threading.Timer(this.Reconnect, null, CONNECT_RETRY_INTERVAL_MS, CONNECT_RETRY_INTERVAL_MS);
+                }
             }
             
 
@@ -718,7 +740,8 @@ namespace BroadSoftIntegration_Part
 
         /// <summary>
         /// Repeat calls return at once. With disposing false, the only effect is to mark the object
-        /// disposed.
+        /// disposed. The API is stopped and its events unsubscribed, so none reaches the handlers
+        /// once the call manager is gone.
         /// </summary>
         public void Dispose(bool disposing)
         {
@@ -729,13 +752,27 @@ namespace BroadSoftIntegration_Part
 
             if (disposing)
             {
-                if (connectRetryTimer != null)
+                lock (lockObject)
                 {
-                    // -1 is Timeout.Infinite for both due time and period, so no further Reconnect
-                    // callbacks are scheduled. A callback that is already running still finishes.
-                    connectRetryTimer.Change(-1, -1);
-                    connectRetryTimer = null;
+                    if (connectRetryTimer != null)
+                    {
+                        // -1 is Timeout.Infinite for both due time and period, so no further
+                        // Reconnect callbacks are scheduled. A callback that is already running
+                        // still finishes. Dispose then releases the timer.
+                        connectRetryTimer.Change(-1, -1);
+                        connectRetryTimer.Dispose();
+                        connectRetryTimer = null;
+                    }
                 }
+
+                broadsoftApi.OnSignedOut -= SoftphoneSignOutEvent;
+                broadsoftApi.OnDisconnected -= OnDisconnected;
+                broadsoftApi.OnConnected -= OnConnected;
+                broadsoftApi.OnRegistrationStatusChange -= OnRegistrationStatusChange;
+                broadsoftApi.OnCallStatusChange -= OnCallStatus;
+                broadsoftApi.OnCallMuteStatusChange -= OnCallMuteStatusChange;
+                broadsoftApi.OnNewCallStatusChange -= OnNewCallStatusChange;
+                broadsoftApi.Stop();
 
                 if (CallManager != null)
                 {

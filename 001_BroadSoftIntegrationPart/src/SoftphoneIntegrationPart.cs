@@ -36,6 +36,11 @@ namespace BroadSoftIntegration_Part
 
         private Guid softphoneInFocus;
 
+        /// <summary>
+        /// The worker thread's context, through which Stop ends that thread's message loop.
+        /// </summary>
+        private SynchronizationContext workerContext;
+
         public const string NOTCONNECTED = "Make sure {0} is running and you are logged in and enable the Jabra Add-in and disable the USB Device Add-in";
         public const string CONNECTED = "Connected";
 
@@ -216,7 +221,11 @@ namespace BroadSoftIntegration_Part
                 // matches.
                 isInFocus = Id.Equals(softphoneInFocus);
                 if (isInFocus) { Log.Write("is in focus"); }
-                headsetProvider.IsInFocus = isInFocus;
+                // After Stop there is no provider; Start hands isInFocus to the next one.
+                if (headsetProvider != null)
+                {
+                    headsetProvider.IsInFocus = isInFocus;
+                }
             }
         }
 
@@ -262,10 +271,21 @@ namespace BroadSoftIntegration_Part
             Log.Write("Starting Integration thread");
             var softphoneInterfaceStartedEvent = new AutoResetEvent(false);
 
+            if (callManager == null)
+            {
+                // Stop released these, so they are made again as the constructor makes them.
+                callManager = new CallManager();
+                headsetProvider = new HeadsetProvider(callManager);
+                softphoneAdaptor = new SoftphoneAdaptor(UpdateSoftphoneStatus, UpdateCallControlDevice, UpdateAudioInputDevice, callManager);
+                callManager.Softphone = softphoneAdaptor;
+            }
+
             // LongRunning gives the worker a dedicated thread, because Application.Run keeps it
             // busy with a message loop for the life of the integration.
             Task.Factory.StartNew(() =>
             {
+                // Made on this thread before the started signal, so Stop can always reach it.
+                workerContext = new WindowsFormsSynchronizationContext();
                 // Focus may have been set before Start, so it is handed to the provider before the
                 // provider starts.
                 headsetProvider.IsInFocus = isInFocus;
@@ -338,9 +358,10 @@ namespace BroadSoftIntegration_Part
             }
             finally
             {
-                // Runs even when disposal throws, so IsStarted is always cleared. ExitThread ends
-                // the message loop of the thread that calls Stop.
-                Application.ExitThread();
+                // Runs even when disposal throws, so IsStarted is always cleared. ExitThread is
+                // posted to the worker thread, because it ends the message loop of the thread it
+                // runs on.
+                workerContext.Post(o => Application.ExitThread(), null);
                 IsStarted = false;
                 Log.Write("Integration: The integration thread has stopped");
             }

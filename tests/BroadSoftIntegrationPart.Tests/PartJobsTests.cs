@@ -79,6 +79,36 @@ namespace BroadSoftIntegrationPart.Tests
         }
 
         [Fact]
+        public void Answering_one_of_two_ringing_calls_shows_the_other_callers_id()
+        {
+            using (var rig = new Rig())
+            {
+                rig.Ring("sip:+4511111111@example.net");
+                rig.Softphone.IncomingCall("sip:+4522222222@example.net");
+                Thread.Sleep(500);
+                rig.Headset.Press(ButtonId.hookSwitch, true);
+                Rig.Assert(() => rig.Headset.IsOffHook && rig.Headset.IsRinging && rig.Headset.CallerId == "+4522222222", "second call rings with its caller id");
+            }
+        }
+
+        [Fact]
+        public void Stop_releases_the_headset_and_Start_again_takes_calls()
+        {
+            using (var rig = new Rig())
+            {
+                var first = rig.Headset;
+                rig.Part.Stop();
+                Assert.True(first.IsDisposed && !first.HasButtonListeners);
+                rig.Part.SoftphoneInFocus = rig.Part.Id;
+                rig.Part.Start();
+                rig.Part.DeviceAdded(new List<string> { HeadsetConsole.DevicePath });
+                rig.Headset = SimulatedHeadset.Current;
+                rig.WaitConnected(5000);
+                rig.Ring("sip:+4512345678@example.net");
+            }
+        }
+
+        [Fact]
         public void Answer_from_the_headset()
         {
             using (var rig = new Rig())

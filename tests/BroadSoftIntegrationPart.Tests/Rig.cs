@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -107,14 +106,11 @@ namespace BroadSoftIntegrationPart.Tests
             public static void Ensure()
             {
                 if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY"))) return;
-                for (var n = 90; n < 110 && xvfb == null; n++)
-                {
-                    if (File.Exists("/tmp/.X11-unix/X" + n) || File.Exists($"/tmp/.X{n}-lock")) continue;
-                    xvfb = Process.Start(new ProcessStartInfo("Xvfb", $":{n} -nolisten tcp -terminate") { UseShellExecute = false });
-                    Assert(() => File.Exists("/tmp/.X11-unix/X" + n), "Xvfb");
-                    Environment.SetEnvironmentVariable("DISPLAY", ":" + n);
-                    AppDomain.CurrentDomain.ProcessExit += (s, e) => xvfb.Kill();
-                }
+                // Xvfb picks a free display and writes its number once it takes clients; it ends 5 s
+                // after its last client leaves (with no delay it ends at the part's first probe).
+                xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -terminate 5") { UseShellExecute = false, RedirectStandardOutput = true });
+                Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
+                AppDomain.CurrentDomain.ProcessExit += (s, e) => xvfb.Kill();
             }
         }
     }

@@ -74,16 +74,20 @@ namespace CiscoUCIntegration_Part
             {
                 Logger.Write("Jabra - Detach device");
 
-                if (_currentDevice != null)
+                // Under the lock, as in attach and detach, which change the same list and device.
+                lock (_devicesLock)
                 {
-                    // Cleared before f.bv().cd(null), so the current device is already gone when
-                    // that call runs.
-                    _currentDevice = null;
+                    if (_currentDevice != null)
+                    {
+                        // Cleared before f.bv().cd(null), so the current device is already gone
+                        // when that call runs.
+                        _currentDevice = null;
 
-                    f.bv().cd(null);
+                        f.bv().cd(null);
+                    }
+
+                    _devices.Clear();
                 }
-
-                _devices.Clear();
                 _cWrapper.Invoke("NotifyConnectionArrived");
 
                 Logger.Write("Jabra - No device attached");
@@ -146,8 +150,9 @@ namespace CiscoUCIntegration_Part
                     _cWrapper.Invoke("NotifyConnectionConfigured");
                     f.bv().cd(_currentDevice);
                     MethodInvoker connectionArrivedMethod = new MethodInvoker(connectWithdevice);
-                    // Hooks events asynchronously, so it may finish after the lock has been
-                    // released.
+                    // Hooks events asynchronously, so it may run after the lock has been released
+                    // and a detach has hooked the fallback already; connectWithdevice takes the
+                    // lock and unhooks first.
                     connectionArrivedMethod.BeginInvoke(null, null);
                 }
             }
@@ -206,13 +211,18 @@ namespace CiscoUCIntegration_Part
             }
         }
 
-        /// <summary>   Connect with device. Adds event handlers to the current device after attaching and detaching commands</summary>
+        /// <summary>   Connect with device. Adds event handlers to the current device after attaching and detaching commands, once each</summary>
         private void connectWithdevice()
         {
-            if( _currentDevice != null )
+            lock (_devicesLock)
             {
-                _currentDevice.ButtonInput +=new EventHandler<ButtonInputEventArgs>(OnButtonInput);
-                _currentDevice.StateChanged += new EventHandler<StateChangeEventArgs>(device_StateChanged);
+                if( _currentDevice != null )
+                {
+                    _currentDevice.ButtonInput -= new EventHandler<ButtonInputEventArgs>(OnButtonInput);
+                    _currentDevice.StateChanged -= new EventHandler<StateChangeEventArgs>(device_StateChanged);
+                    _currentDevice.ButtonInput +=new EventHandler<ButtonInputEventArgs>(OnButtonInput);
+                    _currentDevice.StateChanged += new EventHandler<StateChangeEventArgs>(device_StateChanged);
+                }
             }
         } // end of connectWithdevice
 
@@ -311,8 +321,9 @@ namespace CiscoUCIntegration_Part
                                 break;
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Logger.Write(string.Format("Jabra - Button input {0} failed: {1}", e.Button, ex.Message));
                     }
                 }
                 else

@@ -111,7 +111,7 @@ namespace CiscoUCIntegration_Part
                     {
                         // For other calls only the first remote participant is used, and only when
                         // its first media is voice; otherwise nothing is reported.
-                        if (e.conversation.remoteParticipants != null)
+                        if (e.conversation.remoteParticipants != null && e.conversation.remoteParticipants.Length > 0)
                         {
                             if (e.conversation.remoteParticipants[0].mediaData != null && e.conversation.remoteParticipants[0].mediaData[0].type == CiscoUCIntegration_Part.ConversationCallbackListener.MediaType.VOICE)
                             {
