@@ -331,8 +331,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                             {
                                 // Both timers are stopped before reporting success so that no late
                                 // timeout or fake-progress tick reports after completion.
-                                fakeProgressTimer.Change(-1, -1);
-                                stateChangeDetectionTimer.Change(-1, -1);
+                                fakeProgressTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                                stateChangeDetectionTimer.Change(Timeout.Infinite, Timeout.Infinite);
                                 Trace.WriteLine("Update complete.");
                                 ProgressChanged?.Invoke(100, FirmwareUpdateProgressStatus.SuccessfulCompletion, true, "Update complete");
                             }
@@ -421,7 +421,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
 
                 // The timer is one-shot per state. It is stopped here so that work done in this
                 // tick, such as starting the copy, is not re-entered by another tick.
-                stateChangeDetectionTimer.Change(-1, -1);
+                stateChangeDetectionTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 switch (state)
                 {
                     case FwUpdateStates.WaitingForHidDeviceToDetachBeforeEject:
@@ -505,7 +505,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                 Trace.WriteLine(string.Format("Changing state from {0} to {1}", state, newState));
                 state = newState;
 
-                stateChangeDetectionTimer.Change(nextStateChangeTimeOut, -1);
+                stateChangeDetectionTimer.Change(nextStateChangeTimeOut, Timeout.Infinite);
             }
         }
 
@@ -528,13 +528,13 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             // ReportError and once from Dispose.
             if (stateChangeDetectionTimer != null)
             {
-                stateChangeDetectionTimer.Change(-1, -1);
+                stateChangeDetectionTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 stateChangeDetectionTimer.Dispose();
                 stateChangeDetectionTimer = null;
             }
             if (fakeProgressTimer != null)
             {
-                fakeProgressTimer.Change(-1, -1);
+                fakeProgressTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 fakeProgressTimer.Dispose();
                 fakeProgressTimer = null;
             }
