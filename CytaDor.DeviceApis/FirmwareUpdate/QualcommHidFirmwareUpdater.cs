@@ -478,7 +478,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             }
         }
 
-        void FakeProgressTimerTick(object o)
+        void FakeProgressTimerTick(object timerState)
         {
             try
             {
