@@ -191,15 +191,15 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             }
 
             // Only the first image in the package is flashed. An empty list counts as an error.
-            var ffi = BuildVectorInfo.FirmwareFiles.FirstOrDefault();
+            var firmwareFileInfo = BuildVectorInfo.FirmwareFiles.FirstOrDefault();
 
-            if (ffi == null)
+            if (firmwareFileInfo == null)
             {
                ChangeState(FwUpdateStates.Error);
                return false;
             }
 
-            Trace.WriteLine("Start firmware update for image file " + ffi.Filename);
+            Trace.WriteLine("Start firmware update for image file " + firmwareFileInfo.Filename);
 
             mxUvcFwUpdateApi = new MxUvcFwUpdateApi();
             // The handler is set and the queue started before the flash begins, so no early
@@ -212,7 +212,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             Task.Factory.StartNew(() =>
             {
                if (!mxUvcFwUpdateApi.UpdateFirmware(device.NormalModeProductId,
-                     device.GetSerialNumber((int)device.PrimaryGnpAddress), ffi.Filename))
+                     device.GetSerialNumber((int)device.PrimaryGnpAddress), firmwareFileInfo.Filename))
                {
                   // A false return is handled as the library's undefined error, after any status
                   // the library reported first.
