@@ -107,7 +107,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
          this.firmwareFile = firmwareFile ?? throw new ArgumentNullException(nameof(firmwareFile));
          // The timer starts disarmed and is armed only by ChangeState. When it fires, the update
          // has taken too long.
-         stateChangeDetectionTimer = new Timer(state => StateChangeDetectionTimerTick(state));
+         stateChangeDetectionTimer = new Timer(StateChangeDetectionTimerTick);
 
          progressQueue = new ProgressWorkQueue("FwuProgressQueue");
          Initialize();
