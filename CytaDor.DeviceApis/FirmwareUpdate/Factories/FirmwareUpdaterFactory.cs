@@ -265,7 +265,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Factories
                 return null;
             }
 
-            return new DorbeTo(
+            return new DranebexOtaFirmwareUpdater(
                     usbToWirelessAdapterDevice,
                     firmwareFilename,
                     targetDevice);

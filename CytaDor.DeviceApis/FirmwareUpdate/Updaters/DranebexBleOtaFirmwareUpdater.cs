@@ -9,7 +9,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
     /// transfer aimed at the dongle's first headset address, where the dongle puts the device it
     /// connects to (btAddress, with connectionFlags).
     /// </summary>
-    public class DranebexBleOtaFirmwareUpdater : DorbeTo
+    public class DranebexBleOtaFirmwareUpdater : DranebexOtaFirmwareUpdater
     {
         internal DranebexBleOtaFirmwareUpdater(IDevice usbToWirelessAdapterDevice, string firmwareFile, byte[] btAddress, int targetProductId, int connectionFlags)
             : base(usbToWirelessAdapterDevice, firmwareFile, new FwuOtaDevice

@@ -8,7 +8,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
     /// Updates a USB device that takes its firmware over the air protocol (0x07): the same transfer
     /// as through a dongle, aimed at the device's own GN protocol address.
     /// </summary>
-    public class DranebexUsbOtaFirmwareUpdater : DorbeTo
+    public class DranebexUsbOtaFirmwareUpdater : DranebexOtaFirmwareUpdater
     {
         internal DranebexUsbOtaFirmwareUpdater(IDevice device, string firmwareFile, int targetProductId, Address targetGnpAddress)
             : base(device, firmwareFile, new FwuOtaDevice

@@ -14,7 +14,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
     /// After any failure or a precondition refusal the instance is cleaned up and cannot be reused,
     /// so a new instance is needed for another attempt.
     /// </summary>
-    public class DorbeTo : IFirmwareUpdater, IDisposable
+    public class DranebexOtaFirmwareUpdater : IFirmwareUpdater, IDisposable
     {
         public event FirmwareUpdateProgressHandler ProgressChanged;
 
@@ -202,7 +202,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
 
         #region Constructor
 
-        internal DorbeTo(IDevice dongleDevice, string firmwareFile, IOtaDevice otaDevice)
+        internal DranebexOtaFirmwareUpdater(IDevice dongleDevice, string firmwareFile, IOtaDevice otaDevice)
         {
             // Subscribing to the events and starting the work queue happen before Initialize.
             // Initialize may call Cleanup, which stops the queue and unsubscribes again.
@@ -479,7 +479,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
         {
             lock (stateTransitionHandlerLock)
             {
-                System.Diagnostics.Trace.WriteLine("DorbeTo - Entering state: " + newState.ToString());
+                System.Diagnostics.Trace.WriteLine("DranebexOtaFirmwareUpdater - Entering state: " + newState.ToString());
                 // ERROR is terminal. Late async transitions or timer ticks that arrive after a
                 // failure are dropped here, so Cleanup is not repeated and no further packets are
                 // sent.
@@ -511,7 +511,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                                 TransferNextFileChunk();
 
                                 currentState = UpdateState.WAITING_FOR_PRELOAD_EVENT;
-                                System.Diagnostics.Trace.WriteLine("DorbeTo: Waiting for FWU_BC_OTA_WRITE_BLOCK_PRELOAD event. Chunks sent:" + partitionChunksDone);
+                                System.Diagnostics.Trace.WriteLine("DranebexOtaFirmwareUpdater: Waiting for FWU_BC_OTA_WRITE_BLOCK_PRELOAD event. Chunks sent:" + partitionChunksDone);
 
                                 // This blocks while holding stateTransitionHandlerLock, for up to
                                 // 15 s. The preload event is delivered on the work queue, which
@@ -549,11 +549,11 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                                 // multiply happens before the divide so that integer division does
                                 // not truncate to 0.
                                 ProgressChanged?.Invoke((PRELOAD_COUNT * chunksDone) / chunksTotal, FirmwareUpdateProgressStatus.TransferringFile, false, "Transferring firmware");
-                                System.Diagnostics.Trace.WriteLine($"DorbeTo: Waiting for FWU_BC_OTA_WRITE_BLOCK_PRELOAD event. Chunks sent: {partitionChunksDone} of {chunksTotal}");
+                                System.Diagnostics.Trace.WriteLine($"DranebexOtaFirmwareUpdater: Waiting for FWU_BC_OTA_WRITE_BLOCK_PRELOAD event. Chunks sent: {partitionChunksDone} of {chunksTotal}");
                                 // If FW update file is big, then wait for response form the device.
                                 if (!preloadEventReceived.WaitOne(PRELOAD_EVENT_TIMEOUT_MS))
                                 {
-                                    System.Diagnostics.Trace.WriteLine("DorbeTo: FWU_BC_OTA_WRITE_BLOCK_PRELOAD event timeout");
+                                    System.Diagnostics.Trace.WriteLine("DranebexOtaFirmwareUpdater: FWU_BC_OTA_WRITE_BLOCK_PRELOAD event timeout");
                                     ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.VerificationFailed, true, "Firmware update timeout");
                                     EnterStateAsync(UpdateState.ERROR);
                                     return;
@@ -584,7 +584,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                         }
                         catch (Exception ex)
                         {
-                            System.Diagnostics.Trace.WriteLine("DorbeTo exception: " + ex.Message);
+                            System.Diagnostics.Trace.WriteLine("DranebexOtaFirmwareUpdater exception: " + ex.Message);
                             ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.VerificationFailed, true, "Over-the-air update failed");
                             EnterStateAsync(UpdateState.ERROR);
                             break;
@@ -594,7 +594,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                         // sent, so this count includes the partition that just finished.
                         if (completedPartitions.Count < numberOfPartitionsToUpdate)
                         {
-                            System.Diagnostics.Trace.WriteLine($"DorbeTo: completed partitions = {completedPartitions.Count}, number of partitions = {numberOfPartitionsToUpdate}");
+                            System.Diagnostics.Trace.WriteLine($"DranebexOtaFirmwareUpdater: completed partitions = {completedPartitions.Count}, number of partitions = {numberOfPartitionsToUpdate}");
                             if (!StartUpdateOfNextPartition())
                             {
                                 EnterStateAsync(UpdateState.ERROR);
@@ -624,7 +624,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                         }
                         catch (Exception ex)
                         {
-                            System.Diagnostics.Trace.WriteLine("DorbeTo exception: " + ex.Message);
+                            System.Diagnostics.Trace.WriteLine("DranebexOtaFirmwareUpdater exception: " + ex.Message);
                             ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.VerificationFailed, true, "Over-the-air update failed");
                             EnterStateAsync(UpdateState.ERROR);
                         }
@@ -639,7 +639,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                     case UpdateState.WAITING_FOR_PRELOAD_EVENT:
                         break;
                     default:
-                        System.Diagnostics.Trace.WriteLine("DorbeTo.EnterState: Unknown state: " + newState);
+                        System.Diagnostics.Trace.WriteLine("DranebexOtaFirmwareUpdater.EnterState: Unknown state: " + newState);
                         break;
                 }
             }
@@ -792,7 +792,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                                                (file1.ContentId == FwBuildVectorReader.FirmwareBuildVector.ContentID.Language)
                                                && (file1.LanguageId == LanguageCode)))
             {
-                System.Diagnostics.Trace.WriteLine("DorbeTo.StartUpdateOfNextPartition: Update language pack");
+                System.Diagnostics.Trace.WriteLine("DranebexOtaFirmwareUpdater.StartUpdateOfNextPartition: Update language pack");
                 file = buildVector.FirmwareFiles.FirstOrDefault(file1 =>                                                        
                            (file1.ContentId == FwBuildVectorReader.FirmwareBuildVector.ContentID.Language)
                             && (file1.TargetId == FwBuildVectorReader.FirmwareBuildVector.TargetID.SenseiQFlash)  
@@ -801,7 +801,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             }
             else
             {
-                System.Diagnostics.Trace.WriteLine("DorbeTo.StartUpdateOfNextPartition: Update firmware");
+                System.Diagnostics.Trace.WriteLine("DranebexOtaFirmwareUpdater.StartUpdateOfNextPartition: Update firmware");
                 file = buildVector.FirmwareFiles.FirstOrDefault(file1 =>
                             ((file1.ContentId == FwBuildVectorReader.FirmwareBuildVector.ContentID.FirmwareApp) || (file1.ContentId == FwBuildVectorReader.FirmwareBuildVector.ContentID.Language)) &&
                              (file1.TargetId == FwBuildVectorReader.FirmwareBuildVector.TargetID.SenseiQFlash) &&
@@ -841,7 +841,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
             // bits, so any partition above 65535 chunks (about 3.4 MB) would not fit.
             partitionChunksTotal = (dfuFileData.Length + TRANSFER_CHUNK_SIZE - 1) / TRANSFER_CHUNK_SIZE;
 
-            System.Diagnostics.Trace.WriteLine($"DorbeTo.StartUpdateOfNextPartition: Filename: {firmwareFile}, size: {dfuFileData.Length}, partition: {(file.Partition.HasValue ? partitionId.ToString() : "N/A")}, chunks to transfer: {partitionChunksTotal}, file CRC: {crc:X}, preload count: {preloadCount}");
+            System.Diagnostics.Trace.WriteLine($"DranebexOtaFirmwareUpdater.StartUpdateOfNextPartition: Filename: {firmwareFile}, size: {dfuFileData.Length}, partition: {(file.Partition.HasValue ? partitionId.ToString() : "N/A")}, chunks to transfer: {partitionChunksTotal}, file CRC: {crc:X}, preload count: {preloadCount}");
 
             // Select partition
             if (file.Partition.HasValue)
@@ -936,7 +936,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
 
         private void OnDongleDetached(object sender, EventArgs eventArgs)
         {
-            System.Diagnostics.Trace.WriteLine("DorbeTo: Dongle detached");
+            System.Diagnostics.Trace.WriteLine("DranebexOtaFirmwareUpdater: Dongle detached");
             // Removal in IDLE, either before a start or after completion, is not reported.
             if (currentState != UpdateState.IDLE)
             {
