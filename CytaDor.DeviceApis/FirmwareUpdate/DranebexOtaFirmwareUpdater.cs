@@ -258,11 +258,11 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                 // Check if language is valid
                 if (buildVector.HasLanguageSpecificFirmwareFiles)
                 {
-                    bool LanugageFound = buildVector.FirmwareFiles.FirstOrDefault(file =>
+                    bool languageFound = buildVector.FirmwareFiles.FirstOrDefault(file =>
                         ((file.ContentId == FwBuildVectorReader.FirmwareBuildVector.ContentID.FirmwareApp) || (file.ContentId == FwBuildVectorReader.FirmwareBuildVector.ContentID.Language)) &&
                         (file.TargetId == FwBuildVectorReader.FirmwareBuildVector.TargetID.SenseiQFlash) &&
                         (file.LanguageId.GetValueOrDefault(0) == LanguageCode)) != null;
-                    if (!LanugageFound)
+                    if (!languageFound)
                     {
                         preconditionStatus = PreconditionStatusCode.WrongLanguage;
                         ProgressChanged?.Invoke(0, FirmwareUpdateProgressStatus.PreconditionsNotMet, true, "Language not found in firmware file");
