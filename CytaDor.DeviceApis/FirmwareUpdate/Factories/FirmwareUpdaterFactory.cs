@@ -382,14 +382,12 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Factories
                 return null;
             }
 
-            IFirmwareUpdater firmwareUpdater = new DranebexBleOtaFirmwareUpdater(
+            return new DranebexBleOtaFirmwareUpdater(
                     usbToWirelessAdapterDevice,
                     firmwareFilename,
                     btAddress,
                     0,
                     connectionFlags);
-
-            return firmwareUpdater;
         }
 
 		/// <summary>
