@@ -69,12 +69,12 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Factories
 			{
 				// For protocol 0x04, building the updater also reads its precondition, so the
 				// device is queried before the factory returns.
-				switch ((int)protocolId)
+				switch (protocolId)
 				{
-					case 0x01:
+					case FirmwareUpdateProtocolId.Dranebex:
 						firmwareUpdater = new DranebexFirmwareUpdater(targetDevice, firmwareFilename);
 						break;
-					case 0x04:
+					case FirmwareUpdateProtocolId.Sitel:
 						{
 							firmwareUpdater = new SitelFirmwareUpdater(targetDevice, firmwareFilename);
 
@@ -127,20 +127,20 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Factories
 							}
 						}
 						break;
-					case 0x05:
+					case FirmwareUpdateProtocolId.Conexant:
 						firmwareUpdater = new ConexantFirmwareUpdater(targetDevice, firmwareFilename);
 						break;
-					case 0x06:
+					case FirmwareUpdateProtocolId.CphAdvance:
 						firmwareUpdater = new CphAdvanceFirmwareUpdater(targetDevice, firmwareFilename);
 						break;
-					case 0x07:
+					case FirmwareUpdateProtocolId.DranebexUsbOta:
 						// As UsbUpdatableDevice asks it: null when the device refuses.
 						firmwareUpdater = GetUsbOverTheAirFirmwareUpdater(targetDevice, firmwareFilename, targetDevice.FirmwareUpdateModeProductId.Value, out _);
 						break;
-				    case 0x0A:
+				    case FirmwareUpdateProtocolId.Qualcomm:
 				        firmwareUpdater = new QualcommHidFirmwareUpdater(targetDevice, firmwareFilename, logger, scannerFactory);
 				        break;
-                    case 0x0B:
+                    case FirmwareUpdateProtocolId.MxUvc:
                         firmwareUpdater = new MxUvcFirmwareUpdater(targetDevice, firmwareFilename);
                         break;
 					default:
@@ -218,7 +218,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Factories
                 // To ensure that this is an FWU connection, we can use any of the FWU protocol IDs
                 for (int i = 1; i < data.Length; i++)
                 {
-                    if (data[i] == 0x07) // DRANEBEX_OTA_FWU_PROTOCOL_ID
+                    if (data[i] == (int)FirmwareUpdateProtocolId.DranebexUsbOta)
                     {
                         hasDranebexOtaFwuProtocol = true;
                         break;
@@ -305,7 +305,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Factories
                 // To ensure that this is an FWU connection, we can use any of the FWU protocol IDs
                 for (int i = 1; i < data.Length; i++)
                 {
-                    if (data[i] == 0x07) // DRANEBEX_OTA_FWU_PROTOCOL_ID
+                    if (data[i] == (int)FirmwareUpdateProtocolId.DranebexUsbOta)
                     {
                         hasDranebexOtaFwuProtocol = true;
                         break;
@@ -416,12 +416,12 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Factories
 
 			try
 			{
-				switch ((int)protocolId)
+				switch (protocolId)
 				{
-					case 0x01: // DRANEBEX Recovery
+					case FirmwareUpdateProtocolId.Dranebex: // DRANEBEX Recovery
 						firmwareUpdater = new DranebexFirmwareUpdater(targetDevice, firmwareFilename);
 						break;
-					case 0x04: // Sitel
+					case FirmwareUpdateProtocolId.Sitel:
 						{
 							firmwareUpdater = new SitelFirmwareUpdater(targetDevice, firmwareFilename);
 
@@ -449,13 +449,13 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Factories
 							}
 						}
 						break;
-					case 0x05: // Conexant
+					case FirmwareUpdateProtocolId.Conexant:
 						firmwareUpdater = new ConexantFirmwareUpdater(targetDevice, firmwareFilename);
 						break;
-					case 0x06:
+					case FirmwareUpdateProtocolId.CphAdvance:
 						firmwareUpdater = new CphAdvanceFirmwareUpdater(targetDevice, firmwareFilename);
 						break;
-                    case 0x0A: // Qualcomm
+                    case FirmwareUpdateProtocolId.Qualcomm:
                         firmwareUpdater = new QualcommHidFirmwareUpdater(targetDevice, firmwareFilename, logger, scannerFactory);
                         break;
                     default:
@@ -489,12 +489,12 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.Factories
 
 			try
 			{
-				switch ((int)targetDevice.FirmwareUpdateProtocolId)
+				switch (targetDevice.FirmwareUpdateProtocolId)
 				{
-					case 0x01:
+					case FirmwareUpdateProtocolId.Dranebex:
                         firmwareUpdater = new DranebexFirmwareUpdater(targetDevice, firmwareFilename, dfuModeAction);
 						break;
-					case 0x06:
+					case FirmwareUpdateProtocolId.CphAdvance:
 						firmwareUpdater = new CphAdvanceFirmwareUpdater(targetDevice, firmwareFilename, dfuModeAction);
 						break;
 					default:
