@@ -488,7 +488,7 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
             var retries = 3;
             string productString = null;
             string serialNumber = null;
-            var productStringQueryOk = false;
+            var typeAndSerialQueryOk = false;
             ChildDeviceInfo addedChildInfo = null;
 
 
@@ -557,7 +557,7 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
 
                     serialNumber = ReadSerialNumber(parentDeviceGnpInterface, GNP_IDENT_CON_HEADSET_NAME);
 
-                    productStringQueryOk = true;
+                    typeAndSerialQueryOk = true;
                     break;
                 }
                 catch (DeviceRemovedException)
@@ -576,10 +576,10 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
             var childInfo = new InternalChildInfo
             {
                 Name = productString,
-                SupportsGnProtocol = productStringQueryOk
+                SupportsGnProtocol = typeAndSerialQueryOk
             };
 
-            if (productStringQueryOk)
+            if (typeAndSerialQueryOk)
             {
                 childInfo.MajorType = majorType;
                 childInfo.SubType = minorType;
