@@ -374,10 +374,10 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
                         //We have to use a hysterisis because the dongle can send an event of the child device going out-of-range
                         //followed immediatly by event out-of-reange off. If we do not use a little delay to wait for any encountering off-event,
                         //then the child device will reappear on the UI before it disappears again!
-                        bool taken = false;
-                        // taken records whether this is an attach event; a detach event leaves it
-                        // false and takes the other branch below.
-                        if ((taken = (packet.Data[0] == GNP_DEVICE_ATTACH_EVENT)) ||
+                        bool isAttachEvent = false;
+                        // isAttachEvent is set in the condition; a detach event leaves it false
+                        // and takes the other branch below.
+                        if ((isAttachEvent = (packet.Data[0] == GNP_DEVICE_ATTACH_EVENT)) ||
                             packet.Data[0] == GNP_DEVICE_DETACH_EVENT)
                         {
                             lock (attachedDongles)
@@ -385,7 +385,7 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
                                 var dongleInfo = attachedDongles.Find(x => x.GnProtocol.Equals(gnpInterface));
                                 if (dongleInfo != null)
                                 {
-                                    if (taken)
+                                    if (isAttachEvent)
                                     {
                                         logger.Write("ChildDeviceScanner.OnGnProtocolEventPacketReceived: GNP_DEVICE_ATTACH_EVENT from address 4");
                                         var outOfRange = new OutOfRangeItem
