@@ -542,7 +542,7 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
             }
 
             var majorType = 0;
-            var minorType = 0;
+            var subType = 0;
 
             // A failure to read type or serial still adds the child, but by name only with
             // SupportsGnProtocol false; removal of the dongle aborts the query entirely.
@@ -553,7 +553,7 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
 
                 try
                 {
-                    GetDeviceType(parentDeviceGnpInterface, GNP_IDENT_CON_HEADSET_NAME, out majorType, out minorType);
+                    GetDeviceType(parentDeviceGnpInterface, GNP_IDENT_CON_HEADSET_NAME, out majorType, out subType);
 
                     serialNumber = ReadSerialNumber(parentDeviceGnpInterface, GNP_IDENT_CON_HEADSET_NAME);
 
@@ -582,7 +582,7 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
             if (typeAndSerialQueryOk)
             {
                 childInfo.MajorType = majorType;
-                childInfo.SubType = minorType;
+                childInfo.SubType = subType;
                 childInfo.SerialNumber = serialNumber;
             }
 
@@ -704,7 +704,7 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
             return Encoding.ASCII.GetString(responsePacket.Data, 2, responsePacket.Data[1]);
         }
 
-        private void GetDeviceType(IGnProtocol gnp, byte gnpAddress, out int majorType, out int identifier)
+        private void GetDeviceType(IGnProtocol gnp, byte gnpAddress, out int majorType, out int subType)
         {
             var command = GnpCommands.GnpIdentType;
             command.DestinationAddress = gnpAddress;
@@ -714,7 +714,7 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
 
             // Major type is reply byte 2 and sub type byte 3.
             majorType = responsePacket.Data[2];
-            identifier = responsePacket.Data[3];
+            subType = responsePacket.Data[3];
         }
 
         private void DisposeDongleInfo(DongleInfo di)
