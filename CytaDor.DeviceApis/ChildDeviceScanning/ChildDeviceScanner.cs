@@ -70,12 +70,10 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
                         {
                             // Fresh snapshots are built under the lock so callers never see later
                             // changes to a dongle's child.
-                            var cInfo = new ChildDeviceInfo(dongleInfo.ChildInfo.Name,
+                            connectedChildDevices.Add(new ChildDeviceInfo(dongleInfo.ChildInfo.Name,
                                 dongleInfo.ChildInfo.SupportsGnProtocol, dongleInfo.ChildInfo.MajorType,
                                 dongleInfo.ChildInfo.SubType,
-                                dongleInfo.ChildInfo.SerialNumber, dongleInfo.DeviceInfo);
-
-                            connectedChildDevices.Add(cInfo);
+                                dongleInfo.ChildInfo.SerialNumber, dongleInfo.DeviceInfo));
                         }
                     }
                 }
