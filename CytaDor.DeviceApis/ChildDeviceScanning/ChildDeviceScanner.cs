@@ -679,7 +679,7 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
             var identifyConHeadsetName = new GnpPacket
             {
                 DestinationAddress = GNP_IDENT_TYPE_HEADSET,
-                Command = 0x02,
+                Command = Subcommand.IdentCommand,
                 Type = GnpPacket.PacketType.Get,
                 Data = new[] { GNP_IDENT_CON_HEADSET_NAME }
             };
