@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 namespace CytaDor.DeviceApis.ChildDeviceScanning
 {
     /// <summary>
-    /// Delegate for the events of new child devices becoming available (ChildDeviceConnected) and child devices that went away (ChildDeviceDiconnected)
+    /// Delegate for the events of new child devices becoming available (ChildDeviceConnected) and child devices that went away (ChildDeviceDisconnected)
     /// </summary>
     /// <param name="deviceInfo"></param>
     public delegate void ChildDeviceEventHandler(ChildDeviceInfo deviceInfo);
