@@ -15,7 +15,7 @@ namespace CiscoUCIntegration_Part
         }
 
         /// <summary>
-        /// singleton designing pattern to get instance of member handler
+        /// singleton designing pattern to get instance of callback handler
         /// </summary>
         private static readonly ConfigCallbackHandler instance = new ConfigCallbackHandler();
 
@@ -33,7 +33,7 @@ namespace CiscoUCIntegration_Part
         }
 
         /// <summary>
-        /// singleton designing pattern to get instance of member handler
+        /// singleton designing pattern to get instance of callback handler
         /// </summary>
         private static readonly ConversationCallbackHandler instance = new ConversationCallbackHandler();
 
@@ -191,7 +191,7 @@ namespace CiscoUCIntegration_Part
         }
 
         /// <summary>
-        /// singleton designing pattern to get instance of member handler
+        /// singleton designing pattern to get instance of callback handler
         /// </summary>
         private static readonly DeviceCallbackHandler instance = new DeviceCallbackHandler();
         public static DeviceCallbackHandler GetInstance()
