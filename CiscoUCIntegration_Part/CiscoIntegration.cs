@@ -115,13 +115,13 @@ namespace CiscoUCIntegration_Part
             {
                 // The endpoint is read from the assembly's own config file beside the DLL, because
                 // a class library does not get its settings from the host's config.
-                string str = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                string str1 = Path.Combine(str, "CiscoUCIntegration_Part.dll.config");
-                Logger.Write("CiscoIntegration : configpath :" + str1);
+                string assemblyFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                string configPath = Path.Combine(assemblyFolder, "CiscoUCIntegration_Part.dll.config");
+                Logger.Write("CiscoIntegration : configpath :" + configPath);
                 Configuration configuration;
                 ConfigurationChannelFactory<PresenceService.PresenceService> listenerFactory;
                 ExeConfigurationFileMap exeConfigurationFileMap = new ExeConfigurationFileMap();
-                exeConfigurationFileMap.ExeConfigFilename = str1;
+                exeConfigurationFileMap.ExeConfigFilename = configPath;
                 configuration = ConfigurationManager.OpenMappedExeConfiguration(exeConfigurationFileMap, ConfigurationUserLevel.None);
                 // The channel factory needs an endpoint with this name in that file; if the file
                 // or endpoint is missing, the catch below only logs and presenceService stays
