@@ -119,15 +119,15 @@ namespace CiscoUCIntegration_Part
                 string configPath = Path.Combine(assemblyFolder, "CiscoUCIntegration_Part.dll.config");
                 Logger.Write("CiscoIntegration : configpath :" + configPath);
                 Configuration configuration;
-                ConfigurationChannelFactory<PresenceService.PresenceService> listenerFactory;
+                ConfigurationChannelFactory<PresenceService.PresenceService> presenceChannelFactory;
                 ExeConfigurationFileMap exeConfigurationFileMap = new ExeConfigurationFileMap();
                 exeConfigurationFileMap.ExeConfigFilename = configPath;
                 configuration = ConfigurationManager.OpenMappedExeConfiguration(exeConfigurationFileMap, ConfigurationUserLevel.None);
                 // The channel factory needs an endpoint with this name in that file; if the file
                 // or endpoint is missing, the catch below only logs and presenceService stays
                 // null.
-                listenerFactory = new ConfigurationChannelFactory<PresenceService.PresenceService>("CiscoDarTranslationMem", configuration, null);
-                presenceService = listenerFactory.CreateChannel();
+                presenceChannelFactory = new ConfigurationChannelFactory<PresenceService.PresenceService>("CiscoDarTranslationMem", configuration, null);
+                presenceService = presenceChannelFactory.CreateChannel();
                 Logger.Write("CiscoIntegration : Done with status maps");
 
             }
