@@ -45,9 +45,9 @@ namespace CiscoUCIntegration_Part
         /// Called from the CiscoIntegration constructor; a later call replaces the target for all
         /// following events.
         /// </summary>
-        internal void SetIntegration(CiscoIntegration e)
+        internal void SetIntegration(CiscoIntegration integration)
         {
-            integration = e;
+            this.integration = integration;
         }
 
         /// <summary>
@@ -198,9 +198,9 @@ namespace CiscoUCIntegration_Part
         {
             return instance;
         }
-        internal void SetIntegration(CiscoIntegration e)
+        internal void SetIntegration(CiscoIntegration integration)
         {
-            integration = e;
+            this.integration = integration;
         }
         void CiscoUCIntegration_Part.DeviceCallbackListener.DeviceCallbackListener.onError(CiscoUCIntegration_Part.DeviceCallbackListener.onError e)
         {

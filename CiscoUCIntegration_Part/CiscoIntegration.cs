@@ -82,11 +82,11 @@ namespace CiscoUCIntegration_Part
         /// service proxy, and registers this instance with the callback singletons so their events
         /// reach it.
         /// </summary>
-        public CiscoIntegration(q e, l @as)
+        public CiscoIntegration(q mainInterface, l owner)
         {
 
-            owner = @as;
-            mainInterface = e;
+            this.owner = owner;
+            this.mainInterface = mainInterface;
             
             // All three paths sit under the local application data folder, so each Windows user
             // gets a separate config store.
