@@ -43,9 +43,7 @@ namespace CiscoPermanent
         {
             // Always answers true, whether or not a target has been set, so the service sees the
             // plug-in as alive from the moment it is hosted.
-            heartbeatResponse response = new heartbeatResponse(true);
-
-            return response;
+            return new heartbeatResponse(true);
         }
 
         // Signal sent when an error occurs.
