@@ -168,11 +168,11 @@ namespace CiscoUCIntegration_Part
                 ITelephonyDevice foundDevice = null;
 
                 //find the Jabra device in the enumeration
-                foreach (ITelephonyDevice postDevice in _devices)
+                foreach (ITelephonyDevice device in _devices)
                 {
-                    if (detachedDevices.Contains(postDevice.UsbDevicePath))
+                    if (detachedDevices.Contains(device.UsbDevicePath))
                     {
-                         foundDevice = postDevice;
+                         foundDevice = device;
                          break;
                     }
                 }
