@@ -82,11 +82,11 @@ namespace CiscoUCIntegration_Part
         /// service proxy, and registers this instance with the callback singletons so their events
         /// reach it.
         /// </summary>
-        public CiscoIntegration(q e, l @as)
+        public CiscoIntegration(q mainInterface, l owner)
         {
 
-            owner = @as;
-            mainInterface = e;
+            this.owner = owner;
+            this.mainInterface = mainInterface;
             
             // All three paths sit under the local application data folder, so each Windows user
             // gets a separate config store.
@@ -115,19 +115,19 @@ namespace CiscoUCIntegration_Part
             {
                 // The endpoint is read from the assembly's own config file beside the DLL, because
                 // a class library does not get its settings from the host's config.
-                string str = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                string str1 = Path.Combine(str, "CiscoUCIntegration_Part.dll.config");
-                Logger.Write("CiscoIntegration : configpath :" + str1);
+                string assemblyFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                string configPath = Path.Combine(assemblyFolder, "CiscoUCIntegration_Part.dll.config");
+                Logger.Write("CiscoIntegration : configpath :" + configPath);
                 Configuration configuration;
-                ConfigurationChannelFactory<PresenceService.PresenceService> listenerFactory;
+                ConfigurationChannelFactory<PresenceService.PresenceService> presenceChannelFactory;
                 ExeConfigurationFileMap exeConfigurationFileMap = new ExeConfigurationFileMap();
-                exeConfigurationFileMap.ExeConfigFilename = str1;
+                exeConfigurationFileMap.ExeConfigFilename = configPath;
                 configuration = ConfigurationManager.OpenMappedExeConfiguration(exeConfigurationFileMap, ConfigurationUserLevel.None);
                 // The channel factory needs an endpoint with this name in that file; if the file
                 // or endpoint is missing, the catch below only logs and presenceService stays
                 // null.
-                listenerFactory = new ConfigurationChannelFactory<PresenceService.PresenceService>("CiscoDarTranslationMem", configuration, null);
-                presenceService = listenerFactory.CreateChannel();
+                presenceChannelFactory = new ConfigurationChannelFactory<PresenceService.PresenceService>("CiscoDarTranslationMem", configuration, null);
+                presenceService = presenceChannelFactory.CreateChannel();
                 Logger.Write("CiscoIntegration : Done with status maps");
 
             }

@@ -70,12 +70,10 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
                         {
                             // Fresh snapshots are built under the lock so callers never see later
                             // changes to a dongle's child.
-                            var cInfo = new ChildDeviceInfo(dongleInfo.ChildInfo.Name,
+                            connectedChildDevices.Add(new ChildDeviceInfo(dongleInfo.ChildInfo.Name,
                                 dongleInfo.ChildInfo.SupportsGnProtocol, dongleInfo.ChildInfo.MajorType,
                                 dongleInfo.ChildInfo.SubType,
-                                dongleInfo.ChildInfo.SerialNumber, dongleInfo.DeviceInfo);
-
-                            connectedChildDevices.Add(cInfo);
+                                dongleInfo.ChildInfo.SerialNumber, dongleInfo.DeviceInfo));
                         }
                     }
                 }
@@ -374,10 +372,10 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
                         //We have to use a hysterisis because the dongle can send an event of the child device going out-of-range
                         //followed immediatly by event out-of-reange off. If we do not use a little delay to wait for any encountering off-event,
                         //then the child device will reappear on the UI before it disappears again!
-                        bool taken = false;
-                        // taken records whether this is an attach event; a detach event leaves it
-                        // false and takes the other branch below.
-                        if ((taken = (packet.Data[0] == GNP_DEVICE_ATTACH_EVENT)) ||
+                        bool isAttachEvent = false;
+                        // isAttachEvent is set in the condition; a detach event leaves it false
+                        // and takes the other branch below.
+                        if ((isAttachEvent = (packet.Data[0] == GNP_DEVICE_ATTACH_EVENT)) ||
                             packet.Data[0] == GNP_DEVICE_DETACH_EVENT)
                         {
                             lock (attachedDongles)
@@ -385,7 +383,7 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
                                 var dongleInfo = attachedDongles.Find(x => x.GnProtocol.Equals(gnpInterface));
                                 if (dongleInfo != null)
                                 {
-                                    if (taken)
+                                    if (isAttachEvent)
                                     {
                                         logger.Write("ChildDeviceScanner.OnGnProtocolEventPacketReceived: GNP_DEVICE_ATTACH_EVENT from address 4");
                                         var outOfRange = new OutOfRangeItem
@@ -488,7 +486,7 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
             var retries = 3;
             string productString = null;
             string serialNumber = null;
-            var productStringQueryOk = false;
+            var typeAndSerialQueryOk = false;
             ChildDeviceInfo addedChildInfo = null;
 
 
@@ -542,7 +540,7 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
             }
 
             var majorType = 0;
-            var minorType = 0;
+            var subType = 0;
 
             // A failure to read type or serial still adds the child, but by name only with
             // SupportsGnProtocol false; removal of the dongle aborts the query entirely.
@@ -553,11 +551,11 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
 
                 try
                 {
-                    GetDeviceType(parentDeviceGnpInterface, GNP_IDENT_CON_HEADSET_NAME, out majorType, out minorType);
+                    GetDeviceType(parentDeviceGnpInterface, GNP_IDENT_CON_HEADSET_NAME, out majorType, out subType);
 
                     serialNumber = ReadSerialNumber(parentDeviceGnpInterface, GNP_IDENT_CON_HEADSET_NAME);
 
-                    productStringQueryOk = true;
+                    typeAndSerialQueryOk = true;
                     break;
                 }
                 catch (DeviceRemovedException)
@@ -576,13 +574,13 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
             var childInfo = new InternalChildInfo
             {
                 Name = productString,
-                SupportsGnProtocol = productStringQueryOk
+                SupportsGnProtocol = typeAndSerialQueryOk
             };
 
-            if (productStringQueryOk)
+            if (typeAndSerialQueryOk)
             {
                 childInfo.MajorType = majorType;
-                childInfo.SubType = minorType;
+                childInfo.SubType = subType;
                 childInfo.SerialNumber = serialNumber;
             }
 
@@ -681,7 +679,7 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
             var identifyConHeadsetName = new GnpPacket
             {
                 DestinationAddress = GNP_IDENT_TYPE_HEADSET,
-                Command = 0x02,
+                Command = Subcommand.IdentCommand,
                 Type = GnpPacket.PacketType.Get,
                 Data = new[] { GNP_IDENT_CON_HEADSET_NAME }
             };
@@ -704,7 +702,7 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
             return Encoding.ASCII.GetString(responsePacket.Data, 2, responsePacket.Data[1]);
         }
 
-        private void GetDeviceType(IGnProtocol gnp, byte gnpAddress, out int majorType, out int identifier)
+        private void GetDeviceType(IGnProtocol gnp, byte gnpAddress, out int majorType, out int subType)
         {
             var command = GnpCommands.GnpIdentType;
             command.DestinationAddress = gnpAddress;
@@ -714,7 +712,7 @@ namespace CytaDor.DeviceApis.ChildDeviceScanning
 
             // Major type is reply byte 2 and sub type byte 3.
             majorType = responsePacket.Data[2];
-            identifier = responsePacket.Data[3];
+            subType = responsePacket.Data[3];
         }
 
         private void DisposeDongleInfo(DongleInfo di)

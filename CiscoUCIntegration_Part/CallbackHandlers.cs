@@ -15,7 +15,7 @@ namespace CiscoUCIntegration_Part
         }
 
         /// <summary>
-        /// singleton designing pattern to get instance of member handler
+        /// singleton designing pattern to get instance of callback handler
         /// </summary>
         private static readonly ConfigCallbackHandler instance = new ConfigCallbackHandler();
 
@@ -33,7 +33,7 @@ namespace CiscoUCIntegration_Part
         }
 
         /// <summary>
-        /// singleton designing pattern to get instance of member handler
+        /// singleton designing pattern to get instance of callback handler
         /// </summary>
         private static readonly ConversationCallbackHandler instance = new ConversationCallbackHandler();
 
@@ -45,9 +45,9 @@ namespace CiscoUCIntegration_Part
         /// Called from the CiscoIntegration constructor; a later call replaces the target for all
         /// following events.
         /// </summary>
-        internal void SetIntegration(CiscoIntegration e)
+        internal void SetIntegration(CiscoIntegration integration)
         {
-            integration = e;
+            this.integration = integration;
         }
 
         /// <summary>
@@ -191,16 +191,16 @@ namespace CiscoUCIntegration_Part
         }
 
         /// <summary>
-        /// singleton designing pattern to get instance of member handler
+        /// singleton designing pattern to get instance of callback handler
         /// </summary>
         private static readonly DeviceCallbackHandler instance = new DeviceCallbackHandler();
         public static DeviceCallbackHandler GetInstance()
         {
             return instance;
         }
-        internal void SetIntegration(CiscoIntegration e)
+        internal void SetIntegration(CiscoIntegration integration)
         {
-            integration = e;
+            this.integration = integration;
         }
         void CiscoUCIntegration_Part.DeviceCallbackListener.DeviceCallbackListener.onError(CiscoUCIntegration_Part.DeviceCallbackListener.onError e)
         {
