@@ -66,14 +66,14 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
 
                 // If this is a language pack and we're updating to a particular language pack, we can skip if this isn't the language pack we're updating to.
                 if (file.ContentId == FwBuildVectorReader.FirmwareBuildVector.ContentID.LanguagePack &&
-                    file.RegionId.GetValueOrDefault(0) != (int)languagePackRegionCode)
+                    file.RegionId.GetValueOrDefault(0) != languagePackRegionCode)
                 {
                     continue;
                 }
 
                 // Same for tune pack.
                 if (file.ContentId == FwBuildVectorReader.FirmwareBuildVector.ContentID.TunePack &&
-                    file.RegionId.GetValueOrDefault(0) != (int)tunePackRegionCode)
+                    file.RegionId.GetValueOrDefault(0) != tunePackRegionCode)
                 {
                     continue;
                 }
