@@ -75,7 +75,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
                 return LoadStatus;
             }
 
-            if (!Helpers.IsBuildVectorValidForGenericUpdate(BuildVectorInfo))
+            if (!SitelUpdateTargets.IsBuildVectorValidForGenericUpdate(BuildVectorInfo))
             {
                 return PreconditionStatusCode.InvalidBuildVector;
             }
@@ -87,14 +87,14 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
 
             if (Device == null || !SkipSubtargetUpdateIfUpToDate)
             {
-                if (!Helpers.PushUpdateTargets(BuildVectorInfo, targets, LanguagePackRegion, TunePackRegion, false))
+                if (!SitelUpdateTargets.PushUpdateTargets(BuildVectorInfo, targets, LanguagePackRegion, TunePackRegion, false))
                 {
                     return PreconditionStatusCode.InvalidBuildVector;
                 }
             }
             else
             {
-                PreconditionStatusCode status = Helpers.PushUpdateTargetsThatAreNotUpToDate(Device, BuildVectorInfo, targets, LanguagePackRegion, TunePackRegion, false);
+                PreconditionStatusCode status = SitelUpdateTargets.PushUpdateTargetsThatAreNotUpToDate(Device, BuildVectorInfo, targets, LanguagePackRegion, TunePackRegion, false);
                 if (status != PreconditionStatusCode.Success || targets.Count == 0)
                 {
                     return status != PreconditionStatusCode.Success ? status : PreconditionStatusCode.HaveSameVersion;
@@ -103,7 +103,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
 
             if (Device != null && Device.HasDockableHeadset && targets.Any(target => target.HeadsetTarget) && !Device.IsHeadsetDocked())
             {
-                Helpers.RemoveHeadsetUpdateTargets(targets);
+                SitelUpdateTargets.RemoveHeadsetUpdateTargets(targets);
                 return targets.Count > 0 ? PreconditionStatusCode.WillNotUpdateAsRequested : PreconditionStatusCode.HeadsetNotDocked;
             }
 

@@ -8,7 +8,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate
     /// These helpers turn a build vector into a stack of UpdateTarget jobs, where popping gives
     /// ascending UpdateOrder.
     /// </summary>
-    static class Helpers
+    static class SitelUpdateTargets
     {
         /// <summary>
         /// Checks if the given build vector (BV) has the required info needed to update using generic
