@@ -263,8 +263,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
     /// </summary>
     public RecoverableDevice CreateRecoverableDevice(VendorId vid, ProductId pid, IDeviceFwuInfoRepository deviceFwuInfo)
     {
-      string normalModeVendorId = string.Format("0x{0:X04}", vid.Value);
-      string normalModeProductId = string.Format("0x{0:X04}", pid.Value);
+      string fwUpdateModeVendorId = string.Format("0x{0:X04}", vid.Value);
+      string fwUpdateModeProductId = string.Format("0x{0:X04}", pid.Value);
 
       foreach (XmlNode deviceNode in deviceFwuInfo.Select(d => d.Node))
       {
@@ -288,7 +288,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
           throw new XmlException("Missing 'usbDfuProductId' attribute on <device> element");
         }
 
-        if (normalModeVendorId.Equals(deviceNode.Attributes["usbDfuVendorId"].Value) && normalModeProductId.Equals(deviceNode.Attributes["usbDfuProductId"].Value))
+        if (fwUpdateModeVendorId.Equals(deviceNode.Attributes["usbDfuVendorId"].Value) && fwUpdateModeProductId.Equals(deviceNode.Attributes["usbDfuProductId"].Value))
         {
           RecoverableDevice device = new RecoverableDevice()
                                      {
@@ -348,13 +348,12 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
     }
 
     /// <summary>
-    /// Only update-mode IDs are matched. The parameters are named dfu*, but the locals keep the
-    /// normal-mode names.
+    /// Only update-mode IDs are matched.
     /// </summary>
     public FwuOtaDevice CreateOtaDevice(VendorId dfuVid, ProductId dfuPid, IDeviceFwuInfoRepository deviceFwuInfo, Address targetGnpAddress)
     {
-      string normalModeVendorId = string.Format("0x{0:X04}", dfuVid.Value);
-      string normalModeProductId = string.Format("0x{0:X04}", dfuPid.Value);
+      string fwUpdateModeVendorId = string.Format("0x{0:X04}", dfuVid.Value);
+      string fwUpdateModeProductId = string.Format("0x{0:X04}", dfuPid.Value);
 
       foreach (XmlNode deviceNode in deviceFwuInfo.Select(d => d.Node))
       {
@@ -378,7 +377,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
           throw new XmlException("Missing 'usbDfuProductId' attribute on <device> element");
         }
 
-        if (normalModeVendorId.Equals(deviceNode.Attributes["usbDfuVendorId"].Value) && normalModeProductId.Equals(deviceNode.Attributes["usbDfuProductId"].Value))
+        if (fwUpdateModeVendorId.Equals(deviceNode.Attributes["usbDfuVendorId"].Value) && fwUpdateModeProductId.Equals(deviceNode.Attributes["usbDfuProductId"].Value))
         {
           FwuOtaDevice device = new FwuOtaDevice()
           {
