@@ -235,7 +235,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
           //--- END workaround for private Lead 7 VID/PIDs from OmniSpeak2
 
           //--- BEGIN workaround private vendor collection for Peak2 which yields exception during enumeration
-          if ((int)device.FirmwareUpdateProtocolId == 5 &&
+          if (device.FirmwareUpdateProtocolId == FirmwareUpdateProtocolId.Conexant &&
               device.NormalModeVendorId == device.FirmwareUpdateModeVendorId &&
               device.NormalModeProductId == device.FirmwareUpdateModeProductId)
           {
