@@ -190,7 +190,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
       // pack, 0x21 the tune pack, 0x07 and 0x22 the regions, 0x0E the value/service pack.
       GnpPacket requestPacket = new GnpPacket()
       {
-        Command = 0x02,
+        Command = Subcommand.IdentCommand,
         Type = GnpPacket.PacketType.GN_GET,
         DestinationAddress = (byte)targetGnpAddress,
         Data = new byte[] { 0x09 }
@@ -213,7 +213,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
 
       GnpPacket requestPacket = new GnpPacket()
       {
-        Command = 0x02,
+        Command = Subcommand.IdentCommand,
         Type = GnpPacket.PacketType.GN_GET,
         DestinationAddress = (byte)targetGnpAddress,
         Data = new byte[] { 0x06 }
@@ -236,7 +236,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
 
       GnpPacket requestPacket = new GnpPacket()
       {
-        Command = 0x02,
+        Command = Subcommand.IdentCommand,
         Type = GnpPacket.PacketType.GN_GET,
         DestinationAddress = (byte)targetGnpAddress,
         Data = new byte[] { 0x21 }
@@ -289,7 +289,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
 
           GnpPacket requestPacket = new GnpPacket()
           {
-            Command = 7,                                              // start fw update
+            Command = Subcommand.DfuCommand,                          // start fw update
             Type = GnpPacket.PacketType.GN_SET,                        // GN_SET = 2
             DestinationAddress = (byte)this.PrimaryGnpAddress         // use primary GN address
           };
@@ -306,7 +306,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
 
           GnpPacket eventPacket = new GnpPacket()
           {
-            Command = 7,                                              // start fw update
+            Command = Subcommand.DfuCommand,                          // start fw update
             Type = GnpPacket.PacketType.GN_EVENT,                      // GN_EVENT = 0
             DestinationAddress = (byte)this.PrimaryGnpAddress         // use primary GN address
           };
@@ -341,7 +341,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
 
       GnpPacket requestPacket = new GnpPacket()
       {
-        Command = 0x0D,
+        Command = Subcommand.StatusCommand,
         Type = GnpPacket.PacketType.GN_GET,
         DestinationAddress = (byte)this.PrimaryGnpAddress,
         Data = new byte[] { 0x1C }
@@ -366,7 +366,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
 
       GnpPacket requestPacket = new GnpPacket()
       {
-        Command = 0x02,
+        Command = Subcommand.IdentCommand,
         Type = GnpPacket.PacketType.GN_GET,
         DestinationAddress = (byte)targetGnpAddress,
         Data = new byte[] { 0x07 }
@@ -390,7 +390,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
 
       GnpPacket requestPacket = new GnpPacket()
       {
-        Command = 0x02,
+        Command = Subcommand.IdentCommand,
         Type = GnpPacket.PacketType.GN_GET,
         DestinationAddress = (byte)targetGnpAddress,
         Data = new byte[] { 0x22 }
@@ -434,7 +434,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
       // handler it fails on a null reference instead.
       GnpPacket requestPacket = new GnpPacket()
       {
-        Command = 0x02,
+        Command = Subcommand.IdentCommand,
         DestinationAddress = (byte)targetGnpAddress,
         Type = GnpPacket.PacketType.GN_GET,
         Data = new byte[] { 0x0E }
