@@ -660,13 +660,13 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
       // array is handed over as is.
       if (this.GnpEventDataReceived != null)
       {
-        GnpInputEventArgs tmp = new GnpInputEventArgs()
+        GnpInputEventArgs eventArgs = new GnpInputEventArgs()
                                   {
                                     Command = gnProtocolPacketInputEventArgs.Packet.Command,
                                     Data = gnProtocolPacketInputEventArgs.Packet.Data
                                   };
         
-        this.GnpEventDataReceived(this, tmp);
+        this.GnpEventDataReceived(this, eventArgs);
       }
     }
 
