@@ -71,11 +71,11 @@ namespace CytaDor.DeviceApis.UsbHidDevices
             // Collections keep the order given by the device info. That order decides which
             // collection the main usage page lookups and the certification check find first.
             List<ITopLevelCollection> topLevelCollections = new List<ITopLevelCollection>(deviceInfo.TopLevelCollections.Count);
-            foreach (UsbHidDeviceInterfaceInfo x in deviceInfo.TopLevelCollections)
+            foreach (UsbHidDeviceInterfaceInfo interfaceInfo in deviceInfo.TopLevelCollections)
             {
                 // Each collection receives a reference to this device while the constructor is
                 // still running, so it must not rely on members that are assigned later.
-                topLevelCollections.Add(new TopLevelCollection(x, this));
+                topLevelCollections.Add(new TopLevelCollection(interfaceInfo, this));
             }
             // The list is wrapped as read-only, so the set of collections is fixed for the
             // lifetime of the device.
