@@ -34,8 +34,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
       // Catalogue IDs are compared as exact strings, so they must be written as "0x" plus four
       // uppercase hex digits. For example, 0x0b0e is written as "0x0B0E"; "0x0b0e" or "B0E" never
       // matches.
-      string normalModeVendorId = string.Format("0x{0:X04}", vid.Value);
-      string normalModeProductId = string.Format("0x{0:X04}", pid.Value);
+      string vendorId = string.Format("0x{0:X04}", vid.Value);
+      string productId = string.Format("0x{0:X04}", pid.Value);
 
       foreach (XmlNode deviceNode in deviceFwuInfo.Select(d => d.Node))
       {
@@ -60,8 +60,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
         }
 
         // The first entry matching in either mode wins; both out flags describe only that entry.
-        normalModeVidPidMatch = normalModeVendorId.Equals(deviceNode.Attributes["usbVendorId"].Value) && normalModeProductId.Equals(deviceNode.Attributes["usbProductId"].Value);
-        fwUpdateModeVidPidMatch = normalModeVendorId.Equals(deviceNode.Attributes["usbDfuVendorId"].Value) && normalModeProductId.Equals(deviceNode.Attributes["usbDfuProductId"].Value);
+        normalModeVidPidMatch = vendorId.Equals(deviceNode.Attributes["usbVendorId"].Value) && productId.Equals(deviceNode.Attributes["usbProductId"].Value);
+        fwUpdateModeVidPidMatch = vendorId.Equals(deviceNode.Attributes["usbDfuVendorId"].Value) && productId.Equals(deviceNode.Attributes["usbDfuProductId"].Value);
         if (normalModeVidPidMatch || fwUpdateModeVidPidMatch)
         {
           return true;
