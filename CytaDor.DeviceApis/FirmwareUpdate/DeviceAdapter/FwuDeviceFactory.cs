@@ -34,8 +34,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
       // Catalogue IDs are compared as exact strings, so they must be written as "0x" plus four
       // uppercase hex digits. For example, 0x0b0e is written as "0x0B0E"; "0x0b0e" or "B0E" never
       // matches.
-      string normalModeVendorId = string.Format("0x{0:X04}", vid.Value);
-      string normalModeProductId = string.Format("0x{0:X04}", pid.Value);
+      string vendorId = string.Format("0x{0:X04}", vid.Value);
+      string productId = string.Format("0x{0:X04}", pid.Value);
 
       foreach (XmlNode deviceNode in deviceFwuInfo.Select(d => d.Node))
       {
@@ -60,8 +60,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
         }
 
         // The first entry matching in either mode wins; both out flags describe only that entry.
-        normalModeVidPidMatch = normalModeVendorId.Equals(deviceNode.Attributes["usbVendorId"].Value) && normalModeProductId.Equals(deviceNode.Attributes["usbProductId"].Value);
-        fwUpdateModeVidPidMatch = normalModeVendorId.Equals(deviceNode.Attributes["usbDfuVendorId"].Value) && normalModeProductId.Equals(deviceNode.Attributes["usbDfuProductId"].Value);
+        normalModeVidPidMatch = vendorId.Equals(deviceNode.Attributes["usbVendorId"].Value) && productId.Equals(deviceNode.Attributes["usbProductId"].Value);
+        fwUpdateModeVidPidMatch = vendorId.Equals(deviceNode.Attributes["usbDfuVendorId"].Value) && productId.Equals(deviceNode.Attributes["usbDfuProductId"].Value);
         if (normalModeVidPidMatch || fwUpdateModeVidPidMatch)
         {
           return true;
@@ -235,7 +235,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
           //--- END workaround for private Lead 7 VID/PIDs from OmniSpeak2
 
           //--- BEGIN workaround private vendor collection for Peak2 which yields exception during enumeration
-          if ((int)device.FirmwareUpdateProtocolId == 5 &&
+          if (device.FirmwareUpdateProtocolId == FirmwareUpdateProtocolId.Conexant &&
               device.NormalModeVendorId == device.FirmwareUpdateModeVendorId &&
               device.NormalModeProductId == device.FirmwareUpdateModeProductId)
           {
@@ -263,8 +263,8 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
     /// </summary>
     public RecoverableDevice CreateRecoverableDevice(VendorId vid, ProductId pid, IDeviceFwuInfoRepository deviceFwuInfo)
     {
-      string normalModeVendorId = string.Format("0x{0:X04}", vid.Value);
-      string normalModeProductId = string.Format("0x{0:X04}", pid.Value);
+      string fwUpdateModeVendorId = string.Format("0x{0:X04}", vid.Value);
+      string fwUpdateModeProductId = string.Format("0x{0:X04}", pid.Value);
 
       foreach (XmlNode deviceNode in deviceFwuInfo.Select(d => d.Node))
       {
@@ -288,7 +288,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
           throw new XmlException("Missing 'usbDfuProductId' attribute on <device> element");
         }
 
-        if (normalModeVendorId.Equals(deviceNode.Attributes["usbDfuVendorId"].Value) && normalModeProductId.Equals(deviceNode.Attributes["usbDfuProductId"].Value))
+        if (fwUpdateModeVendorId.Equals(deviceNode.Attributes["usbDfuVendorId"].Value) && fwUpdateModeProductId.Equals(deviceNode.Attributes["usbDfuProductId"].Value))
         {
           RecoverableDevice device = new RecoverableDevice()
                                      {
@@ -348,13 +348,12 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
     }
 
     /// <summary>
-    /// Only update-mode IDs are matched. The parameters are named dfu*, but the locals keep the
-    /// normal-mode names.
+    /// Only update-mode IDs are matched.
     /// </summary>
     public FwuOtaDevice CreateOtaDevice(VendorId dfuVid, ProductId dfuPid, IDeviceFwuInfoRepository deviceFwuInfo, Address targetGnpAddress)
     {
-      string normalModeVendorId = string.Format("0x{0:X04}", dfuVid.Value);
-      string normalModeProductId = string.Format("0x{0:X04}", dfuPid.Value);
+      string fwUpdateModeVendorId = string.Format("0x{0:X04}", dfuVid.Value);
+      string fwUpdateModeProductId = string.Format("0x{0:X04}", dfuPid.Value);
 
       foreach (XmlNode deviceNode in deviceFwuInfo.Select(d => d.Node))
       {
@@ -378,7 +377,7 @@ namespace CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter
           throw new XmlException("Missing 'usbDfuProductId' attribute on <device> element");
         }
 
-        if (normalModeVendorId.Equals(deviceNode.Attributes["usbDfuVendorId"].Value) && normalModeProductId.Equals(deviceNode.Attributes["usbDfuProductId"].Value))
+        if (fwUpdateModeVendorId.Equals(deviceNode.Attributes["usbDfuVendorId"].Value) && fwUpdateModeProductId.Equals(deviceNode.Attributes["usbDfuProductId"].Value))
         {
           FwuOtaDevice device = new FwuOtaDevice()
           {
