@@ -80,13 +80,13 @@ namespace CydaZo.Commands
         {
             foreach (MatchingDevice matchingDevice in deviceRepository.GetAvailableDevices())
             {
-                if (matchingDevice is DeviceGroup dmDevice)
+                if (matchingDevice is DeviceGroup deviceGroup)
                 {
                     // Every row of a group uses the first non-null name found among its children,
                     // in order. Children before that one show a null name.
                     string? name = null;
 
-                    foreach (MatchingDevice childDevice in dmDevice)
+                    foreach (MatchingDevice childDevice in deviceGroup)
                     {
                         name ??= childDevice.Name;
 
