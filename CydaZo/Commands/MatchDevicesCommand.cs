@@ -21,10 +21,10 @@ namespace CydaZo.Commands
     [CommandInfo("List Matching Devices")]
     public class MatchDevicesCommand : Command<ExitCode, DeviceMatchSettings>
     {
-        private readonly Microsoft.Extensions.Logging.ILogger logger;
+        private readonly ILogger logger;
         private readonly ICommandLineQueryDeviceMatcher matcher;
 
-        public MatchDevicesCommand(Microsoft.Extensions.Logging.ILogger logger,
+        public MatchDevicesCommand(ILogger logger,
             ICommandLineQueryDeviceMatcher matcher)
         {
             this.logger = logger;

@@ -18,11 +18,11 @@ namespace CydaZo.Commands
     [CommandInfo("Add device firmware update info")]
     public class SaveFirmwareUpdateInfoCommand : Command<ExitCode, SaveDeviceFirmwareUpdateInfoCommandSettings>
     {
-        private readonly Microsoft.Extensions.Logging.ILogger logger;
+        private readonly ILogger logger;
         private readonly IDeviceInfoParser deviceInfoParser;
         private readonly IDeviceInfoStore deviceInfoStore;
 
-        public SaveFirmwareUpdateInfoCommand(Microsoft.Extensions.Logging.ILogger logger, 
+        public SaveFirmwareUpdateInfoCommand(ILogger logger, 
             IDeviceInfoParser deviceInfoParser,
             IDeviceInfoStore deviceInfoStore)
         {
