@@ -7,13 +7,13 @@ namespace CydaZo.View
 	internal class PrintablePanaCastDevice : PrintableDevice
 	{
 		private readonly UsbDeviceInfo deviceInfo;
-		private readonly IPanaCastApiFactory panaCastApi;
+		private readonly IPanaCastApiFactory panaCastApiFactory;
 		private string firmwareVersion;
 
-		public PrintablePanaCastDevice(UsbDeviceInfo deviceInfo, IPanaCastApiFactory panaCastApi) : base("Fenlario PanaCast", deviceInfo)
+		public PrintablePanaCastDevice(UsbDeviceInfo deviceInfo, IPanaCastApiFactory panaCastApiFactory) : base("Fenlario PanaCast", deviceInfo)
 		{
 			this.deviceInfo = deviceInfo;
-			this.panaCastApi = panaCastApi;
+			this.panaCastApiFactory = panaCastApiFactory;
 		}
 
 		/// <summary>
@@ -26,7 +26,7 @@ namespace CydaZo.View
 		{
 			try
 			{
-				using (var api = panaCastApi.CreateApi())
+				using (var api = panaCastApiFactory.CreateApi())
 				{
 					// The API instance is disposed after each query.
 					return api.GetFirmwareVersion(deviceInfo.DeviceInstanceId.SerialNumber.Value).FirmwareVersion.ToString();
