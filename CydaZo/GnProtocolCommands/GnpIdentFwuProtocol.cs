@@ -10,8 +10,8 @@ namespace CydaZo.GnProtocolCommands
         public static byte[] Read(IGnProtocol gnProtocol, Address gnDestinationAddress)
         {
             var gnpPacket = GnpPacket.CreateReadPacket(IDENTSubcommand.FWU_PROTOCOL, gnDestinationAddress);
-            var sendPacket = gnProtocol.SendGnProtocolPacketAndWaitForResponse(gnpPacket);
-            return sendPacket.Data.GetBytes();
+            var responsePacket = gnProtocol.SendGnProtocolPacketAndWaitForResponse(gnpPacket);
+            return responsePacket.Data.GetBytes();
         }
     }
 }

@@ -11,11 +11,9 @@ namespace CydaZo.GnProtocolCommands
         public static string Read(IGnProtocol gnProtocol, byte gnDestinationAddress)
         {
             var gnpPacket = GnpPacket.CreateReadPacket(IDENTSubcommand.ID, (Address)gnDestinationAddress);
-            var sendPacket = gnProtocol.SendGnProtocolPacketAndWaitForResponse(gnpPacket);
+            var responsePacket = gnProtocol.SendGnProtocolPacketAndWaitForResponse(gnpPacket);
             // Decodes the ID as ASCII that uses padding rather than a null terminator.
-            var id = AsciiString.From(sendPacket.Data, StringProperties.UsePackageOrFirmwarePaddingNeverNullTerminated).Value;
-
-            return id;
+            return AsciiString.From(responsePacket.Data, StringProperties.UsePackageOrFirmwarePaddingNeverNullTerminated).Value;
         }
     }
 }

@@ -11,9 +11,9 @@ namespace CydaZo.GnProtocolCommands
         public static int Read(IGnProtocol gnProtocol, Address gnDestinationAddress)
         {
             var gnpPacket = GnpPacket.CreateReadPacket(IDENTSubcommand.PID, gnDestinationAddress);
-            var sendPacket = gnProtocol.SendGnProtocolPacketAndWaitForResponse(gnpPacket);
+            var responsePacket = gnProtocol.SendGnProtocolPacketAndWaitForResponse(gnpPacket);
 
-            return sendPacket.Data[0] + (sendPacket.Data[1] * 256);
+            return responsePacket.Data[0] + (responsePacket.Data[1] * 256);
         }
     }
 }

@@ -8,12 +8,12 @@ namespace CydaZo.GnProtocolCommands
         public static string Read(IGnProtocol gnProtocol, Address gnDestinationAddress)
         {
             var gnpPacket = GnpPacket.CreateReadPacket(IDENTSubcommand.VERSION, gnDestinationAddress);
-            var sendPacket = gnProtocol.SendGnProtocolPacketAndWaitForResponse(gnpPacket);
+            var responsePacket = gnProtocol.SendGnProtocolPacketAndWaitForResponse(gnpPacket);
 
             // No null termination (use payload or firmware padding)
-            if (sendPacket.Data != null && sendPacket.Data.Length > 2)
+            if (responsePacket.Data != null && responsePacket.Data.Length > 2)
             {
-                return AsciiString.From(sendPacket.Data, StringProperties.UsePackageOrFirmwarePaddingNeverNullTerminated).Value;
+                return AsciiString.From(responsePacket.Data, StringProperties.UsePackageOrFirmwarePaddingNeverNullTerminated).Value;
             }
 
             return string.Empty;
