@@ -14,7 +14,7 @@ namespace CydaZo.Gnp
         public static FirmwareVersion GetFirmwareVersion(this IGnProtocol gnp, Address address)
         {
             var responsePacket = gnp.SendGnProtocolPacketAndWaitForResponse(GnpPacket.CreateReadPacket(IDENTSubcommand.VERSION, address));
-            var versionString = (AsciiString.From(responsePacket.Data, StringProperties.UsePackageOrFirmwarePaddingNeverNullTerminated)).Value;
+            var versionString = AsciiString.From(responsePacket.Data, StringProperties.UsePackageOrFirmwarePaddingNeverNullTerminated).Value;
             return FirmwareVersion.Parse(versionString);
         }
 
@@ -23,8 +23,7 @@ namespace CydaZo.Gnp
         /// </summary>
         public static string GetGnpName(this FwuDevice device, Address address)
         {
-            var name = Utf8String.From(device.SendGnpReadPacket(address, IDENTSubcommand.NAME), StringProperties.UsePackageOrFirmwarePaddingNeverNullTerminated).Value;
-            return name;
+            return Utf8String.From(device.SendGnpReadPacket(address, IDENTSubcommand.NAME), StringProperties.UsePackageOrFirmwarePaddingNeverNullTerminated).Value;
         }
     }
 }
