@@ -19,8 +19,7 @@ namespace CydaZo.Helpers
             var updatedVersion = originalVersion;
             if (originalVersion.Build < 0)
             {
-                var noBuild = new int[] { originalVersion.Major, originalVersion.Minor, 0};
-                updatedVersion = new Version(noBuild[0], noBuild[1], noBuild[2]);
+                updatedVersion = new Version(originalVersion.Major, originalVersion.Minor, 0);
             }
             return updatedVersion;
         }
@@ -47,7 +46,7 @@ namespace CydaZo.Helpers
                     }
                     finally
                     {
-                        ((IDisposable)gnp).Dispose();
+                        gnp.Dispose();
                     }
                 }
             }
