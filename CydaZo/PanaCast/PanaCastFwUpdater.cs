@@ -27,8 +27,7 @@ namespace CydaZo.PanaCast
         {
             using (var panaCast = panaCastApiFactory.CreateApi())
             {
-                var version = panaCast.GetFirmwareVersion(serialNumber);
-                return version.FirmwareVersion;
+                return panaCast.GetFirmwareVersion(serialNumber).FirmwareVersion;
             }
         }
 
