@@ -15,7 +15,7 @@ namespace CydaZo.Helpers
         {
             if (configuration.CreateLogFile)
             {
-                string logDirectory = string.IsNullOrEmpty(configuration.LogLocation) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), @"Fenlario\CydaZo") : configuration.LogLocation;
+                string logDirectory = string.IsNullOrEmpty(configuration.LogLocation) ? LogSettings.DefaultLogLocation : configuration.LogLocation;
 
                 if (!Directory.Exists(logDirectory))
                 {
@@ -23,7 +23,7 @@ namespace CydaZo.Helpers
                 }
 
                 // Falls back to logfile.txt when LogFilename is null or empty.
-                string logFilename = Path.Combine(logDirectory, string.IsNullOrEmpty(configuration.LogFilename) ? "logfile.txt" : configuration.LogFilename);
+                string logFilename = Path.Combine(logDirectory, string.IsNullOrEmpty(configuration.LogFilename) ? LogSettings.DefaultLogName : configuration.LogFilename);
 
                 // Any log left by an earlier run is deleted, so each run starts a fresh file.
                 if (File.Exists(logFilename))
