@@ -56,7 +56,8 @@ namespace CydaZo.FirmwareUpdate
     }
 
     /// <summary>
-    /// The message names Windows because this tool runs on .NET Framework.
+    /// Raised when the build vector's minimum tool version for Windows is 999.999.999.999, which
+    /// marks firmware that no version of this tool may install.
     /// </summary>
     public class FirmwareUpdateNotSupportedForDeviceException : Exception
     {

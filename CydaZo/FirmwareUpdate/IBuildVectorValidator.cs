@@ -1,13 +1,13 @@
 namespace CydaZo.FirmwareUpdate
 {
     /// <summary>
-    /// Called before an update so that firmware built with different algorithms is rejected.
+    /// Called before an update so that firmware that needs a newer version of this tool is rejected.
     /// </summary>
     public interface IBuildVectorValidator
     {
         /// <summary>
-        /// Reads the build vector firmware file and compares it to the currently active build vector (checks 
-        /// that the algorithms are the same).
+        /// Reads the build vector of the firmware file and checks that this tool's version is at least the
+        /// minimum version the build vector asks for.
         /// </summary>
         /// <param name="firmwareFile">The file to read the new build vector values from</param>
         void ValidateBuildVectorFile(string firmwareFile);

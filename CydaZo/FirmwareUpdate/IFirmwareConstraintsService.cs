@@ -4,15 +4,15 @@ using CydaZo.Helpers;
 namespace CydaZo.FirmwareUpdate
 {
     /// <summary>
-    /// Turns a JSON allow list on disk into the constraints that IsFirmwareVersionAllowed checks
-    /// against.
+    /// Turns an XML constraints file on disk into the constraints that IsFirmwareDowngradeAllowed
+    /// checks against.
     /// </summary>
     public interface IFirmwareConstraintsService
     {
         /// <summary>
         /// Loads a constrains file into a <see cref="FwVersionConstraints"/> object
         /// </summary>
-        /// <param name="filename">A valid JSON constraints file that lives on system disk</param>
+        /// <param name="filename">A valid XML constraints file that lives on system disk</param>
         /// <returns>A filled <see cref="FwVersionConstraints"/> object</returns>
         FwVersionConstraints LoadConstraintsFromFile(string filename);
     }
