@@ -184,12 +184,12 @@ namespace CydaZo.Helpers
                 // The product type filter applies only when both the catalogue entry and the
                 // caller supply one. If either is absent, the first ID match is accepted without
                 // it.
-                var productTypeIdHex = node.Attributes["productTypeId"];
-                if (productTypeIdHex != null && productTypeId.HasValue)
+                var productTypeIdAttribute = node.Attributes["productTypeId"];
+                if (productTypeIdAttribute != null && productTypeId.HasValue)
                 {
                     // A differing product type skips this element so another entry with the same
                     // USB IDs can match.
-                    if (!string.Format("0x{0:X04}", productTypeId.Value).Equals(productTypeIdHex.Value))
+                    if (!string.Format("0x{0:X04}", productTypeId.Value).Equals(productTypeIdAttribute.Value))
                         continue;
 
                     ProductTypeId = productTypeId.Value;
