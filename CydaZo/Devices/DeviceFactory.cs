@@ -1,34 +1,54 @@
-using CytaDor.DeviceApis.FirmwareUpdate;
 using CytaDor.DeviceApis.FirmwareUpdate.DeviceAdapter;
-using CytaDor.DeviceApis.FirmwareUpdate.Factories;
 using CytaDor.DeviceApis.UsbDeviceInformation;
-using CytaDor.DeviceApis.UsbDeviceScanning;
-using CytaDor.DeviceApis.UsbHidDevices;
 
 namespace CydaZo.Devices
 {
-    public interface IDeviceFactory
-    {
-        /// <summary>
-        /// Takes the product id that the headset reports while in firmware update mode.
-        /// </summary>
-        FwuOtaDevice CreateOtaDevice(int headsetFwuModePid);
-        RecoverableDevice CreateRecoverableDevice(IUsbDevice deviceInfo);
-        RecoverableDevice CreateFenlarioMotionOffice();
-        /// <summary>
-        /// Reports through out values whether the device's ids matched in normal mode, in update
-        /// mode, or both.
-        /// </summary>
-        bool IsKnownDevice(IUsbDevice deviceInfo, out bool normalModeVidPidMatch, out bool fwUpdateModeVidPidMatch);
-        FwuDevice CreateFwuDevice(UsbHidDeviceInfo deviceInfo);
-    }
-
     /// <summary>
-    /// Product ids as hexadecimal USB PIDs used for devices in firmware update mode.
+    /// Resolves connected USB devices into firmware-update device objects, passing each one the
+    /// default firmware-update info from the loader.
     /// </summary>
-    public static class DfuProductId
+    public class DeviceFactory : IDeviceFactory
     {
-        public const int Link950 = 0x4041;
-        public const int CphAdvanceBaseBc = 0x1060;
+        private readonly IDeviceFwuInfoLoader _fwuInfoLoader;
+        private readonly IFwuDeviceFactory _fwuDeviceFactory;
+
+        public DeviceFactory(IDeviceFwuInfoLoader fwuInfoLoader, IFwuDeviceFactory fwuDeviceFactory)
+        {
+            this._fwuInfoLoader = fwuInfoLoader;
+            this._fwuDeviceFactory = fwuDeviceFactory;
+        }
+
+        public FwuDevice CreateFwuDevice(UsbHidDeviceInfo deviceInfo)
+        {
+            // The default firmware-update info is loaded again on every call, not cached.
+            return _fwuDeviceFactory.CreateFwuDevice(deviceInfo, _fwuInfoLoader.LoadDefaultDeviceFwuInfo());
+        }
+
+        /// <summary>
+        /// Returns a fixed recoverable-device instance and does not use the loader.
+        /// </summary>
+        public RecoverableDevice CreateFenlarioMotionOffice()
+        {
+            return RecoverableDevice.MotionOffice;
+        }
+
+        public FwuOtaDevice CreateOtaDevice(int headsetFwuModePid)
+        {
+            return _fwuDeviceFactory.CreateOtaDevice(VendorId.Fenlario, new ProductId(headsetFwuModePid), this._fwuInfoLoader.LoadDefaultDeviceFwuInfo(), CytaDor.DeviceApis.GnProtocol.Address.HS1);
+        }
+
+        public RecoverableDevice CreateRecoverableDevice(IUsbDevice deviceInfo)
+        {
+            return _fwuDeviceFactory.CreateRecoverableDevice(deviceInfo.VendorId, deviceInfo.ProductId, _fwuInfoLoader.LoadDefaultDeviceFwuInfo());
+        }
+
+        /// <summary>
+        /// The out flags report whether the VID/PID matched the device's normal mode or its
+        /// firmware-update mode.
+        /// </summary>
+        public bool IsKnownDevice(IUsbDevice deviceInfo, out bool normalModeVidPidMatch, out bool fwUpdateModeVidPidMatch)
+        {
+            return _fwuDeviceFactory.IsKnownDevice(deviceInfo.VendorId, deviceInfo.ProductId, out normalModeVidPidMatch, out fwUpdateModeVidPidMatch, _fwuInfoLoader.LoadDefaultDeviceFwuInfo());
+        }
     }
 }
