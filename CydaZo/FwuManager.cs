@@ -281,7 +281,7 @@ namespace CydaZo
             }
 
             // Some devices do not return serial number after updating FW so track them by polling serial number
-            if (trackedDeviceSerialNumber != null && !fwuConfiguration.DfuProductIds.Contains(4192) && !fwuConfiguration.ProductIds.Contains(4192))
+            if (trackedDeviceSerialNumber != null && !fwuConfiguration.DfuProductIds.Contains(DfuProductId.CphAdvanceBaseBc) && !fwuConfiguration.ProductIds.Contains(DfuProductId.CphAdvanceBaseBc))
             {
                 // StartFirmwareUpdate runs inside lockObject, so no queued handler can read
                 // trackDeviceAttached before it is set here, even though StartUpdate has already

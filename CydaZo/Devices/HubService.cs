@@ -24,7 +24,7 @@ namespace CydaZo.Devices
         /// <summary>
         /// A hub reporting one of these PIDs is treated as already in DFU mode.
         /// </summary>
-        private static readonly List<int> hubDfuPids = new List<int> { 0x4041 };
+        private static readonly List<int> hubDfuPids = new List<int> { DfuProductId.Link950 };
 
         /// <summary>
         /// Creates the hub service.
