@@ -37,7 +37,7 @@ namespace CydaZo.Devices
             // Protocol id 7 uses the USB over-the-air updater, keyed by the firmware-update-mode
             // PID. The return code is not inspected here. This must stay in step with
             // UsbOtaUpdate.
-            if ((int)FwuDevice.FirmwareUpdateProtocolId == 7)
+            if (FwuDevice.FirmwareUpdateProtocolId == FirmwareUpdateProtocolId.DranebexUsbOta)
             {
                 return this.firmwareUpdaterFactory.GetUsbOverTheAirFirmwareUpdater(this.FwuDevice, firmwareFile, this.FwuDevice.FirmwareUpdateModeProductId.Value, out code);
             }
@@ -49,7 +49,7 @@ namespace CydaZo.Devices
         /// <summary>
         /// This must match the protocol check in GetFirmwareUpdater.
         /// </summary>
-        public bool UsbOtaUpdate => (int)FwuDevice.FirmwareUpdateProtocolId == 7;
+        public bool UsbOtaUpdate => FwuDevice.FirmwareUpdateProtocolId == FirmwareUpdateProtocolId.DranebexUsbOta;
 
         public bool AllowFirmwareDowngrade
         {
