@@ -364,9 +364,9 @@ namespace CydaZo
                             {
                                 logger.LogDebug(
                                     $"Waiting for device (SN: {trackedDeviceSerialNumber}) to return to normal mode...");
-                                // One-shot: the first scan is after 5 s, and a period of -1
+                                // One-shot: the first scan is after 5 s, and an infinite period
                                 // disables repeating.
-                                returnToNormalModeTimer = new Timer(OnReturnToNormalModeTimerTick, null, 5000, -1);
+                                returnToNormalModeTimer = new Timer(OnReturnToNormalModeTimerTick, null, 5000, Timeout.Infinite);
                             }
                             else
                             {
@@ -386,7 +386,7 @@ namespace CydaZo
         {
             // Stops the timer while the scan is queued. Each path that needs another scan re-arms
             // it with Change.
-            returnToNormalModeTimer.Change(-1, -1);
+            returnToNormalModeTimer.Change(Timeout.Infinite, Timeout.Infinite);
             eventQueue.AddWork(() =>
             {
                 lock (lockObject)
@@ -400,7 +400,7 @@ namespace CydaZo
                             logger.LogDebug("Waiting for driver installation to complete...");
                             // Waiting for driver installation re-arms the timer after 3 s without
                             // using up a retry.
-                            returnToNormalModeTimer.Change(3000, -1);
+                            returnToNormalModeTimer.Change(3000, Timeout.Infinite);
                             return;
                         }
 
@@ -446,7 +446,7 @@ namespace CydaZo
                         // time.
                         if (trackDeviceAttachedRetries++ < 20)
                         {
-                            returnToNormalModeTimer.Change(5000, -1);
+                            returnToNormalModeTimer.Change(5000, Timeout.Infinite);
                             return;
                         }
 
