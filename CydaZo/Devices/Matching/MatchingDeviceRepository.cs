@@ -83,13 +83,13 @@ namespace CydaZo.Devices.Matching
 
             foreach (var device in devices)
             {
-                if (!deviceFactory.IsKnownDevice(device, out var isGnpDevice, out _))
+                if (!deviceFactory.IsKnownDevice(device, out var isNormalModeDevice, out _))
                 {
                     logger.LogWarning($"Could not find firmware update info for {device.DeviceInstanceId}. It is not known.");
                     continue;
                 }
-                // Known devices that do not use GNP are skipped here.
-                if (!isGnpDevice) continue;
+                // Known devices matched only by their firmware update mode ids are skipped here.
+                if (!isNormalModeDevice) continue;
                 var fwuDevice = CreateFwuDevice(device);
                 // A Motion Office that cannot be opened as a normal FWU device is still offered as
                 // recoverable, so an update can be retried.
@@ -125,12 +125,12 @@ namespace CydaZo.Devices.Matching
 
             foreach (var device in devices)
             {
-                if (!DongleContainer.IsDongle(device) || !deviceFactory.IsKnownDevice(device, out var isGnpDevice, out var parentCompatible))
+                if (!DongleContainer.IsDongle(device) || !deviceFactory.IsKnownDevice(device, out var isNormalModeDevice, out _))
                 {
                     continue;
                 }
                 
-                if (!isGnpDevice || !device.IsGnProtocolSupported) continue;
+                if (!isNormalModeDevice || !device.IsGnProtocolSupported) continue;
 
                 var dongle = CreateFwuDevice(device);
                 if (dongle == null) continue;
