@@ -26,8 +26,8 @@ namespace CydaZo.Devices
         /// Puts the Hub device into DFU (Device Firmware Upgrade) mode via HID.
         /// After this method returns, the device is expected to have restarted and appear in DFU mode.
         /// </summary>
-        /// <param name="fwuDevice">The device to put into DFU mode. If this is not an <see cref="IHubDevice"/>, it returns null.</param>
-        /// <returns>A <see cref="RecoverableDevice"/>, or null if the device could not be put into DFU mode.</returns>
+        /// <param name="fwuDevice">The hub to put into DFU mode.</param>
+        /// <returns>The hub in DFU mode as a <see cref="RecoverableDevice"/>; a hub that does not show up in DFU mode throws instead.</returns>
         RecoverableDevice SetHubInDfuMode(FwuDevice fwuDevice);
     }
 }

@@ -39,10 +39,10 @@ namespace CydaZo.Devices
 
         /// <summary>
         /// Checks if the wanted <paramref name="newVersion"/> is an allowed version by
-        /// comparing it to the version constraints set in the CydaZo.AllowFirmware.x.json(dev|prod)
-        /// files.
+        /// comparing it to the version constraints set in the FwVersionConstraints.xml
+        /// file.
         /// </summary>
-        /// <param name="fwVersionConstraints">A filled FormwareVersionConstrains object</param>
+        /// <param name="fwVersionConstraints">A filled FwVersionConstraints object</param>
         /// <param name="newVersion">      The FW version to compare to the versions in <paramref name="fwVersionConstraints"/></param>
         bool IsFirmwareVersionAllowed(FwVersionConstraints fwVersionConstraints, FirmwareVersion newVersion);
 
