@@ -255,7 +255,7 @@ namespace CydaZo
 
             // Subscribed before StartUpdate so that early progress events are not missed.
             fwUpdater.ProgressChanged += ProgressChanged;
-            progressMonitor.ProgressChanged(0, ProgressState.Started);
+            progressMonitor.ProgressChanged(0, ProgressState.Starting);
             logger.LogDebug("Firmware update started");
             bool status = fwUpdater.StartUpdate();
             if (!status)
@@ -308,7 +308,7 @@ namespace CydaZo
                 {
                     try
                     {
-                        progressMonitor.ProgressChanged(percentCompleted, ProgressState.InProgress);
+                        progressMonitor.ProgressChanged(percentCompleted, ProgressState.Updating);
                         logger.LogDebug($"{percentCompleted}% completed ({message})");
                         if (updateEnded)
                         {
@@ -332,7 +332,7 @@ namespace CydaZo
                                 }
                                 else
                                 {
-                                    progressMonitor.ProgressChanged(percentCompleted, ProgressState.Ok);
+                                    progressMonitor.ProgressChanged(percentCompleted, ProgressState.Complete);
                                     logger.LogDebug("Firmware update successfully completed");
                                     if (TargetDevice.MustBeDockedInCradleAfterFwUpdate)
                                     {
@@ -486,13 +486,13 @@ namespace CydaZo
                             case DranebexSerialNumberModifier.ProgressStatus.Failed:
                                 // The firmware itself was updated, so progress reports Ok. Only
                                 // the exit code shows that the serial number change failed.
-                                progressMonitor.ProgressChanged(100, ProgressState.Ok);
+                                progressMonitor.ProgressChanged(100, ProgressState.Complete);
                                 logger.LogDebug($"Serial number update failed - status = {status}");
                                 globalExitCode = ExitCode.SuccessButSerialNumberUpdateFailed;
                                 fwuCompletedEvent.Set();
                                 break;
                             case DranebexSerialNumberModifier.ProgressStatus.Completed:
-                                progressMonitor.ProgressChanged(100, ProgressState.Ok);
+                                progressMonitor.ProgressChanged(100, ProgressState.Complete);
                                 logger.LogDebug($"Serial number update complete - status = {status}");
                                 // After a serial number change the device needs a power cycle.
                                 globalExitCode = ExitCode.SuccessButPowerCycleRequired;

@@ -41,10 +41,7 @@ namespace CydaZo
         Updating,
         Error,
         Complete,
-        AlreadyUpToDate,
-        Started = Starting,
-        InProgress = Updating,
-        Ok = Complete
+        AlreadyUpToDate
     };
 
     /// <summary>
