@@ -255,7 +255,7 @@ namespace CydaZo
 
             // Subscribed before StartUpdate so that early progress events are not missed.
             fwUpdater.ProgressChanged += ProgressChanged;
-            progressMonitor.ProgressChanged(0, ProgressState.Started);
+            progressMonitor.ProgressChanged(0, ProgressState.Starting);
             logger.LogDebug("Firmware update started");
             bool status = fwUpdater.StartUpdate();
             if (!status)
@@ -281,7 +281,7 @@ namespace CydaZo
             }
 
             // Some devices do not return serial number after updating FW so track them by polling serial number
-            if (trackedDeviceSerialNumber != null && !fwuConfiguration.DfuProductIds.Contains(4192) && !fwuConfiguration.ProductIds.Contains(4192))
+            if (trackedDeviceSerialNumber != null && !fwuConfiguration.DfuProductIds.Contains(DfuProductId.CphAdvanceBaseBc) && !fwuConfiguration.ProductIds.Contains(DfuProductId.CphAdvanceBaseBc))
             {
                 // StartFirmwareUpdate runs inside lockObject, so no queued handler can read
                 // trackDeviceAttached before it is set here, even though StartUpdate has already
@@ -308,7 +308,7 @@ namespace CydaZo
                 {
                     try
                     {
-                        progressMonitor.ProgressChanged(percentCompleted, ProgressState.InProgress);
+                        progressMonitor.ProgressChanged(percentCompleted, ProgressState.Updating);
                         logger.LogDebug($"{percentCompleted}% completed ({message})");
                         if (updateEnded)
                         {
@@ -332,7 +332,7 @@ namespace CydaZo
                                 }
                                 else
                                 {
-                                    progressMonitor.ProgressChanged(percentCompleted, ProgressState.Ok);
+                                    progressMonitor.ProgressChanged(percentCompleted, ProgressState.Complete);
                                     logger.LogDebug("Firmware update successfully completed");
                                     if (TargetDevice.MustBeDockedInCradleAfterFwUpdate)
                                     {
@@ -364,9 +364,9 @@ namespace CydaZo
                             {
                                 logger.LogDebug(
                                     $"Waiting for device (SN: {trackedDeviceSerialNumber}) to return to normal mode...");
-                                // One-shot: the first scan is after 5 s, and a period of -1
+                                // One-shot: the first scan is after 5 s, and an infinite period
                                 // disables repeating.
-                                returnToNormalModeTimer = new Timer(OnReturnToNormalModeTimerTick, null, 5000, -1);
+                                returnToNormalModeTimer = new Timer(OnReturnToNormalModeTimerTick, null, 5000, Timeout.Infinite);
                             }
                             else
                             {
@@ -386,7 +386,7 @@ namespace CydaZo
         {
             // Stops the timer while the scan is queued. Each path that needs another scan re-arms
             // it with Change.
-            returnToNormalModeTimer.Change(-1, -1);
+            returnToNormalModeTimer.Change(Timeout.Infinite, Timeout.Infinite);
             eventQueue.AddWork(() =>
             {
                 lock (lockObject)
@@ -400,7 +400,7 @@ namespace CydaZo
                             logger.LogDebug("Waiting for driver installation to complete...");
                             // Waiting for driver installation re-arms the timer after 3 s without
                             // using up a retry.
-                            returnToNormalModeTimer.Change(3000, -1);
+                            returnToNormalModeTimer.Change(3000, Timeout.Infinite);
                             return;
                         }
 
@@ -446,7 +446,7 @@ namespace CydaZo
                         // time.
                         if (trackDeviceAttachedRetries++ < 20)
                         {
-                            returnToNormalModeTimer.Change(5000, -1);
+                            returnToNormalModeTimer.Change(5000, Timeout.Infinite);
                             return;
                         }
 
@@ -486,13 +486,13 @@ namespace CydaZo
                             case DranebexSerialNumberModifier.ProgressStatus.Failed:
                                 // The firmware itself was updated, so progress reports Ok. Only
                                 // the exit code shows that the serial number change failed.
-                                progressMonitor.ProgressChanged(100, ProgressState.Ok);
+                                progressMonitor.ProgressChanged(100, ProgressState.Complete);
                                 logger.LogDebug($"Serial number update failed - status = {status}");
                                 globalExitCode = ExitCode.SuccessButSerialNumberUpdateFailed;
                                 fwuCompletedEvent.Set();
                                 break;
                             case DranebexSerialNumberModifier.ProgressStatus.Completed:
-                                progressMonitor.ProgressChanged(100, ProgressState.Ok);
+                                progressMonitor.ProgressChanged(100, ProgressState.Complete);
                                 logger.LogDebug($"Serial number update complete - status = {status}");
                                 // After a serial number change the device needs a power cycle.
                                 globalExitCode = ExitCode.SuccessButPowerCycleRequired;
