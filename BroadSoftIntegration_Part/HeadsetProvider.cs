@@ -46,7 +46,7 @@ namespace BroadSoftIntegration_Part
                 // The devices are released, so none keeps its handle open or its events coming.
                 foreach (var device in availableDevices)
                 {
-                    ReSetEventHandlers(device);
+                    RemoveEventHandlers(device);
                     device.Dispose();
                 }
                 availableDevices.Clear();
@@ -160,13 +160,13 @@ namespace BroadSoftIntegration_Part
                 if (CurrentDevice != null)
                 {
                     Log.Write(string.Format("HeadsetProvider.SetEventHandlers  for {0}", CurrentDevice.Name));
-                    ReSetEventHandlers(CurrentDevice);
+                    RemoveEventHandlers(CurrentDevice);
                     CurrentDevice.StateChanged += OnDeviceStateEvent;
                     CurrentDevice.ButtonInput += OnDeviceButtonInput;
                 }
             }
         }
-		private void ReSetEventHandlers(ITelephonyDevice device)
+		private void RemoveEventHandlers(ITelephonyDevice device)
         {
 			Log.Write("HeadsetProvider.Re-Setting state event handler for device");
             device.StateChanged -= OnDeviceStateEvent;
