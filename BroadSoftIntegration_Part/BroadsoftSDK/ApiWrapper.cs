@@ -311,7 +311,7 @@ namespace BroadSoftIntegration_Part.BroadsoftSDK
                     }
                 case MessageParser.EventNotificationConstants.SignedOut:
                     {
-                        HandleSingedOut();
+                        HandleSignedOut();
                         break;
                     }
                 // Other known events such as Presence or SubscribedEvents are deliberately
@@ -383,7 +383,7 @@ namespace BroadSoftIntegration_Part.BroadsoftSDK
         /// <summary>
         /// handle sign out message
         /// </summary>
-        private void HandleSingedOut()
+        private void HandleSignedOut()
         {
             OnSignedOut?.Invoke(this, new EventArgs());
         }
