@@ -160,7 +160,7 @@ namespace BroadSoftIntegration_Part
             }
         }
 
-        private void OnCallMuteStatusChange(object sender, ApiWrapper.OncallMuteStatusEventArgs args)
+        private void OnCallMuteStatusChange(object sender, ApiWrapper.OnCallMuteStatusEventArgs args)
         {
             if (args != null)
             {

@@ -19,7 +19,7 @@ namespace BroadSoftIntegration_Part.BroadsoftSDK
         public event EventHandler<OnRegistrationStatusEventArgs> OnRegistrationStatusChange;
         public event EventHandler<OnNewCallStatusEventArgs> OnNewCallStatusChange;
         public event EventHandler<OnCallStatusEventArgs> OnCallStatusChange;
-        public event EventHandler<OncallMuteStatusEventArgs> OnCallMuteStatusChange;
+        public event EventHandler<OnCallMuteStatusEventArgs> OnCallMuteStatusChange;
         public event EventHandler OnSignedOut;
 
         /// <summary>
@@ -74,9 +74,9 @@ namespace BroadSoftIntegration_Part.BroadsoftSDK
         /// <summary>
         /// Event for change in the call status call mute
         /// </summary>
-        public class OncallMuteStatusEventArgs : EventArgs
+        public class OnCallMuteStatusEventArgs : EventArgs
         {
-            public OncallMuteStatusEventArgs(bool mute)
+            public OnCallMuteStatusEventArgs(bool mute)
             {
                 Mute = mute;
             }
@@ -358,7 +358,7 @@ namespace BroadSoftIntegration_Part.BroadsoftSDK
         {
             // Throws if "muted" is missing or not a boolean.
             var mute = (bool)parameters[MessageParser.ApiConstants.CallMuteStateStatus.Muted];
-            OnCallMuteStatusChange?.Invoke(this, new OncallMuteStatusEventArgs(mute));
+            OnCallMuteStatusChange?.Invoke(this, new OnCallMuteStatusEventArgs(mute));
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace BroadSoftIntegration_Part.BroadsoftSDK
     /// </summary>
     public interface IApiWrapper
     {
-        event EventHandler<ApiWrapper.OncallMuteStatusEventArgs> OnCallMuteStatusChange;
+        event EventHandler<ApiWrapper.OnCallMuteStatusEventArgs> OnCallMuteStatusChange;
         event EventHandler<ApiWrapper.OnCallStatusEventArgs> OnCallStatusChange;
         event EventHandler OnConnected;
         event EventHandler OnDisconnected;
