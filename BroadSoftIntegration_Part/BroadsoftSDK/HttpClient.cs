@@ -33,9 +33,9 @@ namespace BroadSoftIntegration_Part.BroadsoftSDK
 
                 using (var stream = request.GetRequestStream())
                 {
-                    using (var stackStreamWriter = new StreamWriter(stream, Encoding.UTF8))
+                    using (var streamWriter = new StreamWriter(stream, Encoding.UTF8))
                     {
-                        stackStreamWriter.Write(data);
+                        streamWriter.Write(data);
                     }
                 }
                 // Stream.Null guards a null response stream, producing an empty string instead of
