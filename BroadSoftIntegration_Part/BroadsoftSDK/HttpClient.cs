@@ -81,7 +81,7 @@ namespace BroadSoftIntegration_Part.BroadsoftSDK
             try
             {
                 // Commands travel as a GET query, so message must already be URL-safe.
-                using (var httpWebResponse = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(url + "/api?session_id=" + SessionId + "&cmd=" + message)).GetResponse())
+                using (var httpWebResponse = (HttpWebResponse)WebRequest.Create(url + "/api?session_id=" + SessionId + "&cmd=" + message).GetResponse())
                 {
                     // GetResponse throws for most non-success codes, so this branch only logs
                     // other non-OK statuses.
