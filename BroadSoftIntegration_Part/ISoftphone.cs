@@ -110,7 +110,7 @@ namespace BroadSoftIntegration_Part
         /// <summary>
         /// when default device from the USB changes
         /// </summary>
-        /// <param name="deviced">the device on which some action is required</param>
-        void SetActiveDeviceOnSoftphone(string deviced);
+        /// <param name="deviceId">the device on which some action is required</param>
+        void SetActiveDeviceOnSoftphone(string deviceId);
     }
 }
