@@ -59,7 +59,7 @@ namespace BroadSoftIntegration_Part
         private readonly ResumeHeldCallDelegate resumeHeldCallDel;
 
         private readonly DialDelegate dialDel;
-        private readonly BringinFocusDelegate bringinFocusDel;
+        private readonly BringInFocusDelegate bringInFocusDel;
 
         private readonly SetMicrophoneMuteDelegate setMicrophoneMuteDel;
 
@@ -98,7 +98,7 @@ namespace BroadSoftIntegration_Part
 
             setMicrophoneMuteDel = SetMicrophoneMuteD;
 
-            bringinFocusDel = BringinFocusD;
+            bringInFocusDel = BringInFocusD;
 
             onCallStatusDelegate = OnCallStatusChangedDel;
 
@@ -389,7 +389,7 @@ namespace BroadSoftIntegration_Part
             }
         }
 
-        private void BringinFocusD()
+        private void BringInFocusD()
         {
             try
             {
@@ -400,7 +400,7 @@ namespace BroadSoftIntegration_Part
             }
             catch (Exception ex)
             {
-                Log.Write("SoftphoneAdaptor.BringinFocus failed.", ex);
+                Log.Write("SoftphoneAdaptor.BringInFocus failed.", ex);
             }
         }
 
@@ -581,7 +581,7 @@ namespace BroadSoftIntegration_Part
         public void BringInFocus()
         {
             Log.Write("SoftphoneAdaptor.BringInFocus");
-            bringinFocusDel.BeginInvoke(null, null);
+            bringInFocusDel.BeginInvoke(null, null);
         }
 
         public void AcceptCall(string callId)
@@ -806,7 +806,7 @@ namespace BroadSoftIntegration_Part
 
         private delegate void SoftphoneSignOutEventDelegate();
 
-        private delegate void BringinFocusDelegate();
+        private delegate void BringInFocusDelegate();
 
         private delegate void OnCallStatusDelegate(ApiWrapper.OnCallStatusEventArgs args);
 
