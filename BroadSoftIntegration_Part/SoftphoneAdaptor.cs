@@ -756,10 +756,10 @@ namespace BroadSoftIntegration_Part
                 {
                     if (connectRetryTimer != null)
                     {
-                        // -1 is Timeout.Infinite for both due time and period, so no further
+                        // An infinite due time and period mean that no further
                         // Reconnect callbacks are scheduled. A callback that is already running
                         // still finishes. Dispose then releases the timer.
-                        connectRetryTimer.Change(-1, -1);
+                        connectRetryTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
                         connectRetryTimer.Dispose();
                         connectRetryTimer = null;
                     }
