@@ -467,7 +467,7 @@ namespace BroadSoftIntegration_Part
                 {
                     if (this.connectRetryTimer == null)
                     {
-                        this.connectRetryTimer = new System.Threading.Timer(this.Reconnect, (object)null, CONNECT_RETRY_INTERVAL_MS, CONNECT_RETRY_INTERVAL_MS);
+                        this.connectRetryTimer = new System.Threading.Timer(this.Reconnect, null, CONNECT_RETRY_INTERVAL_MS, CONNECT_RETRY_INTERVAL_MS);
                     }
                 }
             }
