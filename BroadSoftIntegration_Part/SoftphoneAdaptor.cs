@@ -453,8 +453,7 @@ namespace BroadSoftIntegration_Part
                     },
                 };
 
-                string s = JsonConvert.SerializeObject(connInfo);
-                broadsoftApi.Start(s);
+                broadsoftApi.Start(JsonConvert.SerializeObject(connInfo));
 
             }
             catch (Exception ex)
