@@ -663,9 +663,9 @@ namespace BroadSoftIntegration_Part
 
                 // On 64-bit Windows, keys written by 32-bit programs appear under Wow6432Node when
                 // read from a 64-bit process.
-                const string keyName64On32 = @"Software\Wow6432Node\BroadSoft";
+                const string keyName32On64 = @"Software\Wow6432Node\BroadSoft";
 
-                using (var regKey = Registry.LocalMachine.OpenSubKey(keyName64On32))
+                using (var regKey = Registry.LocalMachine.OpenSubKey(keyName32On64))
                 {
                     if (regKey != null && regKey.SubKeyCount > 0)
                     {
