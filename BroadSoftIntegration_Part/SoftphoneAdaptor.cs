@@ -59,7 +59,7 @@ namespace BroadSoftIntegration_Part
         private readonly ResumeHeldCallDelegate resumeHeldCallDel;
 
         private readonly DialDelegate dialDel;
-        private readonly BringinFocusDelegate bringinFocusDel;
+        private readonly BringInFocusDelegate bringInFocusDel;
 
         private readonly SetMicrophoneMuteDelegate setMicrophoneMuteDel;
 
@@ -98,7 +98,7 @@ namespace BroadSoftIntegration_Part
 
             setMicrophoneMuteDel = SetMicrophoneMuteD;
 
-            bringinFocusDel = BringinFocusD;
+            bringInFocusDel = BringInFocusD;
 
             onCallStatusDelegate = OnCallStatusChangedDel;
 
@@ -160,7 +160,7 @@ namespace BroadSoftIntegration_Part
             }
         }
 
-        private void OnCallMuteStatusChange(object sender, ApiWrapper.OncallMuteStatusEventArgs args)
+        private void OnCallMuteStatusChange(object sender, ApiWrapper.OnCallMuteStatusEventArgs args)
         {
             if (args != null)
             {
@@ -389,7 +389,7 @@ namespace BroadSoftIntegration_Part
             }
         }
 
-        private void BringinFocusD()
+        private void BringInFocusD()
         {
             try
             {
@@ -400,7 +400,7 @@ namespace BroadSoftIntegration_Part
             }
             catch (Exception ex)
             {
-                Log.Write("SoftphoneAdaptor.BringinFocus failed.", ex);
+                Log.Write("SoftphoneAdaptor.BringInFocus failed.", ex);
             }
         }
 
@@ -453,8 +453,7 @@ namespace BroadSoftIntegration_Part
                     },
                 };
 
-                string s = JsonConvert.SerializeObject(connInfo);
-                broadsoftApi.Start(s);
+                broadsoftApi.Start(JsonConvert.SerializeObject(connInfo));
 
             }
             catch (Exception ex)
@@ -467,7 +466,7 @@ namespace BroadSoftIntegration_Part
                 {
                     if (this.connectRetryTimer == null)
                     {
-                        this.connectRetryTimer = new System.Threading.Timer(this.Reconnect, (object)null, CONNECT_RETRY_INTERVAL_MS, CONNECT_RETRY_INTERVAL_MS);
+                        this.connectRetryTimer = new System.Threading.Timer(this.Reconnect, null, CONNECT_RETRY_INTERVAL_MS, CONNECT_RETRY_INTERVAL_MS);
                     }
                 }
             }
@@ -581,7 +580,7 @@ namespace BroadSoftIntegration_Part
         public void BringInFocus()
         {
             Log.Write("SoftphoneAdaptor.BringInFocus");
-            bringinFocusDel.BeginInvoke(null, null);
+            bringInFocusDel.BeginInvoke(null, null);
         }
 
         public void AcceptCall(string callId)
@@ -664,9 +663,9 @@ namespace BroadSoftIntegration_Part
 
                 // On 64-bit Windows, keys written by 32-bit programs appear under Wow6432Node when
                 // read from a 64-bit process.
-                const string keyName64On32 = @"Software\Wow6432Node\BroadSoft";
+                const string keyName32On64 = @"Software\Wow6432Node\BroadSoft";
 
-                using (var regKey = Registry.LocalMachine.OpenSubKey(keyName64On32))
+                using (var regKey = Registry.LocalMachine.OpenSubKey(keyName32On64))
                 {
                     if (regKey != null && regKey.SubKeyCount > 0)
                     {
@@ -756,10 +755,10 @@ namespace BroadSoftIntegration_Part
                 {
                     if (connectRetryTimer != null)
                     {
-                        // -1 is Timeout.Infinite for both due time and period, so no further
+                        // An infinite due time and period mean that no further
                         // Reconnect callbacks are scheduled. A callback that is already running
                         // still finishes. Dispose then releases the timer.
-                        connectRetryTimer.Change(-1, -1);
+                        connectRetryTimer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
                         connectRetryTimer.Dispose();
                         connectRetryTimer = null;
                     }
@@ -806,7 +805,7 @@ namespace BroadSoftIntegration_Part
 
         private delegate void SoftphoneSignOutEventDelegate();
 
-        private delegate void BringinFocusDelegate();
+        private delegate void BringInFocusDelegate();
 
         private delegate void OnCallStatusDelegate(ApiWrapper.OnCallStatusEventArgs args);
 

@@ -33,9 +33,9 @@ namespace BroadSoftIntegration_Part.BroadsoftSDK
 
                 using (var stream = request.GetRequestStream())
                 {
-                    using (var stackStreamWriter = new StreamWriter(stream, Encoding.UTF8))
+                    using (var streamWriter = new StreamWriter(stream, Encoding.UTF8))
                     {
-                        stackStreamWriter.Write(data);
+                        streamWriter.Write(data);
                     }
                 }
                 // Stream.Null guards a null response stream, producing an empty string instead of
@@ -81,7 +81,7 @@ namespace BroadSoftIntegration_Part.BroadsoftSDK
             try
             {
                 // Commands travel as a GET query, so message must already be URL-safe.
-                using (var httpWebResponse = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(url + "/api?session_id=" + SessionId + "&cmd=" + message)).GetResponse())
+                using (var httpWebResponse = (HttpWebResponse)WebRequest.Create(url + "/api?session_id=" + SessionId + "&cmd=" + message).GetResponse())
                 {
                     // GetResponse throws for most non-success codes, so this branch only logs
                     // other non-OK statuses.
