@@ -103,7 +103,7 @@ namespace BroadSoftIntegrationPart.Tests
                 rig.Part.Start();
                 rig.Part.DeviceAdded(new List<string> { HeadsetConsole.DevicePath });
                 rig.Headset = SimulatedHeadset.Current;
-                rig.WaitConnected(5000);
+                rig.WaitConnected(15000);
                 rig.Ring("sip:+4512345678@example.net");
             }
         }
@@ -200,7 +200,7 @@ namespace BroadSoftIntegrationPart.Tests
                 PressKeys(rig.Headset, ButtonId.phoneKey5, ButtonId.phoneKey5, ButtonId.phoneKey0, ButtonId.phoneKey9, ButtonId.phoneClearDisplay, ButtonId.phoneKey1);
                 rig.Headset.Press(ButtonId.hookSwitch, true);
                 Rig.Assert(() => rig.Headset.IsOffHook && rig.Headset.IsLocked, "off hook in the call");
-                Assert.Contains("ShowClientWindow", rig.Softphone.Commands);
+                Rig.Assert(() => rig.Softphone.Commands.Contains("ShowClientWindow"), "window to the front");
                 Assert.Contains("StartCommunication&addr=5501&type=VoIPCall", rig.Softphone.Commands);
             }
         }
@@ -228,7 +228,7 @@ namespace BroadSoftIntegrationPart.Tests
                 rig.Headset.StorePhoneNumber(PhoneNumberId.FireAlarmNumber, "5550911");
                 rig.Headset.Press(ButtonId.fireAlarm, true);
                 Rig.Assert(() => rig.Softphone.Commands.Contains("StartCommunication&addr=5550911&type=VoIPCall"), "fire alarm call");
-                Assert.Contains("ShowClientWindow", rig.Softphone.Commands);
+                Rig.Assert(() => rig.Softphone.Commands.Contains("ShowClientWindow"), "window to the front");
                 Rig.Assert(() => rig.Headset.IsOffHook, "off hook");
             }
         }

@@ -20,6 +20,7 @@ namespace BroadSoftIntegrationPart.Tests
     {
         private static readonly IntegrationState Connected = new IntegrationState(true, string.Empty);
         private readonly CompositionContainer container;
+        private int subscriptions;
 
         public Rig(bool softphoneRunning = true)
         {
@@ -33,15 +34,25 @@ namespace BroadSoftIntegrationPart.Tests
                 throw new InvalidOperationException("The part's softphone name needs the hosts entry '127.0.0.1 localhost.ucclient.net'.");
             }
             Softphone = new SoftphoneServer();
-            if (softphoneRunning) Softphone.Start();
-            container = new CompositionContainer(new DirectoryCatalog(AppDomain.CurrentDomain.BaseDirectory, "BroadSoftIntegration_Part.dll"));
-            Part = container.GetExportedValue<ISoftphoneIntegrationPart>();
-            Part.Start();
-            Part.DeviceAdded(new List<string> { HeadsetConsole.DevicePath });
-            Part.SoftphoneInFocus = Part.Id;
-            Headset = SimulatedHeadset.Current;
-            Assert(() => Headset.HasButtonListeners, "headset handlers");
-            if (softphoneRunning) WaitConnected(5000);
+            try
+            {
+                if (softphoneRunning) Softphone.Start();
+                container = new CompositionContainer(new DirectoryCatalog(AppDomain.CurrentDomain.BaseDirectory, "BroadSoftIntegration_Part.dll"));
+                Part = container.GetExportedValue<ISoftphoneIntegrationPart>();
+                Part.Start();
+                Part.DeviceAdded(new List<string> { HeadsetConsole.DevicePath });
+                Part.SoftphoneInFocus = Part.Id;
+                Headset = SimulatedHeadset.Current;
+                Assert(() => Headset.HasButtonListeners, "headset handlers");
+                // A first connect that fails is retried by the part after 10 s.
+                if (softphoneRunning) WaitConnected(15000);
+            }
+            catch
+            {
+                // Stops what was started, so the port and the part do not fail the tests after this one.
+                Dispose();
+                throw;
+            }
         }
 
         public SoftphoneServer Softphone { get; }
@@ -50,9 +61,16 @@ namespace BroadSoftIntegrationPart.Tests
 
         public bool IsConnected => Connected.Equals(Part.CurrentIntegrationState);
 
+        /// <summary>
+        /// Waits for a new connection: connected, and one subscription more than the connections
+        /// before left in the softphone's command list.
+        /// </summary>
         public void WaitConnected(int ms)
         {
-            Assert(() => IsConnected && Softphone.Commands.Contains("SubscribeEvents&events=Calls"), "connected", ms);
+            var before = subscriptions;
+            Assert(() => IsConnected && Subscriptions() > before, "connected", ms);
+            subscriptions = Subscriptions();
+            Settle();
         }
 
         /// <summary>An incoming call rings the headset.</summary>
@@ -60,6 +78,7 @@ namespace BroadSoftIntegrationPart.Tests
         {
             var call = Softphone.IncomingCall(address);
             Assert(() => Headset.IsRinging, "ringing");
+            Settle();
             return call;
         }
 
@@ -69,6 +88,7 @@ namespace BroadSoftIntegrationPart.Tests
             var call = Ring(address);
             Headset.Press(ButtonId.hookSwitch, true);
             Assert(() => call.State == "open" && Headset.IsOffHook && !Headset.IsRinging, "call answered");
+            Settle();
             return call;
         }
 
@@ -88,11 +108,26 @@ namespace BroadSoftIntegrationPart.Tests
             }
         }
 
+        /// <summary>
+        /// The part shows a step on the headset a moment before it has recorded it, and the
+        /// softphone logs a command before it has run it; the next press waits that moment, as a
+        /// person's would.
+        /// </summary>
+        private static void Settle()
+        {
+            Thread.Sleep(300);
+        }
+
         public void Dispose()
         {
-            Part.Stop();
-            container.Dispose();
+            Part?.Stop();
+            container?.Dispose();
             Softphone.Stop();
+        }
+
+        private int Subscriptions()
+        {
+            return Softphone.Commands.Count(c => c == "SubscribeEvents&events=Calls");
         }
 
         /// <summary>

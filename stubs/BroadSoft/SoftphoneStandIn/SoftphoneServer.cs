@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using WebSocketSharp.Server;
@@ -19,6 +20,12 @@ namespace SoftphoneStandIn
     public class SoftphoneServer
     {
         public const int Port = 5505;
+
+        /// <summary>
+        /// How long connecting a call that the add-in answers takes. A real softphone needs a moment
+        /// to connect it, and the add-in records its request in that moment.
+        /// </summary>
+        private const int AnswerDelayMs = 200;
 
         private readonly object sync = new object();
         private readonly Dictionary<string, AddinSession> sessions = new Dictionary<string, AddinSession>();
@@ -169,6 +176,10 @@ namespace SoftphoneStandIn
             }
             var body = Encoding.UTF8.GetBytes(reply.Item2.ToString(Formatting.None));
             e.Response.StatusCode = reply.Item1;
+            // Each response closes its connection. The add-in's HTTP client would otherwise keep it
+            // for its next request, which fails on it once this softphone has stopped and another
+            // runs (a SubscribeEvents lost that way is not sent again).
+            e.Response.KeepAlive = false;
             e.Response.ContentType = "application/json";
             e.Response.ContentEncoding = Encoding.UTF8;
             e.Response.ContentLength64 = body.Length;
@@ -239,6 +250,7 @@ namespace SoftphoneStandIn
                     Print("window brought to the front");
                     return "ok";
                 case "CallAnswer":
+                    Thread.Sleep(AnswerDelayMs);
                     return ChangeState(FindCall("ringing"), "open");
                 case "CallHangup":
                     return EndCall(CurrentCall());
