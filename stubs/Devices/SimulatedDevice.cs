@@ -64,6 +64,11 @@ namespace Stubs.Devices
         public DateTime? RebootingUntil { get; set; }
 
         /// <summary>
+        /// How often it has rebooted; the hot-plug stand-in reports each reboot.
+        /// </summary>
+        public int Reboots { get; set; }
+
+        /// <summary>
         /// The version of the firmware image copied onto its mass-storage drive, until it has
         /// programmed itself with it.
         /// </summary>
@@ -213,11 +218,12 @@ namespace Stubs.Devices
         }
 
         /// <summary>
-        /// Leaves USB and comes back a moment later.
+        /// Leaves USB and comes back a moment later, or after the given time.
         /// </summary>
-        public void Reboot()
+        public void Reboot(TimeSpan? time = null)
         {
-            RebootingUntil = DateTime.UtcNow + RebootTime;
+            RebootingUntil = DateTime.UtcNow + (time ?? RebootTime);
+            Reboots++;
         }
 
         public static int ParseId(string id)

@@ -60,7 +60,7 @@ namespace Stubs.Devices
                 }
 
                 camera.FirmwareVersion = version.ToString();
-                camera.RebootingUntil = DateTime.UtcNow + RebootTime;
+                camera.Reboot(RebootTime);
                 return true;
             });
         }

@@ -1,5 +1,5 @@
 // Stand-in for USB hot-plug notification by the operating system: watches the simulated device
-// file and reports HID devices that arrive.
+// file and reports the devices that leave and the HID devices that arrive.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,15 +11,18 @@ using CytaDor.DeviceApis.UsbDeviceScanning;
 namespace Stubs.Devices
 {
     /// <summary>
-    /// Rescans the simulated devices every 250 ms; a HID device that was not attached at the
-    /// previous scan raises UsbHidDeviceAdded, and a device attached then but not now
-    /// UsbHidDeviceRemoved.
+    /// Rescans the simulated devices every 250 ms and reports what changed since the previous scan,
+    /// removals first: a device attached then that is gone, shows another instance id or has
+    /// rebooted since raises UsbHidDeviceRemoved, and a HID device attached now that was not
+    /// attached then, shows another instance id or has rebooted since raises UsbHidDeviceAdded.
+    /// So a late scan still reports a reboot that the device is already back from.
     /// </summary>
     public class SimulatedUsbDeviceScanner : IUsbDeviceScanner
     {
         private readonly VendorId vendorId;
         private readonly object gate = new object();
-        private List<UsbDeviceInfo> attached = new List<UsbDeviceInfo>();
+        private readonly Dictionary<string, int> reboots = new Dictionary<string, int>();
+        private Dictionary<string, UsbDeviceInfo> attached = new Dictionary<string, UsbDeviceInfo>();
         private Timer timer;
 
         public SimulatedUsbDeviceScanner(VendorId vendorId)
@@ -37,14 +40,14 @@ namespace Stubs.Devices
             {
                 lock (gate)
                 {
-                    return attached.ToList();
+                    return attached.Values.ToList();
                 }
             }
         }
 
         public Task StartAsync()
         {
-            Scan();
+            Scan(out _, out _);
             timer = new Timer(_ => Rescan(), null, 250, Timeout.Infinite);
             return Task.CompletedTask;
         }
@@ -53,15 +56,15 @@ namespace Stubs.Devices
         {
             try
             {
-                List<UsbDeviceInfo> before = attached;
-                foreach (UsbHidDeviceInfo device in Scan().OfType<UsbHidDeviceInfo>())
-                {
-                    UsbHidDeviceAdded?.Invoke(this, new UsbHidDeviceEventArgs(device));
-                }
-
-                foreach (UsbDeviceInfo device in before.Where(d => !attached.Any(a => a.DeviceInstanceId.Equals(d.DeviceInstanceId))))
+                Scan(out List<UsbDeviceInfo> removed, out List<UsbDeviceInfo> arrived);
+                foreach (UsbDeviceInfo device in removed)
                 {
                     UsbHidDeviceRemoved?.Invoke(this, new UsbHidDeviceEventArgs(device));
+                }
+
+                foreach (UsbHidDeviceInfo device in arrived.OfType<UsbHidDeviceInfo>())
+                {
+                    UsbHidDeviceAdded?.Invoke(this, new UsbHidDeviceEventArgs(device));
                 }
             }
             catch (Exception)
@@ -75,17 +78,38 @@ namespace Stubs.Devices
         }
 
         /// <summary>
-        /// Records the devices attached now and returns those that were not attached before.
+        /// Records the devices attached now and how often each device has rebooted, and gives the
+        /// devices that left since the previous scan and those that arrived.
         /// </summary>
-        private List<UsbDeviceInfo> Scan()
+        private void Scan(out List<UsbDeviceInfo> removed, out List<UsbDeviceInfo> arrived)
         {
-            List<UsbDeviceInfo> now = new SimulatedUsbDeviceInfoService().GetAttachedUsbDevices(vendorId).ToList();
+            List<SimulatedDevice> devices = SimulatedDeviceList.Load();
+            HashSet<string> rebooted = devices.Where(d => reboots.TryGetValue(Key(d), out int seen) && seen != d.Reboots).Select(Key).ToHashSet();
+            Dictionary<string, UsbDeviceInfo> now = new Dictionary<string, UsbDeviceInfo>();
+            foreach (SimulatedDevice device in devices)
+            {
+                reboots[Key(device)] = device.Reboots;
+                UsbDeviceInfo info = device.IsAttached ? device.ToUsbDeviceInfo() : null;
+                if (info?.VendorId == vendorId)
+                {
+                    now[Key(device)] = info;
+                }
+            }
+
             lock (gate)
             {
-                List<UsbDeviceInfo> arrived = now.Where(d => !attached.Any(a => a.DeviceInstanceId.Equals(d.DeviceInstanceId))).ToList();
+                Dictionary<string, UsbDeviceInfo> before = attached;
+                removed = before.Where(b => rebooted.Contains(b.Key) || !Same(now, b)).Select(b => b.Value).ToList();
+                arrived = now.Where(n => rebooted.Contains(n.Key) || !Same(before, n)).Select(n => n.Value).ToList();
                 attached = now;
-                return arrived;
             }
+        }
+
+        private static string Key(SimulatedDevice device) => $"{device.VendorId} {device.ProductId} {device.SerialNumber}";
+
+        private static bool Same(Dictionary<string, UsbDeviceInfo> devices, KeyValuePair<string, UsbDeviceInfo> device)
+        {
+            return devices.TryGetValue(device.Key, out UsbDeviceInfo other) && other.DeviceInstanceId.Equals(device.Value.DeviceInstanceId);
         }
     }
 }
