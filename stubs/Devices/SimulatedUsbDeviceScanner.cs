@@ -84,15 +84,21 @@ namespace Stubs.Devices
         private void Scan(out List<UsbDeviceInfo> removed, out List<UsbDeviceInfo> arrived)
         {
             List<SimulatedDevice> devices = SimulatedDeviceList.Load();
-            HashSet<string> rebooted = devices.Where(d => reboots.TryGetValue(Key(d), out int seen) && seen != d.Reboots).Select(Key).ToHashSet();
+            HashSet<string> rebooted = new HashSet<string>();
             Dictionary<string, UsbDeviceInfo> now = new Dictionary<string, UsbDeviceInfo>();
             foreach (SimulatedDevice device in devices)
             {
-                reboots[Key(device)] = device.Reboots;
+                string key = Key(device);
+                if (reboots.TryGetValue(key, out int seen) && seen != device.Reboots)
+                {
+                    rebooted.Add(key);
+                }
+
+                reboots[key] = device.Reboots;
                 UsbDeviceInfo info = device.IsAttached ? device.ToUsbDeviceInfo() : null;
                 if (info?.VendorId == vendorId)
                 {
-                    now[Key(device)] = info;
+                    now[key] = info;
                 }
             }
 
